@@ -1,0 +1,2 @@
+namespace CalleLio.Platforms.WebSocket;public interface IPlatformImplWebSocketRecordService
+{void Record(int port,bool isSecure);}
