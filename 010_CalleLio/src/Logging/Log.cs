@@ -108,7 +108,7 @@ public static class Log
     private static string GetCurrentProcessLogFolder(string folder, string logSuffix)
     {
         var currentDateTimeFolderSafe = DateTime.Now.ToString("yyyyMMdd_HHmmss");
-        var currentPid = Environment.ProcessId;
+        var currentPid = System.Environment.ProcessId;
         var suffix = string.IsNullOrEmpty(logSuffix) ? "" : $" [{logSuffix}]";
         // Folder name is the start time plus the PID, e.g. "20240101_120000,1234 [svc]", so
         // processes started in the same second do not collide.

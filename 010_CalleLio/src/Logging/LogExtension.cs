@@ -8,7 +8,7 @@ namespace CalleLio.Logging;
 /// Both helpers AES-encrypt the payload with one fixed key, so text in logs and telemetry is
 /// readable only by holders of that key.
 /// </summary>
-public class LogExtension
+public static class LogExtension
 {
     private const string AesKey = "<AES_KEY>";
     
@@ -16,7 +16,7 @@ public class LogExtension
     /// Strings are encrypted as they are; other non-null objects go through JSON first and get a
     /// "[JSON]" tag before the cipher text.
     /// </summary>
-    public static string StitchLocalLog(string message, object needEncryptedData)
+    public static string StitchLocalLog(this string message, object needEncryptedData)
     {
         if (needEncryptedData is string strData)
         {
@@ -52,7 +52,7 @@ public class LogExtension
     /// Unlike StitchLocalLog, an empty string is still encrypted here; only null gives an empty
     /// result.
     /// </summary>
-    public static string StitchEsParams(object? needEncryptedData)
+    public static string StitchEsParams(this object? needEncryptedData)
     {
         if (needEncryptedData is string strData)
         {

@@ -12,7 +12,7 @@ public static class CommandLineParser
 
     static CommandLineParser()
     {
-        CommandLineArgs = Environment.GetCommandLineArgs();
+        CommandLineArgs = System.Environment.GetCommandLineArgs();
     }
 
     public static bool TryGetArgument(string name, bool isOrdinalIgnoreCase = false)

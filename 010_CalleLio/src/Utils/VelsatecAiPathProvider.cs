@@ -15,7 +15,7 @@ public class VelsatecAiPathProvider
     
     public string GetServerLocalDataPath()
     {
-        var localAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+        var localAppDataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
         // Each level is ensured in turn, so the product folder exists even on first run.
         var velsatecDataPath = EnsureDirectoryExisting(Path.Combine(localAppDataPath, "Velsatec"));
         var produceDataPath = EnsureDirectoryExisting(Path.Combine(velsatecDataPath, _produceName));
