@@ -52,12 +52,15 @@ public class AutoUpdater : IAutoUpdater
         // not subscribe or post again.
         if (!_checkUpdateTaskSources.TryGetValue(url, out var tcs))
         {
-            if (!await SubscribeAndPostAsync(url, appName, appKey, OnCanUpdate))
-                return new CheckUpdateResult() { State = GeneralState.Failed, Message = "SubscribeAndPostAsync Error" };
-            // The source is registered only after subscribing and posting succeed; a failed post
-            // returns Failed and leaves nothing pending.
+            // The source is registered before subscribing and posting, so a reply that comes at once
+            // finds it; a failed post removes it, returns Failed and leaves nothing pending.
             tcs = new TaskCompletionSource<UpdateInfo>();
             _checkUpdateTaskSources.AddOrUpdate(url, tcs, (_, _) => tcs);
+            if (!await SubscribeAndPostAsync(url, appName, appKey, OnCanUpdate))
+            {
+                _checkUpdateTaskSources.TryRemove(url, out _);
+                return new CheckUpdateResult() { State = GeneralState.Failed, Message = "SubscribeAndPostAsync Error" };
+            }
         }
 
         try
@@ -89,10 +92,13 @@ public class AutoUpdater : IAutoUpdater
         var url = "/v1/ota/download/" + appName;
         if (!_downloadTaskSources.TryGetValue(url, out var tcs))
         {
-            if (!await SubscribeAndPostAsync(url, appName, appKey, OnDownload))
-                return new DownloadResult() { State = GeneralState.Failed, Message = "SubscribeAndPostAsync Error" };
             tcs = new TaskCompletionSource<UpdateInfo>();
             _downloadTaskSources.AddOrUpdate(url, tcs, (_, _) => tcs);
+            if (!await SubscribeAndPostAsync(url, appName, appKey, OnDownload))
+            {
+                _downloadTaskSources.TryRemove(url, out _);
+                return new DownloadResult() { State = GeneralState.Failed, Message = "SubscribeAndPostAsync Error" };
+            }
         }
 
         try
@@ -128,10 +134,13 @@ public class AutoUpdater : IAutoUpdater
             // 订阅进度消息
             SubscribeAsync("/v1/ota/progress/" + appName, OnProgress);
 
-            if (!await SubscribeAndPostAsync(url, appName, appKey, OnInstall))
-                return new InstallResult() { State = GeneralState.Failed, Message = "SubscribeAndPostAsync Error" };
             tcs = new TaskCompletionSource<UpdateInfo>();
             _installTaskSources.AddOrUpdate(url, tcs, (_, _) => tcs);
+            if (!await SubscribeAndPostAsync(url, appName, appKey, OnInstall))
+            {
+                _installTaskSources.TryRemove(url, out _);
+                return new InstallResult() { State = GeneralState.Failed, Message = "SubscribeAndPostAsync Error" };
+            }
         }
 
         try
@@ -210,7 +219,7 @@ public class AutoUpdater : IAutoUpdater
                 out UdiEventObject<UpdateInfo>? udiEventObject))
             tcs?.TrySetResult(udiEventObject.Data);
         else
-            tcs?.SetException(new DeserializeDataException($"DeserializeData {content} to {nameof(UpdateInfo)} Error"));
+            tcs?.TrySetException(new DeserializeDataException($"DeserializeData {content} to {nameof(UpdateInfo)} Error"));
         // Each subscription serves one reply; the next request subscribes again.
         _udiClient.UnsubscribeEventAsync(url);
     }
@@ -222,7 +231,7 @@ public class AutoUpdater : IAutoUpdater
                 out UdiEventObject<UpdateInfo>? udiEventObject))
             tcs?.TrySetResult(udiEventObject.Data);
         else
-            tcs?.SetException(new DeserializeDataException($"DeserializeData {content} to {nameof(UpdateInfo)} Error"));
+            tcs?.TrySetException(new DeserializeDataException($"DeserializeData {content} to {nameof(UpdateInfo)} Error"));
         _udiClient.UnsubscribeEventAsync(url);
     }
 
@@ -233,7 +242,7 @@ public class AutoUpdater : IAutoUpdater
                 out UdiEventObject<UpdateInfo>? udiEventObject))
             tcs?.TrySetResult(udiEventObject.Data);
         else
-            tcs?.SetException(new DeserializeDataException($"DeserializeData {content} to {nameof(UpdateInfo)} Error"));
+            tcs?.TrySetException(new DeserializeDataException($"DeserializeData {content} to {nameof(UpdateInfo)} Error"));
         _udiClient.UnsubscribeEventAsync(url);
         // The app name is the last url segment, so "/v1/ota/install/demo" unsubscribes
         // "/v1/ota/progress/demo".

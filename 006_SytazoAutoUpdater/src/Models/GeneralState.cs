@@ -1,0 +1,11 @@
+namespace Sytazo.AutoUpdater.Models;
+
+/// <summary>
+/// How an update call ended.
+/// </summary>
+public enum GeneralState
+{
+    Success,
+    Failed,
+    Timeout,
+}
