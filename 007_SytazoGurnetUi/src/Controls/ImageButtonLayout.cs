@@ -4,7 +4,7 @@ namespace Sytazo.GurnetUi.Controls;
 ///     表示 <see cref="ImageButton" /> 图片与内容的相对位置。
 /// </summary>
 /// <remarks>
-///     此类型与 <see cref="ImageButton.ImageLayout" /> 配合使用。
+///     此类型与 <see cref="ImageButton.Layout" /> 配合使用。
 /// </remarks>
 public enum ImageButtonLayout
 {
