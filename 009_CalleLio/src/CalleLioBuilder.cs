@@ -1,6 +1,4 @@
 using Microsoft.Extensions.DependencyInjection;
-using CalleLio.Api.Device;
-using CalleLio.Api.Environment;
 using CalleLio.Behaviour;
 using CalleLio.Classroom;
 using CalleLio.Communication;
@@ -33,7 +31,7 @@ public static class CalleLioBuilder
     {
         // The file logger is set up before registration so that the Log.Logger instance registered
         // below already exists.
-        Log.Initialize(serviceContext.PathContext.LogFilePath);
+        Log.Initialize(serviceContext.PathContext.LogFilePath, serviceContext.AppCode);
         
         // Every service is a singleton, so each interface resolves to one shared instance for the
         // whole provider lifetime.

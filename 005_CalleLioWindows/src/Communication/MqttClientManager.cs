@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using MQTTnet;
-using MQTTnet.Client;
 using MQTTnet.Protocol;
 using CalleLio.Logging;
 
@@ -25,7 +24,7 @@ internal static class MqttClientManager
 
     static MqttClientManager()
     {
-        MqttClient = new MqttFactory().CreateMqttClient();
+        MqttClient = new MqttClientFactory().CreateMqttClient();
         MqttClient.ApplicationMessageReceivedAsync += HandleMessageReceived;
     }
 

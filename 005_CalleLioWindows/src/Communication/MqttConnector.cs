@@ -91,7 +91,7 @@ public class MqttConnector : IDisposable
     }
 
 
-    private string GetPostTopic(string methodName) => $"/iwb/post/${_produceName}/{methodName}";
+    private string GetPostTopic(string methodName) => $"/iwb/post/{_produceName}/{methodName}";
 
     public void Dispose()
     {

@@ -62,7 +62,7 @@ internal class AiClassroomService : IAiClassroomService, IDisposable
             IsRecording = AiStrategy?.IsRunning == true,
             MaxDuration = AiStrategy?.MaxDuration ?? 0,
             StartTime = AiStrategy?.StartTime ?? 0,
-            StrategyType = AiStrategy?.StrategyType ?? AiStrategyType.None,
+            StrategyType = AiStrategy?.StrategyType ?? AiStrategyType.Unknown,
 
             GarvifenServer = garvifenServer?.ToDnsServiceInfo(),
             MediaProxyServer = mediaProxyServer?.ToDnsServiceInfo()
@@ -259,7 +259,7 @@ internal class AiClassroomService : IAiClassroomService, IDisposable
                 IsRecording = AiStrategy?.IsRunning == true,
                 MaxDuration = AiStrategy?.MaxDuration ?? 0,
                 StartTime = AiStrategy?.StartTime ?? 0,
-                StrategyType = AiStrategy?.StrategyType ?? AiStrategyType.None,
+                StrategyType = AiStrategy?.StrategyType ?? AiStrategyType.Unknown,
                 IsNewUser = AiStrategy?.Account?.IsNewUser ?? false,
                 AlgorithmData = result.Content
             };

@@ -15,7 +15,7 @@ public interface IAiClassroomRestoreManager
     /// 获取保存信息
     /// </summary>
     /// <returns></returns>
-    DisasterRecoverySaveInfo GetSaveInfo();
+    DisasterRecoverySaveInfo? GetSaveInfo();
 
     /// <summary>
     /// 记录保存信息

@@ -138,7 +138,7 @@ internal static class DeviceConverter
     }
 
     public static IReadOnlyList<StreamMediaDeviceInfo> WebcamItemsToWebcamDeviceInfos(
-        IList<ServiceEndPoint> webcamItems)
+        this IList<ServiceEndPoint> webcamItems)
     {
         var deviceInfos = webcamItems.Select(WebcamItemToStreamMediaDeviceInfo);
         return deviceInfos.ToList();

@@ -190,7 +190,7 @@ internal class EnvironmentService : IEnvironmentService, IDisposable
         // or algorithm service at all.
         return new EnvironmentAvailabilityInfo
         {
-            EnvironmentalState = 2,
+            EnvironmentalState = EnvironmentAvailabilityType.Unavailable,
             ErrorCode = isUsePowerService ? 33 : 32,
             Message = "未找到边缘盒子或者算法服务"
         };
@@ -216,7 +216,7 @@ internal class EnvironmentService : IEnvironmentService, IDisposable
 
         return new EnvironmentAvailabilityInfo
         {
-            EnvironmentalState = 2,
+            EnvironmentalState = EnvironmentAvailabilityType.Unavailable,
             ErrorCode = 32,
             Message = "未找到匹配的DF16算力模块"
         };

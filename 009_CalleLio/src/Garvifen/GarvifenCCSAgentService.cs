@@ -5,6 +5,7 @@ using Logging;
 using Garvifen.Models;
 using HttpService;
 using Configuration;
+using Sytazo.Net.Http;
 
 /// <summary>
 /// Each public method forwards to CCSRequestFuncAsync with a label used in logs and error messages.

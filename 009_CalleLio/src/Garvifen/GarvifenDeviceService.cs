@@ -35,7 +35,7 @@ class GarvifenDeviceService : HttpServiceBase, IGarvifenDeviceService
     /// The custom test host is used only when the debug config exists, the test environment is on,
     /// the custom-host flag is set and the host is non-blank. Otherwise the default host is used.
     /// </summary>
-    static WebServiceConfiguration Build(IServiceProvider serviceProvider, IConfigurationService configurationService)
+    internal static WebServiceConfiguration Build(IServiceProvider serviceProvider, IConfigurationService configurationService)
     {
         string Garvifen_DEVICE_TEST_HOST = "https://device-report.example";
         var debugConfig = configurationService.Debug;

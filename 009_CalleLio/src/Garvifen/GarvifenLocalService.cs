@@ -238,7 +238,7 @@ internal class GarvifenLocalService : HttpServiceWithTwoWayAuthentication, IGarv
             EsReporter.ReportFlowInfoAsync("WebService", "获取分体式上的设备服务失败。", response.Data);
             EsReporter.ReportExceptionAsync(new[] { "WebService", "GarvifenService", "DF16", }, $"获取分体式上的设备服务失败.({response.GetErrorInfo()})", response.Error);
         }
-        return response.ToResponse(response.Data?.Select(x => x.ToMdnsServiceEndPoint(ServiceEndPointPriority.Far)).ToList());
+        return response.ToResponse(response.Data?.Select(x => x.ToMdnsServiceEndPoint(ServiceEndPointPriority.LocalAreaNetwork)).ToList());
     }
 
 

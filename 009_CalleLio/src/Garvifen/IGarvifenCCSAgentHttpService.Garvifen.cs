@@ -1,4 +1,3 @@
-using CalleLio.Garvifen.Exceptions;
 using CalleLio.Garvifen.Models;
 using CalleLio.HttpService;
 using System;

@@ -81,13 +81,13 @@ internal class LocalServiceDiscovery : IServiceDiscoveryAgency, IDisposable
         return new ServiceEndPoint
         {
             Type = "_norvavanInsight._tcp.",
-            Name = Environment.MachineName,
+            Name = System.Environment.MachineName,
             Priority = 0,
             HostInfo = new ServiceEndPointHostInfo
             {
                 Port = _norvavanInsightUri.Port,
                 Address = _norvavanInsightUri.Host,
-                Host = Environment.UserDomainName + ".local."
+                Host = System.Environment.UserDomainName + ".local."
             },
             Properties =
             [

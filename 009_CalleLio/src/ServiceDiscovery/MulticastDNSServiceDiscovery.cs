@@ -94,7 +94,7 @@ internal class MulticastDNSServiceDiscovery : IServiceDiscoveryAgency
         {
             // Expired items yield null from CreateDnsServiceInfo and are skipped, so the result
             // can be shorter than the cache.
-            var serviceEndPoint = serviceDiscoveryRecordItem.CreateDnsServiceInfo()?.ToMdnsServiceEndPoint();
+            var serviceEndPoint = serviceDiscoveryRecordItem.CreateDnsServiceInfo()?.ToMdnsServiceEndPoint(ServiceEndPointPriority.MDNS);
             if (serviceEndPoint != null) data.Add(serviceEndPoint);
         }
 
@@ -116,7 +116,7 @@ internal class MulticastDNSServiceDiscovery : IServiceDiscoveryAgency
     {
         if (_hasDisposed) return;
 
-        _mdns = new MulticastService(networkFilter: null)
+        _mdns = new MulticastService(filter: null)
         {
             UseIpv4 = true,
             UseIpv6 = false,

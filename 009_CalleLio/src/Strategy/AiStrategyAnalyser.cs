@@ -25,8 +25,8 @@ namespace CalleLio.Strategy
             {
                 return new EnvironmentAvailabilityInfo
                 {
-                    EnvironmentalState = EnvironmentalState.ECollectionUnready,
-                    ErrorCode = EnvironmentalErrorCode.EImageCameraUnavailable,
+                    EnvironmentalState = EnvironmentAvailabilityType.Unavailable,
+                    ErrorCode = ErrorCodes.CameraNotExist,
                     Message = "缺少摄像头",
                 };
             }
@@ -37,8 +37,8 @@ namespace CalleLio.Strategy
             {
                 return new EnvironmentAvailabilityInfo
                 {
-                    EnvironmentalState = EnvironmentalState.EPartialQualitiesReady,
-                    ErrorCode = EnvironmentalErrorCode.EStudentImageCameraUnavailable,
+                    EnvironmentalState = EnvironmentAvailabilityType.PartialAvailable,
+                    ErrorCode = ErrorCodes.StudentCameraException,
                     Message = "缺少学生机，但是流程可以继续",
                 };
             }
@@ -47,16 +47,16 @@ namespace CalleLio.Strategy
             {
                 return new EnvironmentAvailabilityInfo
                 {
-                    EnvironmentalState = EnvironmentalState.EPartialQualitiesReady,
-                    ErrorCode = EnvironmentalErrorCode.ETeacherImageCameraUnavailable,
+                    EnvironmentalState = EnvironmentAvailabilityType.PartialAvailable,
+                    ErrorCode = ErrorCodes.TeacherCameraException,
                     Message = "缺少教师机，但是流程可以继续",
                 };
             }
 
             return new EnvironmentAvailabilityInfo
             {
-                EnvironmentalState = EnvironmentalState.EAllQualitiesReady,
-                ErrorCode = EnvironmentalErrorCode.NoError,
+                EnvironmentalState = EnvironmentAvailabilityType.Available,
+                ErrorCode = ErrorCodes.Success,
                 Message = "设备可用",
             };
         }
@@ -71,8 +71,8 @@ namespace CalleLio.Strategy
             {
                 return new EnvironmentAvailabilityInfo
                 {
-                    EnvironmentalState = EnvironmentalState.ECollectionUnready,
-                    ErrorCode = EnvironmentalErrorCode.EMicrophoneUnavailable,
+                    EnvironmentalState = EnvironmentAvailabilityType.Unavailable,
+                    ErrorCode = ErrorCodes.MicrophoneNotExist,
                     Message = "麦克风不可用",
                 };
             }
@@ -87,8 +87,8 @@ namespace CalleLio.Strategy
             {
                 return new EnvironmentAvailabilityInfo
                 {
-                    EnvironmentalState = EnvironmentalState.ECollectionUnready,
-                    ErrorCode = EnvironmentalErrorCode.EImageCameraUnavailable,
+                    EnvironmentalState = EnvironmentAvailabilityType.Unavailable,
+                    ErrorCode = ErrorCodes.CameraNotExist,
                     Message = "缺少摄像头",
                 };
             }
@@ -97,8 +97,8 @@ namespace CalleLio.Strategy
             {
                 return new EnvironmentAvailabilityInfo
                 {
-                    EnvironmentalState = EnvironmentalState.EPartialQualitiesReady,
-                    ErrorCode = EnvironmentalErrorCode.EStudentImageCameraUnavailable,
+                    EnvironmentalState = EnvironmentAvailabilityType.PartialAvailable,
+                    ErrorCode = ErrorCodes.StudentCameraException,
                     Message = "缺少学生机，但是流程可以继续",
                 };
             }
@@ -107,16 +107,16 @@ namespace CalleLio.Strategy
             {
                 return new EnvironmentAvailabilityInfo
                 {
-                    EnvironmentalState = EnvironmentalState.EPartialQualitiesReady,
-                    ErrorCode = EnvironmentalErrorCode.ETeacherImageCameraUnavailable,
+                    EnvironmentalState = EnvironmentAvailabilityType.PartialAvailable,
+                    ErrorCode = ErrorCodes.TeacherCameraException,
                     Message = "缺少教师机，但是流程可以继续",
                 };
             }
 
             return new EnvironmentAvailabilityInfo
             {
-                EnvironmentalState = EnvironmentalState.EAllQualitiesReady,
-                ErrorCode = EnvironmentalErrorCode.NoError,
+                EnvironmentalState = EnvironmentAvailabilityType.Available,
+                ErrorCode = ErrorCodes.Success,
                 Message = "设备可用",
             };
         }
@@ -128,8 +128,8 @@ namespace CalleLio.Strategy
             {
                 return new EnvironmentAvailabilityInfo
                 {
-                    EnvironmentalState = EnvironmentalState.ECollectionUnready,
-                    ErrorCode = EnvironmentalErrorCode.EMicrophoneUnavailable,
+                    EnvironmentalState = EnvironmentAvailabilityType.Unavailable,
+                    ErrorCode = ErrorCodes.MicrophoneNotExist,
                     Message = "麦克风不可用",
                 };
             }
@@ -145,8 +145,8 @@ namespace CalleLio.Strategy
             {
                 return new EnvironmentAvailabilityInfo
                 {
-                    EnvironmentalState = EnvironmentalState.ECollectionUnready,
-                    ErrorCode = EnvironmentalErrorCode.EImageCameraUnavailable,
+                    EnvironmentalState = EnvironmentAvailabilityType.Unavailable,
+                    ErrorCode = ErrorCodes.CameraNotExist,
                     Message = "缺少摄像头",
                 };
             }
@@ -155,8 +155,8 @@ namespace CalleLio.Strategy
             {
                 return new EnvironmentAvailabilityInfo
                 {
-                    EnvironmentalState = EnvironmentalState.EPartialQualitiesReady,
-                    ErrorCode = EnvironmentalErrorCode.EStudentImageCameraUnavailable,
+                    EnvironmentalState = EnvironmentAvailabilityType.PartialAvailable,
+                    ErrorCode = ErrorCodes.StudentCameraException,
                     Message = "缺少学生机，但是流程可以继续",
                 };
             }
@@ -165,16 +165,16 @@ namespace CalleLio.Strategy
             {
                 return new EnvironmentAvailabilityInfo
                 {
-                    EnvironmentalState = EnvironmentalState.EPartialQualitiesReady,
-                    ErrorCode = EnvironmentalErrorCode.ETeacherImageCameraUnavailable,
+                    EnvironmentalState = EnvironmentAvailabilityType.PartialAvailable,
+                    ErrorCode = ErrorCodes.TeacherCameraException,
                     Message = "缺少教师机，但是流程可以继续",
                 };
             }
 
             return new EnvironmentAvailabilityInfo
             {
-                EnvironmentalState = EnvironmentalState.EAllQualitiesReady,
-                ErrorCode = EnvironmentalErrorCode.NoError,
+                EnvironmentalState = EnvironmentAvailabilityType.Available,
+                ErrorCode = ErrorCodes.Success,
                 Message = "设备可用",
             };
         }
@@ -191,16 +191,16 @@ namespace CalleLio.Strategy
             {
                 return new EnvironmentAvailabilityInfo
                 {
-                    EnvironmentalState = EnvironmentalState.ECollectionUnready,
-                    ErrorCode = EnvironmentalErrorCode.EMicrophoneUnavailable,
+                    EnvironmentalState = EnvironmentAvailabilityType.Unavailable,
+                    ErrorCode = ErrorCodes.MicrophoneNotExist,
                     Message = "麦克风不可用",
                 };
             }
             
             return new EnvironmentAvailabilityInfo
             {
-                EnvironmentalState = EnvironmentalState.EAllQualitiesReady,
-                ErrorCode = EnvironmentalErrorCode.NoError,
+                EnvironmentalState = EnvironmentAvailabilityType.Available,
+                ErrorCode = ErrorCodes.Success,
                 Message = "设备可用",
             };
         }

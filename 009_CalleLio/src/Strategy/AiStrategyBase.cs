@@ -505,7 +505,7 @@ internal abstract class AiStrategyBase : IAiStrategy
             {
                 Health = false,
                 Message = "策略未初始化",
-                ErrorCode = (int)ClassroomStatusCode.HiddenError
+                ErrorCode = ErrorCodes.AiStrategyNotInitialize
             };
         }
 

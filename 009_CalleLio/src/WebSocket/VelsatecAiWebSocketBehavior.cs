@@ -68,7 +68,7 @@ internal class VelsatecAiWebSocketBehavior : WebSocketBehavior
         _queryProvider = queryProvider;
         _isWsDebugLogEnabled = isWsDebugLogEnabled;
         _hasInitialize = true;
-        Log.Message($"[WebSocket] [{LogTag}] VelsatecAiWebSocketBehavior 初始化成功");
+        Logging.Log.Message($"[WebSocket] [{LogTag}] VelsatecAiWebSocketBehavior 初始化成功");
     }
 
     /// <summary>
@@ -144,9 +144,14 @@ internal class VelsatecAiWebSocketBehavior : WebSocketBehavior
             {
                 EsReporter.ReportExceptionAsync(["WebSocket", "WebSocketBehavior"], $"[{LogTag}] 解析消息失败");
                 // Reached when the body deserializes to null, such as the JSON literal null;
-                // malformed JSON throws instead and is answered with ServerError.
+                // malformed JSON throws instead and is answered by the catch below.
                 Send(ParseError);
             }
+        }
+        catch (JsonException ex)
+        {
+            EsReporter.ReportExceptionAsync(["WebSocket", "WebSocketBehavior"], $"[{LogTag}] 解析消息失败", ex);
+            Send(ParseError);
         }
         catch (Exception ex)
         {

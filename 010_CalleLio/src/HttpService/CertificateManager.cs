@@ -15,7 +15,7 @@ public static class CertificateManager
     static CertificateManager()
     {
         // 获取系统通用数据目录
-        var commonAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+        var commonAppDataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
 
         // 构建证书目录路径
         var certDirectory = Path.Combine(commonAppDataPath, "Velsatec", "security", "ssl", "certs");

@@ -39,10 +39,10 @@ public static class EsReporter
         _virtualClassId = virtualClassId;
     }
 
-    public static void ReportFlowInfoAsync(string @event, string message, object? param = null)
+    public static Task ReportFlowInfoAsync(string @event, string message, object? param = null)
     {
         Log.Message($"[{@event}] {message}", param);
-        Es.ReportFlowAsync(new EsFlowData
+        return Es.ReportFlowAsync(new EsFlowData
         {
             Event = @event,
             Message = message,
@@ -53,10 +53,10 @@ public static class EsReporter
     /// <summary>
     /// Same as ReportFlowInfoAsync; only the local log line gains a "[Critical]" prefix.
     /// </summary>
-    public static void ReportCriticalFlowInfoAsync(string @event, string message, object? param = null)
+    public static Task ReportCriticalFlowInfoAsync(string @event, string message, object? param = null)
     {
         Log.Message($"[Critical] [{@event}] {message}", param);
-        Es.ReportFlowAsync(new EsFlowData
+        return Es.ReportFlowAsync(new EsFlowData
         {
             Event = @event,
             Message = message,
@@ -64,7 +64,7 @@ public static class EsReporter
         }, _virtualClassId);
     }
 
-    public static void ReportExceptionAsync(string[] types, string message, object needEncryptedData = null)
+    public static Task ReportExceptionAsync(string[] types, string message, object needEncryptedData = null)
     {
         // Missing type levels become empty, and blank ones are left out of the log prefix, e.g.
         // ["A", "", "C"] logs "[A] [C] message".
@@ -77,7 +77,7 @@ public static class EsReporter
         var errorType3Prefix = string.IsNullOrWhiteSpace(errorType3) ? string.Empty : $"[{errorType3}] ";
 
         Log.Error($"{errorType1Prefix}{errorType2Prefix}{errorType3Prefix}{message} ", needEncryptedData);
-        Es.ReportExceptionAsync(new EsExceptionData
+        return Es.ReportExceptionAsync(new EsExceptionData
         {
             Type = errorType1,
             Type2 = errorType2,

@@ -14,7 +14,7 @@ public static class UrlEncodeUtility
     /// <param name="value"></param>
     /// <param name="encoding"></param>
     /// <returns></returns>
-    public static string JavaUrlEncode(string value, System.Text.Encoding encoding)
+    public static string JavaUrlEncode(this string value, System.Text.Encoding encoding)
     {
         var result = new System.Text.StringBuilder();
         // Text is split into code points first, so a surrogate pair is encoded as a single

@@ -1,4 +1,5 @@
 using System.Text.Json.Serialization;
+using Sytazo.Net.Http;
 using Sytazo.QOS.Live.Es;
 using Microsoft.Extensions.DependencyInjection;
 using CalleLio.Configuration;

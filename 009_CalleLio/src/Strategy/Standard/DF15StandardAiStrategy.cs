@@ -62,7 +62,7 @@ internal class DF15StandardAiStrategy(IServiceProvider serviceProvider) : DFStan
             });
 
             // A null result means stream creation failed, which is reported as
-            // Err_CreateStreamFailed.
+            // CreateStreamFailed.
             if (result != null)
             {
                 var rtspUrl = JointRtspUrl(deviceService, result);
@@ -84,11 +84,11 @@ internal class DF15StandardAiStrategy(IServiceProvider serviceProvider) : DFStan
                 }
 
                 // An empty address still returns Content, but Success is false and ErrorCode is
-                // Err_MicStreamAddressError.
+                // GetIpAddressFailed.
                 return new FlowExecutionResult<MicAudioStreamConfig>
                 {
                     Success = success,
-                    ErrorCode = success ? (int)ClassroomStatusCode.Success : (int)ClassroomStatusCode.Err_MicStreamAddressError,
+                    ErrorCode = success ? ErrorCodes.Success : ErrorCodes.GetIpAddressFailed,
                     Content = new MicAudioStreamConfig
                     {
                         StreamProtocol = "rtsp",
@@ -103,7 +103,7 @@ internal class DF15StandardAiStrategy(IServiceProvider serviceProvider) : DFStan
             {
                 Success = false,
                 Message = "从媒体服务中创建ASR音频流失败",
-                ErrorCode = (int)ClassroomStatusCode.Err_CreateStreamFailed
+                ErrorCode = ErrorCodes.CreateStreamFailed
             };
         }
 
@@ -113,7 +113,7 @@ internal class DF15StandardAiStrategy(IServiceProvider serviceProvider) : DFStan
         {
             Success = true,
             Content = null,
-            ErrorCode = (int)ClassroomStatusCode.Success,
+            ErrorCode = ErrorCodes.Success,
             Message = "未找到ASR音频设备，不处理"
         };
     }
@@ -136,7 +136,7 @@ internal class DF15StandardAiStrategy(IServiceProvider serviceProvider) : DFStan
     /// <returns>返回包含健康检查结果的 GarvifenClassroomHealthInfo 对象。</returns>
     protected override async Task<GarvifenClassroomHealthInfo> CheckRemoteDeviceHealthAsync()
     {
-        // When a dependency is missing, the result is unhealthy with HiddenError instead of an
+        // When a dependency is missing, the result is unhealthy with AiStrategyNotInitialize instead of an
         // exception being thrown.
         if (!Initialized || DeviceService == null || StrategyConfig == null || ServiceDiscoveryManager == null)
         {
@@ -144,7 +144,7 @@ internal class DF15StandardAiStrategy(IServiceProvider serviceProvider) : DFStan
             {
                 Health = false,
                 Message = "策略未初始化",
-                ErrorCode = (int)ClassroomStatusCode.HiddenError
+                ErrorCode = ErrorCodes.AiStrategyNotInitialize
             };
         }
 
@@ -156,7 +156,7 @@ internal class DF15StandardAiStrategy(IServiceProvider serviceProvider) : DFStan
             return new GarvifenClassroomHealthInfo
             {
                 Health = false,
-                ErrorCode = (int)ClassroomStatusCode.Err_TeacherCameraDisconnected,
+                ErrorCode = ErrorCodes.RecordingRemoteTcCameraDeviceOffline,
                 Message = "开课时没有外接摄像机"
             };
         }
@@ -173,7 +173,7 @@ internal class DF15StandardAiStrategy(IServiceProvider serviceProvider) : DFStan
             // GarvifenClassroomHealthInfo.
             return new GarvifenClassroomHealthInfo
             {
-                ErrorCode = (int)ClassroomStatusCode.Err_StudentCameraDisconnected,
+                ErrorCode = ErrorCodes.RecordingRemoteScCameraDeviceOffline,
                 Message = "外部学生机摄像头掉线"
             };
         }
@@ -188,7 +188,7 @@ internal class DF15StandardAiStrategy(IServiceProvider serviceProvider) : DFStan
             return new GarvifenClassroomHealthInfo
             {
                 Health = false,
-                ErrorCode = (int)ClassroomStatusCode.Err_TeacherCameraDisconnected,
+                ErrorCode = ErrorCodes.RecordingRemoteTcCameraDeviceOffline,
                 Message = "开课时没有外接教师机"
             };
         }
@@ -201,7 +201,7 @@ internal class DF15StandardAiStrategy(IServiceProvider serviceProvider) : DFStan
             // teacher cameras are still present.
             return new GarvifenClassroomHealthInfo
             {
-                ErrorCode = (int)ClassroomStatusCode.Err_TeacherCameraDisconnected,
+                ErrorCode = ErrorCodes.RecordingRemoteTcCameraDeviceOffline,
                 Message = "外部教师机摄像头掉线"
             };
         }
@@ -209,7 +209,7 @@ internal class DF15StandardAiStrategy(IServiceProvider serviceProvider) : DFStan
         return new GarvifenClassroomHealthInfo
         {
             Health = true,
-            ErrorCode = (int)ClassroomStatusCode.Success,
+            ErrorCode = ErrorCodes.Success,
             Message = "外部设备健康性检测通过"
         };
     }

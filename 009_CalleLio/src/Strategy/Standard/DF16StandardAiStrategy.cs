@@ -1,8 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
-using CalleLio.Api.Service;
 using CalleLio.Configuration;
-using CalleLio.Configuration.Models;
 using CalleLio.Device;
 using CalleLio.Garvifen;
 using CalleLio.Garvifen.Models;

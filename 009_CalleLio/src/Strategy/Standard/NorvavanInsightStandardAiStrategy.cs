@@ -1,11 +1,8 @@
 using Microsoft.Extensions.Logging;
-using CalleLio.Api.Garvifen;
-using CalleLio.Api.Garvifen.Models;
 using CalleLio.Device;
 using CalleLio.Garvifen.Models;
 using CalleLio.Logging;
 using CalleLio.Platforms.Media;
-using CalleLio.Services;
 using CalleLio.Strategy.Models;
 using System.Net;
 
@@ -110,7 +107,7 @@ namespace CalleLio.Strategy.Standard
                     EsReporter.ReportExceptionAsync(
                         ["Strategy", "MediaCapture", "CameraStream"],
                         message: cameraFlowResult.Message ?? "流媒体服务异常，无法创建流服务",
-                        payload: cameraFlowResult);
+                        needEncryptedData: cameraFlowResult);
                 }
             }
             //获取桌面流信息
@@ -126,7 +123,7 @@ namespace CalleLio.Strategy.Standard
                 EsReporter.ReportExceptionAsync(
                     ["Strategy", "MediaCapture", "DesktopStream"],
                     message: desktopStreamFlowResult.Message ?? "流媒体服务异常，无法创建卓面流服务",
-                    payload: desktopStreamFlowResult);
+                    needEncryptedData: desktopStreamFlowResult);
             }
 
             return new FlowExecutionResult<GarvifenClassroomConfigDto>()

@@ -8,9 +8,6 @@ using CalleLio.HttpService;
 using CalleLio.Logging;
 using CalleLio.Platforms.Media;
 using CalleLio.Strategy.Models;
-using CalleLio.SureMediaProxy;
-using CalleLio.SysConfs;
-using Walterlv.Logger.Primitives;
 
 namespace CalleLio.Strategy.Standard;
 

@@ -25,3 +25,32 @@ internal class VelsatecAiWebSocketCallResultData<TData> : VelsatecAiWebSocketCal
 		}
 	}
 }
+
+/// <summary>
+/// WebSocket Call 响应的 result 数据类型
+/// </summary>
+internal class VelsatecAiWebSocketCallResultData : VelsatecAiWebSocketResultBaseData
+{
+	protected VelsatecAiWebSocketCallResultData()
+	{
+	}
+
+	public VelsatecAiWebSocketCallResultData(KeyValuePair<int, string> errorInfo, string action)
+	{
+		ErrorCode = errorInfo.Key;
+		Message = errorInfo.Value;
+		Action = action;
+	}
+
+	/// <summary>
+	/// 操作名
+	/// </summary>
+	[JsonPropertyName("action")]
+	public string Action { get; set; } = null!;
+
+	/// <summary>
+	/// 结果数据
+	/// </summary>
+	[JsonPropertyName("data")]
+	public object? Data { get; set; }
+}

@@ -72,11 +72,11 @@ namespace CalleLio.WebSocket.Call.Handlers
                 var classroomService = _serviceProvider.GetRequiredService<IAiClassroomService>();
                 var environmentService = _serviceProvider.GetRequiredService<IEnvironmentService>();
                 var serviceInfo = await environmentService.GetAvailableServicesAsync();
-                // The flag passed in is false; any other state than ECollectionUnready, including
+                // The flag passed in is false; any other state than Unavailable, including
                 // partial readiness, still lets the class start.
                 var environmentInfo = await environmentService.GetEnvironmentalAvailabilityAsync(false);
 
-                if (environmentInfo.EnvironmentalState == EnvironmentalState.ECollectionUnready)
+                if (environmentInfo.EnvironmentalState == EnvironmentAvailabilityType.Unavailable)
                 {
                     return CreateResultData(callParam,
                         VelsatecAiWebSocketErrorCodes.StartClassFailedEnvironmentUnavailable, environmentInfo);

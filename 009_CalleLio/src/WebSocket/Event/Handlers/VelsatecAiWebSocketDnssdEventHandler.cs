@@ -57,7 +57,7 @@ internal class VelsatecAiWebSocketDnssdEventHandler : VelsatecAiWebSocketEventHa
             // Store the new endpoint before raising the event, so the next comparison uses the
             // latest value.
             _latestCCSServiceEndPoint = ccsChangedInfo.NewServiceEndPoint;
-            OnEventTriggered("CCSAgentChanged", new { CurrentCCSAgent = ccsChangedInfo.NewItem, NewCCSAgent = ccsChangedInfo.OldItem });
+            OnEventTriggered("CCSAgentChanged", new { CurrentCCSAgent = ccsChangedInfo.OldItem, NewCCSAgent = ccsChangedInfo.NewItem });
         }
     }
 }
