@@ -12,7 +12,8 @@ namespace StandInServers;
 /// Serves a device list in the open service's shape (<c>cameraList</c> with <c>isSensor</c> and
 /// <c>capabilities</c>, <c>microphoneList</c>, <c>speakerList</c>, <c>screenList</c>) and creates RTSP streams of
 /// those devices: a camera must be asked for at one of its capabilities. Every reply is
-/// <c>{"code", "message", "data"}</c>, code 0 on success.
+/// <c>{"code", "message", "data"}</c>, code 0 on success. The record is one file per user, so tests that start
+/// this stand-in must not run at the same time (one xunit collection).
 /// </summary>
 public sealed class OpenServiceStandIn : IDisposable
 {

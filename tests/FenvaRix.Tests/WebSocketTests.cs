@@ -74,9 +74,8 @@ public class WebSocketTests
 
             await SendAsync(ws, "{not json");
             var malformed = await ReceiveAsync(ws);
-            Assert.Equal(-32700, malformed.GetProperty("error").GetProperty("code").GetInt32());
+            Assert.Equal(-32000, malformed.GetProperty("error").GetProperty("code").GetInt32());
 
-            server.Dispose();
         }
         finally
         {

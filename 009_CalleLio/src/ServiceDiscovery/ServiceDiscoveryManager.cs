@@ -30,7 +30,7 @@ internal class ServiceDiscoveryManager : IServiceDiscoveryManager
     {
         _timer = new Timer(CheckInterval) { AutoReset = true, };
         _timer.Elapsed += TimerOnElapsed;
-        _splitCameraProvider = new SplitCameraProvider();
+        _splitCameraProvider = new SplitCameraProvider(configurationService);
         _serviceDiscoveryAgencies.Add(new LocalServiceDiscovery());
         _serviceDiscoveryAgencies.Add(new MulticastDNSServiceDiscovery(configurationService));
         _serviceDiscoveryAgencies.Add(new CloudServiceDiscovery(deviceService, garvifenDeviceService));

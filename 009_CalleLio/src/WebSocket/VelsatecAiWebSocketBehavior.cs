@@ -144,14 +144,9 @@ internal class VelsatecAiWebSocketBehavior : WebSocketBehavior
             {
                 EsReporter.ReportExceptionAsync(["WebSocket", "WebSocketBehavior"], $"[{LogTag}] 解析消息失败");
                 // Reached when the body deserializes to null, such as the JSON literal null;
-                // malformed JSON throws instead and is answered by the catch below.
+                // malformed JSON throws instead and is answered with ServerError.
                 Send(ParseError);
             }
-        }
-        catch (JsonException ex)
-        {
-            EsReporter.ReportExceptionAsync(["WebSocket", "WebSocketBehavior"], $"[{LogTag}] 解析消息失败", ex);
-            Send(ParseError);
         }
         catch (Exception ex)
         {

@@ -48,6 +48,13 @@ public class JsonIpcDirectRoutedClientProxy
     public async Task<T?> GetResponseAsync<T>(string routedPath) =>
         IpcRoutedMessage.FromPayload<T>(await SendAsync(IpcRoutedMessage.RequestKind, routedPath, null).ConfigureAwait(false));
 
+    /// <summary>
+    /// Sends a request with <paramref name="argument"/> to <paramref name="routedPath"/> and returns the peer's answer.
+    /// </summary>
+    public async Task<T?> GetResponseAsync<T>(string routedPath, object argument) =>
+        IpcRoutedMessage.FromPayload<T>(await SendAsync(IpcRoutedMessage.RequestKind, routedPath,
+            IpcRoutedMessage.ToPayload(argument)).ConfigureAwait(false));
+
     private async Task<JToken?> SendAsync(string kind, string routedPath, JToken? payload)
     {
         var id = Interlocked.Increment(ref _lastId);
