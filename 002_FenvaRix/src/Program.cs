@@ -123,6 +123,7 @@ internal class Program
                     // the runner initializes.
                     IndependentRunnerService independentRunnerService = innerHost.Services.GetRequiredService<IndependentRunnerService>();
                     independentRunnerService.Initialize();
+                    SingletonProcessMasterWorker.ShowWindowForCommandLines(args);
                 })
                 .StartWithClassicDesktopLifetime(args, ShutdownMode.OnExplicitShutdown);
         }

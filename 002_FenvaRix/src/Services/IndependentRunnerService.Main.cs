@@ -150,7 +150,7 @@ internal class IndependentRunnerService : IDisposable
         {
             // 如果没绑定成功，等500ms后再提示用户
             await Task.Delay(500);
-            _windowProvider.ShowEnvironmentExceptionView(ErrorCode.LighthouseDeviceNotBound, "请先在希沃管家，完成关联学校后使用", true);
+            _windowProvider.ShowEnvironmentExceptionView(ErrorCodes.UnassociatedSchool, "请先在希沃管家，完成关联学校后使用", true);
             return;
         }
 
@@ -160,7 +160,7 @@ internal class IndependentRunnerService : IDisposable
         // retries pass false.
         for (var i = 0; i < 5; i++)
         {
-            if (info.EnvironmentalState == EnvironmentalState.Available) break;
+            if (info.EnvironmentalState == EnvironmentAvailabilityType.Available) break;
             Log.Message($"[IndependentRunnerService] 环境存在问题，{nameof(info.ErrorCode)}：{info.ErrorCode}，State：{info.EnvironmentalState}，重试第{i + 1}次");
 
             // 环境不可用时，等2000ms再请求检测一次，避免某些网络情况下检测不正确
@@ -170,18 +170,18 @@ internal class IndependentRunnerService : IDisposable
 
         _windowProvider.HideLoadingView();
 
-        // Warning shows the exception view with false and Unavailable with true, so the flag tells
+        // PartialAvailable shows the exception view with false and Unavailable with true, so the flag tells
         // the view whether the failure blocks use. Any other state leaves only the loading view
         // hidden.
         switch (info.EnvironmentalState)
         {
-            case EnvironmentalState.Warning:
+            case EnvironmentAvailabilityType.PartialAvailable:
                 _windowProvider.ShowEnvironmentExceptionView(info.ErrorCode, info.Message, false);
                 break;
-            case EnvironmentalState.Unavailable:
+            case EnvironmentAvailabilityType.Unavailable:
                 _windowProvider.ShowEnvironmentExceptionView(info.ErrorCode, info.Message, true);
                 break;
-            case EnvironmentalState.Available:
+            case EnvironmentAvailabilityType.Available:
                 _windowProvider.ShowEnvironmentReadinessView();
                 break;
         }
@@ -208,10 +208,10 @@ internal class IndependentRunnerService : IDisposable
 
         // 给与两秒的时间让用户看到校验的效果
         var jointLoginTasks = new List<Task> { Task.Delay(2000), _loginUiProvider.CheckingJointLoginInfoAsync() };
-        await Task.WhenAny(jointLoginTasks);
+        await Task.WhenAll(jointLoginTasks);
 
         if (_loginUiProvider.IsJointLoginAvailable())
-            _windowProvider.SwitchLoginModeView(LoginMode.JointLogin);
+            _windowProvider.SwitchLoginModeView(LoginMode.SSO);
         else
         {
             // The QR code is loaded before the view switches, so the QR view does not open empty.
@@ -241,7 +241,7 @@ internal class IndependentRunnerService : IDisposable
         // The QR code is invalidated before leaving QR mode so that the provider stops waiting for
         // a scan.
         UICommands.InvalidateQrCode?.Execute(null);
-        _windowProvider.SwitchLoginModeView(_loginUiProvider.IsJointLoginAvailable() ? LoginMode.JointLogin : LoginMode.ConventionalLogin);
+        _windowProvider.SwitchLoginModeView(_loginUiProvider.IsJointLoginAvailable() ? LoginMode.SSO : LoginMode.Password);
     }
 
     /// <summary>
@@ -250,7 +250,7 @@ internal class IndependentRunnerService : IDisposable
     private void OnSwitchToPasswordLoginMode()
     {
         UICommands.InvalidateQrCode?.Execute(null);
-        _windowProvider.SwitchLoginModeView(LoginMode.ConventionalLogin);
+        _windowProvider.SwitchLoginModeView(LoginMode.Password);
     }
 
     /// <summary>
@@ -319,7 +319,7 @@ internal class IndependentRunnerService : IDisposable
         EsReporter.ReportFlowInfoAsync("StartClass", "开始录制时，服务进程环境信息检测结果为:", lightEnvironmentalAvailabilityInfo);
 
         // 先判断是否环境存在异常，有的话就根据错误码提示用户
-        if (lightEnvironmentalAvailabilityInfo.EnvironmentalState == EnvironmentalState.Unavailable)
+        if (lightEnvironmentalAvailabilityInfo.EnvironmentalState == EnvironmentAvailabilityType.Unavailable)
         {
             _windowProvider.ShowToStartExceptionView(lightEnvironmentalAvailabilityInfo.ErrorCode, lightEnvironmentalAvailabilityInfo.Message);
             return;
@@ -450,10 +450,10 @@ internal class IndependentRunnerService : IDisposable
         {
             _windowProvider.SetRecordingMainWindowException($"{(e.ErrorCode switch
             {
-                ErrorCode.LighthouseMicNoDataFrame_BizExt_Core => "音频异常，请检查麦克风",
-                ErrorCode.LighthouseVideoNoDataFrame_BizExt_Core => "视频异常，请检查摄像头",
-                ErrorCode.LighthouseSCVideoNoDataFrame_BizExt_Core => "视频异常，请检查SC摄像头",
-                ErrorCode.LighthouseTCVideoNoDataFrame_BizExt_Core => "视频异常，请检查TC摄像头",
+                ErrorCodes.RecordingMicrophoneDeviceOffline => "音频异常，请检查麦克风",
+                ErrorCodes.RecordingCameraDeviceOffline => "视频异常，请检查摄像头",
+                ErrorCodes.RecordingRemoteScCameraDeviceOffline => "视频异常，请检查SC摄像头",
+                ErrorCodes.RecordingRemoteTcCameraDeviceOffline => "视频异常，请检查TC摄像头",
                 _ => "服务异常，数据可能丢失"
             })}({e.ErrorCode:X})");
         }

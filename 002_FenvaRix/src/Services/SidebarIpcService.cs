@@ -244,7 +244,7 @@ internal class SidebarIpcService : ISidebarIpcService, IDisposable
         EsReporter.ReportFlowInfoAsync("IPC", "开始录制时，服务进程环境信息检测结果为:", environmentalAvailabilityInfo);
         // State 2 blocks the start, and the checker's own message and code are passed through. Any
         // other state lets recording go ahead and is echoed back in the result.
-        if (environmentalAvailabilityInfo.EnvironmentalState == 2)
+        if (environmentalAvailabilityInfo.EnvironmentalState == EnvironmentAvailabilityType.Unavailable)
         {
             return new IpcResponseMessage<SidebarClassStartResult>
             {
@@ -253,7 +253,7 @@ internal class SidebarIpcService : ISidebarIpcService, IDisposable
                 ErrorCode = environmentalAvailabilityInfo.ErrorCode,
                 Data = new SidebarClassStartResult
                 {
-                    EnvironmentalState = environmentalAvailabilityInfo.EnvironmentalState
+                    EnvironmentalState = (int)environmentalAvailabilityInfo.EnvironmentalState
                 }
             };
         }
@@ -291,7 +291,7 @@ internal class SidebarIpcService : ISidebarIpcService, IDisposable
             {
                 ClassId = classroomInfo?.ClassId,
                 MaxDuration = classroomInfo?.MaxDuration ?? 0,
-                EnvironmentalState = environmentalAvailabilityInfo.EnvironmentalState,
+                EnvironmentalState = (int)environmentalAvailabilityInfo.EnvironmentalState,
                 StrategyEventId = classroomInfo == null ? null : ConvertFrom(classroomInfo.StrategyType),
                 StartUtcTime = flowExecutionResult.Content?.StartTime ?? 0,
                 StartTime = classroomInfo == null
@@ -436,17 +436,17 @@ internal class SidebarIpcService : ISidebarIpcService, IDisposable
             _deviceService.MachineSn = argument.MachineSn;
         }
 
-        // This check includes the school id, unlike the start path, which checks the school
-        // binding separately.
-        var envInfo = await _environmentService.GetEnvironmentalAvailabilityAsync(includeSchoolIdCheck: true);
+        // This check first confirms the DF16 binding info, unlike the start path, which checks the
+        // school binding separately.
+        var envInfo = await _environmentService.GetEnvironmentalAvailabilityAsync(confirmValidityOfDeviceBindingInfo: true);
         EsReporter.ReportFlowInfoAsync("IPC", "服务进程环境信息检测结果为:", envInfo);
         // The fields are mapped across on purpose. The environmental state goes into ErrorCode and
         // the detailed error code goes into Data. The sidebar must read them that way round. Only
         // state 2 counts as failure, so any other state returns Success = true.
         return new IpcResponseMessage<int>
         {
-            ErrorCode = envInfo.EnvironmentalState,
-            Success = envInfo.EnvironmentalState != 2,
+            ErrorCode = (int)envInfo.EnvironmentalState,
+            Success = envInfo.EnvironmentalState != EnvironmentAvailabilityType.Unavailable,
             Data = envInfo.ErrorCode,
             Message = envInfo.Message
         };
@@ -520,9 +520,9 @@ internal class SidebarIpcService : ISidebarIpcService, IDisposable
     /// </summary>
     internal static string? ConvertFrom(AiStrategyType type) => type switch
     {
-        AiStrategyType.SchoolDisasterRecovery => "pc_start_edgebox",
-        AiStrategyType.DiscoveryDisasterRecovery => "pc_start_edgebox_df16",
-        AiStrategyType.StrategySwitchingDisasterRecovery => "pc_start_local",
+        AiStrategyType.DF15 => "pc_start_edgebox",
+        AiStrategyType.DF16 => "pc_start_edgebox_df16",
+        AiStrategyType.Flux => "pc_start_local",
         _ => null
     };
 

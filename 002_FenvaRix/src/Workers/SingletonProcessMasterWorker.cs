@@ -44,22 +44,31 @@ internal class SingletonProcessMasterWorker : BackgroundService
             // Device info is updated first, so the window commands below run with the new model
             // and flagship state.
             _deviceService.UpdateDeviceInfoFromCommandLines(commandLines);
-            // --toolkit takes precedence; with --service-mode and no --toolkit, no window is
-            // shown.
-            if (CommandLineParser.TryGetArgument(commandLines, "--toolkit"))
-            {
-                UICommands.ShowToolkitWindow?.Execute(null);
-            }
-            else if (!CommandLineParser.TryGetArgument(commandLines, "--service-mode"))
-            {
-                UICommands.UIActiveFormOtherProcess?.Execute(commandLines);
-            }
+            ShowWindowForCommandLines(commandLines);
         });
 
         _jsonIpcDirectRoutedProvider.StartServer();
 
         // Returns at once; the server keeps listening after this method ends.
         return Task.CompletedTask;
+    }
+
+    /// <summary>
+    /// Shows the window a command line asks for, once the UI commands are set: the first instance
+    /// calls this with its own command line, the handler above with a later instance's.
+    /// </summary>
+    internal static void ShowWindowForCommandLines(string[] commandLines)
+    {
+        // --toolkit takes precedence; with --service-mode and no --toolkit, no window is
+        // shown.
+        if (CommandLineParser.TryGetArgument(commandLines, "--toolkit"))
+        {
+            UICommands.ShowToolkitWindow?.Execute(null);
+        }
+        else if (!CommandLineParser.TryGetArgument(commandLines, "--service-mode"))
+        {
+            UICommands.UIActiveFormOtherProcess?.Execute(commandLines);
+        }
     }
 
     internal static JsonIpcDirectRoutedProvider CreateJsonIpcDirectRoutedProvider(string pipeName)

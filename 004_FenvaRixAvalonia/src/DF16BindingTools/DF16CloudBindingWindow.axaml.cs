@@ -195,6 +195,7 @@ public partial class DF16CloudBindingWindow : StyledWindow
         _viewModel.IsUnbindingConfirmationViewVisible = false;
         if (response.Success)
         {
+            _viewModel.BoundDF16Msn = null;
             _viewModel.IsUnbindingSuccessViewVisible = true;
         }
         else

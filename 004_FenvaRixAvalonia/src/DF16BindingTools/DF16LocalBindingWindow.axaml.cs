@@ -267,7 +267,7 @@ public partial class DF16LocalBindingWindow : StyledWindow
                 Title = "绑定异常",
                 Content = "请选择一个设备",
                 PrimaryButtonText = "知道了",
-                Layout = PromptBoxLayout.Style4
+                Layout = PromptBoxLayout.OnlyPrimary
             }.ShowDialog(this);
             return;
         }
@@ -291,7 +291,7 @@ public partial class DF16LocalBindingWindow : StyledWindow
     {
         _viewModel.IsLoadingVisible = true;
         await Task.Delay(200);
-        var response = await _bindingProvider.BindDF16Async(df16Item, deviceId);
+        var response = await _bindingProvider.BindDF16Async(df16Item, deviceId, false);
         _viewModel.IsLoadingVisible = false;
         if (response.Success)
         {

@@ -7,16 +7,7 @@ namespace FenvaRix.Avalonia.IndependentRunner {
     using global::Avalonia.Interactivity;
     
     
-    public class AgreementControl : UserControl {
-        
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.2.0.0")]
-        internal global::Avalonia.Controls.UserControl? TheAgreementControl;
-        
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.2.0.0")]
-        internal global::Avalonia.Controls.StackPanel? NoticeStackPanel;
-        
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.2.0.0")]
-        internal global::Sytazo.GurnetUi.Controls.CheckBox? AgreementCheckBox;
+    public partial class AgreementControl : UserControl {
         
         public static readonly StyledProperty<bool> IsAgreementProperty = AvaloniaProperty.Register<AgreementControl, bool>("IsAgreement", false, defaultBindingMode: global::Avalonia.Data.BindingMode.TwoWay);
 
@@ -62,18 +53,6 @@ namespace FenvaRix.Avalonia.IndependentRunner {
                 UseShellExecute = useShellExecute,
             };
             return Process.Start(processStartInfo);
-        }
-        
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.2.0.0")]
-        [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverageAttribute()]
-        public void InitializeComponent(bool loadXaml = true) {
-            if (loadXaml) {
-                global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
-            }
-            var nameScope = this.FindNameScope();
-            TheAgreementControl = nameScope?.Find<global::Avalonia.Controls.UserControl>("TheAgreementControl");
-            NoticeStackPanel = nameScope?.Find<global::Avalonia.Controls.StackPanel>("NoticeStackPanel");
-            AgreementCheckBox = nameScope?.Find<global::Sytazo.GurnetUi.Controls.CheckBox>("AgreementCheckBox");
         }
     }
 }

@@ -1,7 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Input;
 using System.Diagnostics.CodeAnalysis;
-using StyledWindow = FenvaRix.Avalonia.IndependentRunner.Controls.StyledWindow;
+using StyledWindow = FenvaRix.Avalonia.StyledWindow;
 using FenvaRix.Avalonia.Utils;
 using FenvaRix.Avalonia.IndependentRunner.ViewModel;
 

@@ -5,7 +5,7 @@ namespace FenvaRix.Avalonia.IndependentRunner {
     using global::Avalonia.Markup.Xaml;
     
     
-    public class LoadingPanel : UserControl {
+    public partial class LoadingPanel : UserControl {
         
         public static readonly StyledProperty<AccountInfo?> AccountInfoProperty = AvaloniaProperty.Register<LoadingPanel, AccountInfo?>("AccountInfo");
         
@@ -30,14 +30,6 @@ namespace FenvaRix.Avalonia.IndependentRunner {
             }
             set {
                 SetValue<string?>(MessageProperty, value);
-            }
-        }
-        
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.2.0.0")]
-        [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverageAttribute()]
-        public void InitializeComponent(bool loadXaml = true) {
-            if (loadXaml) {
-                global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
             }
         }
     }

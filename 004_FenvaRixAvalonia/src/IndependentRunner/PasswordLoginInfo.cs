@@ -7,5 +7,5 @@ public class PasswordLoginInfo
 {
     public required string UserName { get; init; }
     public required string Password { get; init; }
-    public required string Capture { get; init; }
+    public required string? Capture { get; init; }
 }

@@ -45,6 +45,11 @@ public partial class RecordingMainWindow : TopmostWindow
     private readonly DispatcherTimer _timer = new();
 
     /// <summary>
+    /// 当前挂在 SizeChanged 上的重新定位处理，下次显示时先摘掉它
+    /// </summary>
+    private EventHandler<SizeChangedEventArgs>? _onSizeChange;
+
+    /// <summary>
     /// 构造函数
     /// </summary>
     /// <param name="recordingViewModel"></param>
@@ -99,7 +104,7 @@ public partial class RecordingMainWindow : TopmostWindow
         else
         {
             Log.Debug("[App] MainWindow delay deactivated, hide.");
-            _ = _windowManager.HideMainWindow();
+            _ = HideMainWindow();
         }
     }
 
@@ -113,7 +118,7 @@ public partial class RecordingMainWindow : TopmostWindow
         // Microphone metering runs only while the window is visible.
         if (IsVisible)
         {
-            _microphonePeakService.Start();
+            _microphonePeakService.Start(null!);
         }
         else
         {
@@ -143,10 +148,10 @@ public partial class RecordingMainWindow : TopmostWindow
         HorizontalAlignment = alignment;
         AlignmentAndPosition(relativeY);
         ShowMainWindow();
-        SizeChanged -= OnSizeChange;
+        SizeChanged -= _onSizeChange;
         // Positioning is re-run whenever the window resizes, because SizeToContent can change
         // Height after the first layout and the vertical centring depends on it.
-        SizeChanged += OnSizeChange;
+        SizeChanged += _onSizeChange = OnSizeChange;
         return;
 
         // ReSharper disable once VariableHidesOuterVariable
@@ -204,7 +209,7 @@ public partial class RecordingMainWindow : TopmostWindow
     /// </summary>
     public async Task ShowMainWindow()
     {
-        await _windowManager.ShowMainWindow();
+        await _windowManager.ShowMainWindow(new WindowHideOptions());
         Activate();
         Log.Debug("[App] MainWindow Shown");
     }
@@ -214,7 +219,7 @@ public partial class RecordingMainWindow : TopmostWindow
     /// </summary>
     public async Task HideMainWindow()
     {
-        await _windowManager.HideMainWindow();
+        await _windowManager.HideMainWindow(new WindowHideOptions());
     }
 
     /// <summary>

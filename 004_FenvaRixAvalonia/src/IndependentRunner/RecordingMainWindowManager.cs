@@ -7,6 +7,8 @@ using dotnetCampus.Threading;
 using dotnetCampus.Threading.Reentrancy;
 using FenvaRix.Avalonia.Utils;
 using CalleLio;
+using Logging = CalleLio.Logging;
+using AppWindowManager = FenvaRix.Avalonia.IndependentRunner.RecordingMainWindowManager;
 
 namespace FenvaRix.Avalonia.IndependentRunner;
 

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using FenvaRix.Avalonia.Windows;
+using FenvaRix.Avalonia.IndependentRunner;
 using CalleLio.Logging;
 
 namespace FenvaRix.Avalonia.SchoolBindingHint;

@@ -80,7 +80,7 @@ public partial class ConfigSettingWindow : StyledWindow
         // 配置保存成功后的提示框
         var successPromptBox = new PromptBox
         {
-            Title = "保存成功", Content = "配置已保存，重启系统/程序后生效", Layout = PromptBoxLayout.Portrait, PrimaryButtonText = "知道了"
+            Title = "保存成功", Content = "配置已保存，重启系统/程序后生效", Layout = PromptBoxLayout.OnlyPrimary, PrimaryButtonText = "知道了"
         };
         // Awaiting the dialog makes Close run only after the user dismisses it. Saved values are
         // not applied to the running app; the prompt says they take effect after a restart.

@@ -1,6 +1,5 @@
 using Avalonia.Interactivity;
 using FenvaRix.Avalonia.DF16BindingTools;
-using Sytazo.GurnetUi.Avalonia.Controls;
 using Sytazo.GurnetUi.Controls;
 using Avalonia.Input;
 
@@ -51,7 +50,7 @@ public partial class ToolkitLauncher: StyledWindow
                 Content = "七代机无需创建快捷方式\r\n如无特殊需要请点击“取消”",
                 PrimaryButtonText = "取消",
                 SecondaryButtonText = "创建",
-                Layout = PromptBoxLayout.Inverted,
+                Layout = PromptBoxLayout.SecondaryAndPrimary,
             }.ShowDialog(this);
 
             // Only a false result goes on to create the shortcut; true or no result returns, so

@@ -23,11 +23,11 @@ internal class AiClassroomRestoreManager : IAiClassroomRestoreManager
     }
 
     /// <summary>
-    /// 恢复课堂需要用户、课堂 Id 与分析服务器（或兼容的边缘盒子地址）
+    /// 恢复课堂需要用户、课堂 Id 与分析服务器（或兼容的边缘盒子地址）；没有保存信息（null）时无效
     /// </summary>
     public bool IsValidRecoverySaveInfo(DisasterRecoverySaveInfo saveInfo)
     {
-        return saveInfo.UserInfo != null && !string.IsNullOrEmpty(saveInfo.ClassInfo?.ClassId)
+        return saveInfo?.UserInfo != null && !string.IsNullOrEmpty(saveInfo.ClassInfo?.ClassId)
             && (saveInfo.GarvifenServerInfo != null || saveInfo.ClassInfo.EnvironmentInfo?.EdgeBoxUrl != null);
     }
 

@@ -15,6 +15,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using CalleLio;
+using HttpService = CalleLio.HttpService;
 using CalleLio.Account;
 using CalleLio.Logging;
 using CalleLio.Platforms;
@@ -213,23 +214,23 @@ internal class LoginUIProvider : IDisposable
     // States not listed here leave the QR view unchanged.
     switch (e.State)
     {
-      case QrCodeState.NetError:
-      case QrCodeState.Cancel:
-      case QrCodeState.NetworkDisconnection:
+      case QrCodeState.NetworkError:
+      case QrCodeState.AccountCancel:
+      case QrCodeState.ServiceError:
         ShowQrCodeErrorMessage("网络异常");
         break;
       case QrCodeState.Scanned:
         qrCodeLoginViewModel.IsScanned = true;
         qrCodeLoginViewModel.IsExceptionVisible = false;
         break;
-      case QrCodeState.ConfirmedLogin:
+      case QrCodeState.Logined:
         qrCodeLoginViewModel.IsScanned = true;
         qrCodeLoginViewModel.IsExceptionVisible = false;
         // A null token is passed on as an empty string, so the account lookup still runs and
         // reports failure through the normal path.
         OnQrCodeLogined(_accountService.QrCodeLoginToken ?? string.Empty);
         break;
-      case QrCodeState.Expired:
+      case QrCodeState.Disabled:
         ShowQrCodeErrorMessage("二维码已过期");
         break;
     }
@@ -323,7 +324,7 @@ internal class LoginUIProvider : IDisposable
     if (!IsAgreement())
     {
       _viewProvider.ShowLoginModeViewException(
-          LoginMode.JointLogin,
+          LoginMode.SSO,
           "请同意下方协议");
       return;
     }
@@ -350,7 +351,7 @@ internal class LoginUIProvider : IDisposable
         else
         {
           _viewProvider.ShowLoginModeViewException(
-              LoginMode.JointLogin,
+              LoginMode.SSO,
               "获取用户信息失败，用户信息为空");
         }
       }
@@ -359,14 +360,14 @@ internal class LoginUIProvider : IDisposable
         _ = EsReporter.ReportExceptionAsync(new[] { "Account", "Login", "SSO" }, $"通过SSO登录失败，无法更新Token.{accountInfoResponse.Message}（{accountInfoResponse.ErrorCode:X}）");
 
         _viewProvider.ShowLoginModeViewException(
-            LoginMode.JointLogin,
+            LoginMode.SSO,
             accountInfoResponse.Message);
       }
     }
     else
     {
       _viewProvider.ShowLoginModeViewException(
-          LoginMode.JointLogin,
+          LoginMode.SSO,
           $"{result.Message ?? "获取Token失败"} ({result.ErrorCode:X})");
       // In the token-failure branch the loading view is hidden after the message is shown;
       // together with the hide above, every branch closes it.
@@ -398,7 +399,7 @@ internal class LoginUIProvider : IDisposable
     if (!IsAgreement())
     {
       _viewProvider.ShowLoginModeViewException(
-          LoginMode.PasswordLogin,
+          LoginMode.Password,
           "请同意下方协议");
       return;
     }
@@ -409,7 +410,7 @@ internal class LoginUIProvider : IDisposable
     if (string.IsNullOrWhiteSpace(loginInfo?.UserName))
     {
       _viewProvider.ShowLoginModeViewException(
-          LoginMode.PasswordLogin,
+          LoginMode.Password,
           "请输入账号");
       PasswordLogin.IsUsernameInputBoxWarningVisible = true;
       return;
@@ -419,7 +420,7 @@ internal class LoginUIProvider : IDisposable
     if (!RegexHelper.IsValidPhoneNumber(loginInfo.UserName) && !RegexHelper.IsValidMail(loginInfo.UserName))
     {
       _viewProvider.ShowLoginModeViewException(
-          LoginMode.PasswordLogin,
+          LoginMode.Password,
           "请输入有效的手机号");
       PasswordLogin.IsUsernameInputBoxWarningVisible = true;
       return;
@@ -429,7 +430,7 @@ internal class LoginUIProvider : IDisposable
     if (!PasswordRoleVerify.LoginVerify(loginInfo.Password, out string causes))
     {
       _viewProvider.ShowLoginModeViewException(
-          LoginMode.PasswordLogin,
+          LoginMode.Password,
           causes);
       PasswordLogin.IsPasswordInputBoxWarningVisible = true;
       return;
@@ -439,7 +440,7 @@ internal class LoginUIProvider : IDisposable
     if (PasswordLogin.IsNeedPasswordLoginCapture && string.IsNullOrWhiteSpace(loginInfo.Capture))
     {
       _viewProvider.ShowLoginModeViewException(
-          LoginMode.PasswordLogin,
+          LoginMode.Password,
           "请输入验证码");
       PasswordLogin.IsCaptureInputBoxWarningVisible = true;
       return;
@@ -457,7 +458,7 @@ internal class LoginUIProvider : IDisposable
     HttpService.Response<AccountInfo>? result = await _accountService.LoginAsync(
         loginInfo.UserName,
         loginInfo.Password,
-        validateToken: null,
+        phoneCountryCode: null,
         captchaInfo);
 
     _viewProvider.HideLoadingView();
@@ -473,7 +474,7 @@ internal class LoginUIProvider : IDisposable
       else
       {
         _viewProvider.ShowLoginModeViewException(
-            LoginMode.PasswordLogin,
+            LoginMode.Password,
             "获取用户信息失败，用户信息为空");
       }
     }
@@ -491,19 +492,19 @@ internal class LoginUIProvider : IDisposable
           // 显示验证码输入框
           PasswordLogin.IsNeedPasswordLoginCapture = true;
           PasswordLogin.IsCaptureInputBoxWarningVisible = true;
-          _viewProvider.ShowLoginModeViewException(LoginMode.PasswordLogin, result.Message);
+          _viewProvider.ShowLoginModeViewException(LoginMode.Password, result.Message);
           break;
         // 账号不存在、账号密码错误
         case 4908:
         case 4909:
           PasswordLogin.IsPasswordInputBoxWarningVisible = true;
           PasswordLogin.IsUsernameInputBoxWarningVisible = true;
-          _viewProvider.ShowLoginModeViewException(LoginMode.PasswordLogin, "账号不存在或密码错误");
+          _viewProvider.ShowLoginModeViewException(LoginMode.Password, "账号不存在或密码错误");
           break;
         default:
           // 显示验证码输入框
           PasswordLogin.IsNeedPasswordLoginCapture = true;
-          _viewProvider.ShowLoginModeViewException(LoginMode.PasswordLogin, result.Message);
+          _viewProvider.ShowLoginModeViewException(LoginMode.Password, result.Message);
           break;
       }
 
@@ -575,12 +576,12 @@ internal class LoginUIProvider : IDisposable
     }
     else
     {
-      HttpService.Response response = await _accountService.ResetPasswordAsync(registerInfo.Phone, registerInfo.ValidateCode, registerInfo.Password);
+      HttpService.Response response = await _accountService.ResetPasswordAsync(registerInfo.Phone, registerInfo.ValidateCode, registerInfo.Password, null);
 
       if (response.Success)
       {
         // 重置密码成功后使用该账号登录
-        HttpService.Response<AccountInfo> lr = await _accountService.LoginAsync(registerInfo.Phone, registerInfo.Password);
+        HttpService.Response<AccountInfo> lr = await _accountService.LoginAsync(registerInfo.Phone, registerInfo.Password, null, null);
         if (lr.Success)
         {
           if (lr.Data != null)
@@ -680,7 +681,7 @@ internal class LoginUIProvider : IDisposable
     registerViewModel.IsRefreshValidateCodeLoadingVisible = true;
 
     // 请求账户是否存在
-    HttpService.Response<bool> userExistenceResponse = await _accountService.CheckUserExistenceAsync(phoneNumber);
+    HttpService.Response<bool> userExistenceResponse = await _accountService.CheckUserExistenceAsync(phoneNumber, null);
     if (!userExistenceResponse.Success)
     {
       ShowFirstStepExceptionView(userExistenceResponse.Message);
@@ -788,7 +789,7 @@ internal class LoginUIProvider : IDisposable
     // Both values are trimmed before checking; a null info gives null arguments to the service.
     string? userName = info?.UserName?.Trim();
     string? validateCode = info?.ValidateCode?.Trim();
-    HttpService.Response responseValidateCode = await _accountService.CheckValidateCodeAsync(userName, validateCode);
+    HttpService.Response responseValidateCode = await _accountService.CheckValidateCodeAsync(userName, validateCode, null);
     if (!responseValidateCode.Success)
     {
       ShowFirstStepExceptionView(responseValidateCode.Message);

@@ -1,4 +1,5 @@
 using System;
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Layout;
 using CalleLio.Account;
@@ -279,12 +280,12 @@ internal class WindowProvider
             LoginViewModel.JointLogin.IsExceptionVisible = false;
             LoginViewModel.PasswordLogin.IsExceptionVisible = false;
 
-            if (loginMode == LoginMode.JointLogin)
+            if (loginMode == LoginMode.SSO)
             {
                 LoginViewModel.JointLogin.IsExceptionVisible = true;
                 LoginViewModel.JointLogin.ExceptionMessage = exception;
             }
-            else if (loginMode == LoginMode.PasswordLogin)
+            else if (loginMode == LoginMode.Password)
             {
                 LoginViewModel.PasswordLogin.IsExceptionVisible = true;
                 LoginViewModel.PasswordLogin.ExceptionMessage = exception;

@@ -2,8 +2,6 @@ using System.Globalization;
  using Avalonia;
  using Avalonia.Data.Converters;
  using Avalonia.Media;
- using Sytazo.GurnetUi.Avalonia;
- using FenvaRix.Avalonia.IndependentRunner.Controls;
  
  namespace FenvaRix.Avalonia.IndependentRunner.Converters;
  

@@ -1,0 +1,215 @@
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using CalleLio;
+using CalleLio.Account;
+using CalleLio.Behaviour;
+using CalleLio.Behaviour.Models;
+using CalleLio.Classroom;
+using CalleLio.Classroom.Models;
+using CalleLio.Configuration;
+using CalleLio.Context;
+using CalleLio.Device;
+using CalleLio.Environment;
+using CalleLio.Platforms;
+using CalleLio.Strategy.Models;
+using dotnetCampus.Ipc.Context;
+using dotnetCampus.Ipc.IpcRouteds.DirectRouteds;
+using dotnetCampus.Ipc.Pipes;
+using Microsoft.Extensions.DependencyInjection;
+using StandInServers;
+
+namespace FenvaRix.Tests;
+
+/// <summary>
+/// The AI classroom (issue 6) on a Linux device (so an adapted one: the DF16 standard strategy) with a bound DF16
+/// edge box, all reached as the program reaches them: the box through the cloud stand-in, the local media capture
+/// through the open service stand-in, the whiteboard over the behaviour pipe. The open service's record file is one
+/// per machine, so these tests run apart from the others that start one.
+/// </summary>
+[Collection("UdiDaemonSocket")]
+public class ClassroomTests
+{
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
+
+    /// <summary>
+    /// The log folder is taken once per process, so it outlives each test's settings folder.
+    /// </summary>
+    private static readonly string LogRoot = Directory.CreateTempSubdirectory("classroom-log").FullName;
+
+    [Fact]
+    public async Task Class_StartsReportsHealthAndBehaviourThenStopsWithAlgorithmData()
+    {
+        using var room = new Room();
+        var classroom = room.Classroom;
+        var started = Signal<AiClassroomStartedEventArgs>(h => classroom.ClassroomStarted += h);
+        var health = Signal<AiClassroomHealthChangedEventArgs>(h => classroom.HealthChanged += h);
+        var point = new TaskCompletionSource<EdgeBoxBusinessPoint>(TaskCreationOptions.RunContinuationsAsynchronously);
+        room.Box.BusinessPointReceived += p => point.TrySetResult(p);
+
+        var start = await room.StartAsync();
+
+        Assert.True(start.Success, start.Message);
+        Assert.Equal(AiStrategyType.DF16, (await started.WaitAsync(Wait)).ClassroomInfo.StrategyType);
+        await room.WhiteboardShowsPagesAsync(1, 2);
+        var page = await point.Task.WaitAsync(Wait);
+        Assert.Equal(("coursewarePageUseRecord", 1), (page.EventType, (int)page.EventData!["page_no"]!));
+        Assert.Equal(start.Content!.ClassId, page.ClassUid);
+        // The box finds the class healthy, so the report is the next check's: the local recording camera, which
+        // has no stream here, as no adapter of a loopback-only machine shares the box's subnet.
+        var report = await health.WaitAsync(Wait);
+        Assert.Equal((false, 188), (report.Health, report.ErrorCode));
+        var stop = await classroom.StopAsync();
+        Assert.True(stop.Success, stop.Message);
+        Assert.EndsWith("report/" + start.Content.ClassId, stop.Content!.AlgorithmData!.LandingShowUrl);
+        Assert.Null(classroom.GetRecoverySaveInfo());
+    }
+
+    [Fact]
+    public async Task Start_RefusedByTheServer_RaisesStartFailed()
+    {
+        using var room = new Room();
+        room.Box.RefuseStart = true;
+        var failed = Signal<AiClassroomStartFailedEventArgs>(h => room.Classroom.ClassroomStartFailed += h);
+
+        var start = await room.StartAsync();
+
+        Assert.False(start.Success);
+        Assert.Equal(86, (await failed.WaitAsync(Wait)).ErrorCode);
+        Assert.False(room.Classroom.HasRecordingClass);
+    }
+
+    [Fact]
+    public async Task SavedRecoveryRecord_IsValidAndRestoredAfterARestart()
+    {
+        using var room = new Room();
+        var start = await room.StartAsync();
+        Assert.True(start.Success, start.Message);
+
+        room.Restart();
+        var classroom = room.Classroom;
+        var saveInfo = classroom.GetRecoverySaveInfo();
+        Assert.True(classroom.IsValidRecoverySaveInfo(saveInfo!));
+        classroom.TryRestoreRecoveryClassroom(saveInfo!);
+
+        Assert.Equal(start.Content!.ClassId, classroom.GetClassroomInfo(out _, out _)?.ClassId);
+        Assert.True((await classroom.StopAsync()).Success);
+        Assert.NotNull(room.Box.Classes.Single().EndTime);
+    }
+
+    private static Task<T> Signal<T>(Action<EventHandler<T>> subscribe)
+    {
+        var signal = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+        subscribe((_, e) => signal.TrySetResult(e));
+        return signal.Task;
+    }
+
+    /// <summary>
+    /// The stand-ins (edge box bound through the cloud, open service with a recording camera and a microphone) and
+    /// the program's services on one settings file; <see cref="Restart"/> builds the services anew on that file.
+    /// </summary>
+    private sealed class Room : IDisposable
+    {
+        private readonly string _root = Directory.CreateTempSubdirectory("classroom").FullName;
+        private readonly GarvifenCloudStandIn _cloud = new();
+        private readonly OpenServiceStandIn _openService = new(JsonNode.Parse("""
+            {"cameraList": [{"id": "cam0", "name": "Smart Camera", "isSensor": true,
+                             "capabilities": [{"width": 1920, "height": 1080}]}],
+             "microphoneList": [{"id": "mic0", "name": "MIC DEVICE", "console": true}],
+             "speakerList": [], "screenList": []}
+            """)!.AsObject());
+
+        public Room()
+        {
+            Box.Start();
+            _cloud.AddEdgeBox(Box);
+            _cloud.Start();
+            _openService.Start();
+            Restart();
+        }
+
+        public EdgeBoxStandIn Box { get; } = new();
+
+        public ServiceProvider Services { get; private set; } = null!;
+
+        public IAiClassroomService Classroom => Services.GetRequiredService<IAiClassroomService>();
+
+        public void Restart()
+        {
+            Services?.Dispose();
+            Services = new ServiceCollection()
+                .AddCalleLio(new CalleLioContext
+                {
+                    AppCode = "FenvaRixTest",
+                    ProduceName = "FenvaRixTest",
+                    ProduceDisplayName = "FenvaRixTest",
+                    PathContext = new VelsatecAiPathContext
+                    {
+                        ConfigFilePath = Path.Combine(_root, "Configs.coin"),
+                        LogFilePath = LogRoot,
+                        TempPath = _root
+                    },
+                    ReporterContext = new VelsatecAiReporterContext { EsSourceType = "linux" },
+                    CommunicationContext = new VelsatecAiCommunicationContext { UdiToken = "token" }
+                })
+                .AddVelsatecAiPlatformDependentService()
+                .BuildServiceProvider();
+            var debug = Services.GetRequiredService<IConfigurationService>().Debug;
+            debug.UseTestEnvironment = true;
+            debug.IsUseCustomGarvifenDeviceTestHost = true;
+            debug.CustomGarvifenDeviceTestHost = _cloud.BaseUri!.AbsoluteUri;
+            debug.IsServerCertificateDisabled = true;
+            Services.GetRequiredService<IDeviceService>().SetDFDeviceBindingInfo(Box.Msn, "pc-1", true, "test");
+        }
+
+        /// <summary>
+        /// Starts a class on the services found, once the bound DF16 is found.
+        /// </summary>
+        public async Task<FlowExecutionResult<AiClassroomStartInfo>> StartAsync()
+        {
+            var environment = Services.GetRequiredService<IEnvironmentService>();
+            var deadline = DateTime.Now + Wait;
+            AvailabilityServiceInfo services;
+            while (!(services = await environment.GetAvailableServicesAsync()).DF16.IsGarvifenExist)
+            {
+                Assert.True(DateTime.Now < deadline, "the bound DF16 was not discovered");
+                await Task.Delay(100);
+            }
+
+            return await Classroom.StartAsync(services, new AccountInfo { UserId = "teacher-1", Token = "token-1" });
+        }
+
+        /// <summary>
+        /// The whiteboard, once its behaviour pipe is served, tells of switches to the given pages.
+        /// </summary>
+        public async Task WhiteboardShowsPagesAsync(params int[] pages)
+        {
+            Services.GetRequiredService<IBehaviourIpcService>().Initialize();
+            var whiteboard = new JsonIpcDirectRoutedProvider(new IpcProvider("whiteboard-" + Guid.NewGuid().ToString("N"),
+                new IpcConfiguration()));
+            var client = await whiteboard.GetAndConnectClientAsync("easinote_analysis_server_v1");
+            var server = await client.GetResponseAsync<BehaviourPipeIpcServerInfo>("RequestBehaviourServerInfo");
+            foreach (var page in pages)
+            {
+                var slide = new ClassroomSwitchSlideInfo
+                {
+                    Timestamp = DateTimeOffset.Now.ToUnixTimeMilliseconds(), NewSlideIndex = page, NewSlideId = "slide-" + page
+                };
+                await client.NotifyAsync("UpdateBehaviourInfo", new BehaviourPipeIpcAnalysisData
+                {
+                    TargetProcessId = server!.ProcessId,
+                    CoursewareInfo = new ClassroomCoursewareInfo { Version = 1, CoursewareId = "cw-1", CoursewareName = "Lesson" },
+                    BehaviourInfos = [new ClassroomBehaviourInfo(BehaviourKeys.SwitchSlide, JsonSerializer.Serialize(slide))]
+                });
+            }
+        }
+
+        public void Dispose()
+        {
+            Services.Dispose();
+            _openService.Dispose();
+            _cloud.Dispose();
+            Box.Dispose();
+            Directory.Delete(_root, true);
+        }
+    }
+}

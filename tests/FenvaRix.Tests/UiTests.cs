@@ -1,0 +1,94 @@
+using Avalonia;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Logging;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using CalleLio;
+using CalleLio.Context;
+using CalleLio.Platforms;
+using FenvaRix.Avalonia;
+using FenvaRix.Avalonia.IndependentRunner;
+using FenvaRix.Avalonia.IndependentRunner.ViewModel;
+using FenvaRix.Avalonia.Toolkit;
+using Microsoft.Extensions.DependencyInjection;
+
+[assembly: AvaloniaTestApplication(typeof(FenvaRix.Tests.UiTests))]
+
+namespace FenvaRix.Tests;
+
+/// <summary>
+/// UI base (issue 9): the program's <see cref="App"/> (Fluent theme, GurnetUi styles, resources) on the headless
+/// platform, with the launcher and the toolkit window built as the program builds them. A missing static resource or
+/// type fails while the window loads; a binding or property that cannot be resolved is logged and fails the test.
+/// </summary>
+public class UiTests
+{
+    public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+
+    [AvaloniaFact]
+    public void LauncherAndToolkit_OpenWithTheAppResources()
+    {
+        var problems = new ProblemSink();
+        Logger.Sink = problems;
+        var root = Directory.CreateTempSubdirectory("fenvarix-ui").FullName;
+        using var services = new ServiceCollection()
+            .AddCalleLio(new CalleLioContext
+            {
+                AppCode = "FenvaRixTest",
+                ProduceName = "FenvaRixTest",
+                ProduceDisplayName = "FenvaRixTest",
+                PathContext = new VelsatecAiPathContext
+                {
+                    ConfigFilePath = Path.Combine(root, "Configs.coin"),
+                    LogFilePath = root,
+                    TempPath = root
+                },
+                ReporterContext = new VelsatecAiReporterContext { EsSourceType = "linux" },
+                CommunicationContext = new VelsatecAiCommunicationContext { UdiToken = "token" }
+            })
+            .AddVelsatecAiPlatformDependentService()
+            .BuildServiceProvider();
+
+        try
+        {
+            var launcher = new LauncherWindow(new LauncherViewModel());
+            launcher.Show();
+            var toolkit = new ToolkitLauncher(ActivatorUtilities.CreateInstance<ToolkitProvider>(services));
+            toolkit.Show();
+            Dispatcher.UIThread.RunJobs();
+
+            Assert.True(launcher.IsVisible && toolkit.IsVisible);
+            Assert.Same(launcher, ((Visual)launcher.TitleContent!).GetVisualRoot());
+            Assert.True(problems.Messages.Count == 0, string.Join(System.Environment.NewLine, problems.Messages));
+            launcher.Close();
+            toolkit.Close();
+        }
+        finally
+        {
+            Logger.Sink = null;
+        }
+    }
+
+    /// <summary>
+    /// Keeps Avalonia's warnings and errors (unresolved bindings, invalid property values); a binding path that passes
+    /// through a value not set yet (no account logged in) is no fault of the view and is left out.
+    /// </summary>
+    private sealed class ProblemSink : ILogSink
+    {
+        public List<string> Messages { get; } = [];
+
+        public bool IsEnabled(LogEventLevel level, string area) => level >= LogEventLevel.Warning;
+
+        public void Log(LogEventLevel level, string area, object? source, string messageTemplate) =>
+            Messages.Add($"{area} {source}: {messageTemplate}");
+
+        public void Log(LogEventLevel level, string area, object? source, string messageTemplate, params object?[] propertyValues)
+        {
+            if (!propertyValues.Any(value => value is string text && text.StartsWith("Value is null")))
+            {
+                Messages.Add($"{area} {source}: {messageTemplate} {string.Join(", ", propertyValues)}");
+            }
+        }
+    }
+}
