@@ -1,4 +1,6 @@
+using System.Text.RegularExpressions;
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Logging;
@@ -60,6 +62,7 @@ public class UiTests
 
             Assert.True(launcher.IsVisible && toolkit.IsVisible);
             Assert.Same(launcher, ((Visual)launcher.TitleContent!).GetVisualRoot());
+            Assert.Empty(ResourceKeysMissingFromApp());
             Assert.True(problems.Messages.Count == 0, string.Join(System.Environment.NewLine, problems.Messages));
             launcher.Close();
             toolkit.Close();
@@ -68,6 +71,30 @@ public class UiTests
         {
             Logger.Sink = null;
         }
+    }
+
+    /// <summary>
+    /// The resource keys the views of 004 name that neither their own file declares nor <see cref="App"/> holds (a
+    /// missing key is not reported by Avalonia when a view loads).
+    /// </summary>
+    private static IEnumerable<string> ResourceKeysMissingFromApp()
+    {
+        var repository = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(repository.FullName, "FenvaRix.sln")))
+        {
+            repository = repository.Parent!;
+        }
+
+        return Directory.EnumerateFiles(Path.Combine(repository.FullName, "004_FenvaRixAvalonia", "src"), "*.axaml", SearchOption.AllDirectories)
+            .SelectMany(file =>
+            {
+                var xaml = File.ReadAllText(file);
+                return Regex.Matches(xaml, @"(?:Static|Dynamic)Resource ([\w.-]+)}")
+                    .Select(match => match.Groups[1].Value)
+                    .Where(key => !xaml.Contains($"x:Key=\"{key}\""));
+            })
+            .Where(key => !Application.Current!.TryFindResource(key, out _))
+            .Distinct();
     }
 
     /// <summary>

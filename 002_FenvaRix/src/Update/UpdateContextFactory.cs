@@ -11,10 +11,11 @@ public static class UpdateContextFactory
     /// </summary>
     public static UpdateContext CreateFenvaRixUpdateContext(UpdateType updateType)
     {
-        var appData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-        var installRoot = OperatingSystem.IsWindows()
-            ? Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles)
-            : appData;
+        // DoNotVerify: a folder that does not exist yet still gives its path, not an empty string.
+        static string Folder(Environment.SpecialFolder folder) =>
+            Environment.GetFolderPath(folder, Environment.SpecialFolderOption.DoNotVerify);
+        var appData = Folder(Environment.SpecialFolder.LocalApplicationData);
+        var installRoot = OperatingSystem.IsWindows() ? Folder(Environment.SpecialFolder.ProgramFiles) : appData;
 
         return new UpdateContext
         {
@@ -25,7 +26,7 @@ public static class UpdateContextFactory
             AppPackageDirectory = AppContext.BaseDirectory,
             AppCurrentVersionDirectory = Path.Combine(installRoot, "Velsatec", "FenvaRix", "App"),
             ShortcutFile = OperatingSystem.IsWindows()
-                ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory), "希沃课堂智能反馈系统.lnk")
+                ? Path.Combine(Folder(Environment.SpecialFolder.CommonDesktopDirectory), "希沃课堂智能反馈系统.lnk")
                 : Path.Combine(appData, "applications", "FenvaRix.desktop")
         };
     }
