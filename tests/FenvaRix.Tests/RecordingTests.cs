@@ -3,7 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using Avalonia.VisualTree;
-using Avalonia.Threading;
 using CalleLio;
 using CalleLio.Account;
 using CalleLio.Classroom;
@@ -41,7 +40,6 @@ public sealed class RecordingTests
     {
         for (var i = 0; i < 600 && !condition(); i++)
         {
-            Dispatcher.UIThread.RunJobs();
             await Task.Delay(50);
         }
 
@@ -56,7 +54,8 @@ public sealed class RecordingTests
         var viewModel = new MainViewModel();
         viewModel.Reset();
         var provider = new WindowProvider(viewModel, new PlatformImplMicrophonePeakService());
-        var timePrompt = new ConfigurationFile(Path.Combine(Directory.CreateTempSubdirectory("recording").FullName, "Configs.coin")).Of<TimePromptConfiguration>("TimePrompt");
+        var settings = Path.Combine(Directory.CreateTempSubdirectory("recording").FullName, "Configs.coin");
+        var timePrompt = new ConfigurationFile(settings).Of<TimePromptConfiguration>("TimePrompt");
         timePrompt.HintTime = 2;
 
         // The recording window folds away to the sidebar after its first ticks; the prompt is placed beside it.
