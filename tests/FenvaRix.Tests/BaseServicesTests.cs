@@ -5,6 +5,10 @@ using CalleLio.Context;
 using CalleLio.Logging;
 using Microsoft.Extensions.DependencyInjection;
 
+// The tests share the UDI socket, the open-service record, the IPC pipe names and the static UI commands, so they
+// run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace FenvaRix.Tests;
 
 /// <summary>
