@@ -3,6 +3,7 @@
 // (/api/v1/addStreamProxy), all on one https port of 127.0.0.1. The program finds it through discovery: the
 // Garvifen cloud stand-in hands out its service list (GetServiceList) for its msn.
 using System.Text.Json.Nodes;
+using static StandInServers.StandInReply;
 
 namespace StandInServers;
 
@@ -58,14 +59,14 @@ public sealed class EdgeBoxStandIn : IDisposable
     private readonly List<EdgeBoxBusinessPoint> _businessPoints = new();
     private readonly Dictionary<string, JsonObject> _activations = new();
     private readonly Dictionary<string, OtaResource> _ota = new();
-    private readonly LoopbackHttpsServer _server;
+    private readonly LoopbackHttpServer _server;
     private int _proxyCount;
 
     public EdgeBoxStandIn(string msn = "DF16STANDIN0001", string sn = "EBSTANDIN0001")
     {
         Msn = msn;
         Sn = sn;
-        _server = new LoopbackHttpsServer(Handle);
+        _server = new LoopbackHttpServer(Handle, https: true);
         Cameras =
         [
             new EdgeBoxCamera("tc-" + msn, "TC-" + msn, $"rtsp://127.0.0.1:8554/{msn}/tc", $"rtsp://127.0.0.1:8554/{msn}/tc-alg"),
@@ -134,7 +135,7 @@ public sealed class EdgeBoxStandIn : IDisposable
     {
         if (!args.Contains("--edge-box"))
             return null;
-        var msn = args.FirstOrDefault(a => a.StartsWith("--edge-box-msn="))?["--edge-box-msn=".Length..];
+        var msn = args.Option("--edge-box-msn");
         var box = msn is null ? new EdgeBoxStandIn() : new EdgeBoxStandIn(msn);
         Console.WriteLine($"Edge box stand-in (msn {box.Msn}) on {box.Start()}");
         return box;
@@ -193,7 +194,7 @@ public sealed class EdgeBoxStandIn : IDisposable
                 ("GET", ["api", "analyse", "course", var uid, "healthCheck"]) => CheckHealth(uid),
                 ("GET", ["api", "analyse", "course", "check", "effective", var uid]) => CheckEffective(uid),
                 ("POST", ["api", "analyse", "course", var uid, "businessPoint"]) => AddBusinessPoint(uid, request.Json),
-                ("GET", ["api", "analyse", "service", "discovery"]) => Analysis(0, null, new JsonArray(Cameras
+                ("GET", ["api", "analyse", "service", "discovery"]) => Garvifen(0, null, new JsonArray(Cameras
                     .Select(c => (JsonNode)DnsService(c.Name, "_camera._tcp.", 8554,
                         new JsonObject { ["sn"] = c.Sn, ["rtsp"] = c.Rtsp, ["rtsp-alg"] = c.RtspAlg })).ToArray())),
                 ("POST", ["api", "ccs", "software", "activation"]) => Activate(request.Json),
@@ -209,9 +210,6 @@ public sealed class EdgeBoxStandIn : IDisposable
 
     #region analysis server
 
-    private static StandInReply Analysis(int code, string? message, JsonNode? data = null) =>
-        new(200, new JsonObject { ["code"] = code, ["errorMsg"] = message, ["data"] = data });
-
     private static long Now => DateTimeOffset.Now.ToUnixTimeMilliseconds();
 
     private StandInReply CreateClass(StandInRequest request)
@@ -223,19 +221,19 @@ public sealed class EdgeBoxStandIn : IDisposable
             IsTestClass = request.Headers.ContainsKey("x-env-check"),
             Request = request.Json,
         };
-        return Analysis(0, null, new JsonObject { ["virtualClassUid"] = uid, ["maxCourseDurationMinutes"] = MaxCourseDurationMinutes });
+        return Garvifen(0, null, new JsonObject { ["virtualClassUid"] = uid, ["maxCourseDurationMinutes"] = MaxCourseDurationMinutes });
     }
 
     private StandInReply StartClass(string uid)
     {
         if (!_classes.TryGetValue(uid, out var course))
-            return Analysis(40401, "class not found: " + uid);
+            return Garvifen(40401, "class not found: " + uid);
         if (RefuseStart)
-            return Analysis(50301, "the analysis server refuses to start " + uid);
+            return Garvifen(50301, "the analysis server refuses to start " + uid);
         if (course.StartTime is not null)
-            return Analysis(40901, "class already started: " + uid);
+            return Garvifen(40901, "class already started: " + uid);
         course.StartTime = Now;
-        return Analysis(0, null, new JsonObject { ["virtualClassUid"] = uid, ["classStartTime"] = course.StartTime, ["serverTime"] = Now });
+        return Garvifen(0, null, new JsonObject { ["virtualClassUid"] = uid, ["classStartTime"] = course.StartTime, ["serverTime"] = Now });
     }
 
     /// <summary>
@@ -245,15 +243,15 @@ public sealed class EdgeBoxStandIn : IDisposable
     private StandInReply EndClass(string uid)
     {
         if (!_classes.TryGetValue(uid, out var course))
-            return Analysis(40401, "class not found: " + uid);
+            return Garvifen(40401, "class not found: " + uid);
         if (course.StartTime is null)
-            return Analysis(40902, "class not started: " + uid);
+            return Garvifen(40902, "class not started: " + uid);
         course.EndTime ??= Now;
         var points = _businessPoints.Where(p => p.ClassUid == uid).Select(p => p.EventData).ToList();
         long words = points.Sum(d => (long)(Text(d, "record_text")?.Length ?? 0));
         long speechMs = points.Sum(d => Number(d, "end_time") - Number(d, "start_time") is var span and > 0 ? span : 0);
         var minutes = TimeSpan.FromMilliseconds(course.EndTime.Value - course.StartTime.Value).TotalMinutes;
-        return Analysis(0, null, new JsonObject
+        return Garvifen(0, null, new JsonObject
         {
             ["classStartTime"] = course.StartTime,
             ["classEndTime"] = course.EndTime,
@@ -276,17 +274,17 @@ public sealed class EdgeBoxStandIn : IDisposable
     private StandInReply CheckHealth(string uid)
     {
         if (!_classes.TryGetValue(uid, out var course))
-            return Analysis(40401, "class not found: " + uid);
+            return Garvifen(40401, "class not found: " + uid);
         var health = course.StartTime is not null && course.EndTime is null && !Unhealthy;
-        return Analysis(0, health ? null : "class is not being recorded", new JsonObject { ["health"] = health });
+        return Garvifen(0, health ? null : "class is not being recorded", new JsonObject { ["health"] = health });
     }
 
     private StandInReply CheckEffective(string uid)
     {
         if (!_classes.TryGetValue(uid, out var course))
-            return Analysis(40401, "class not found: " + uid);
+            return Garvifen(40401, "class not found: " + uid);
         var count = _businessPoints.Count(p => p.ClassUid == uid);
-        return Analysis(0, null, new JsonObject
+        return Garvifen(0, null, new JsonObject
         {
             ["effective"] = course.EndTime is not null && count > 0,
             ["businessPointCount"] = count,
@@ -296,11 +294,11 @@ public sealed class EdgeBoxStandIn : IDisposable
     private StandInReply AddBusinessPoint(string uid, JsonNode? body)
     {
         if (!_classes.TryGetValue(uid, out var course) || course.StartTime is null || course.EndTime is not null)
-            return Analysis(40903, "class is not being recorded: " + uid);
+            return Garvifen(40903, "class is not being recorded: " + uid);
         var point = new EdgeBoxBusinessPoint(uid, Text(body, "eventType"), Number(body, "eventTime"), body?["eventData"]?.DeepClone());
         _businessPoints.Add(point);
         ThreadPool.QueueUserWorkItem(_ => BusinessPointReceived?.Invoke(point));
-        return Analysis(0, null);
+        return Garvifen(0, null);
     }
 
     #endregion

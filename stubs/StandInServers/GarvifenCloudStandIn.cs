@@ -3,6 +3,7 @@
 // service under /api/device (PC service uploads, DF16 ↔ PC bindings, the service list of a cloud-bound edge box)
 // and the account service's is-new-user query (a plain sign-in stand-in).
 using System.Text.Json.Nodes;
+using static StandInServers.StandInReply;
 
 namespace StandInServers;
 
@@ -66,7 +67,7 @@ public sealed class GarvifenCloudStandIn : IDisposable
             return null;
         var cloud = new GarvifenCloudStandIn();
         cloud.AddEdgeBox(edgeBox);
-        var pc = args.FirstOrDefault(a => a.StartsWith("--edge-box-bind-pc="))?["--edge-box-bind-pc=".Length..];
+        var pc = args.Option("--edge-box-bind-pc");
         if (pc is not null)
             cloud.Bind(edgeBox.Msn, pc);
         Console.WriteLine($"Garvifen cloud stand-in on {cloud.Start()} (set Debug.UseTestEnvironment, " +
@@ -117,9 +118,6 @@ public sealed class GarvifenCloudStandIn : IDisposable
             };
         }
     }
-
-    private static StandInReply Garvifen(int code, string? message, JsonNode? data = null) =>
-        new(200, new JsonObject { ["code"] = code, ["errorMsg"] = message, ["data"] = data });
 
     private static string? Text(JsonNode? node) =>
         node is JsonValue v && v.TryGetValue<string>(out var s) && !string.IsNullOrWhiteSpace(s) ? s : null;

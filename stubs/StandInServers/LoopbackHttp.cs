@@ -1,6 +1,7 @@
-// The HTTP side shared by the network stand-ins (edge box, Garvifen cloud): a request/reply pair and two small
-// servers on 127.0.0.1, one over http (HttpListener) and one over https (HttpListener cannot serve https on
-// Linux, so that one reads HTTP/1.1 itself from an SslStream with a self-signed certificate made at start).
+// The HTTP side shared by the stand-ins (UDI daemon on a unix socket; edge box, Garvifen cloud and open service on
+// 127.0.0.1): a request/reply pair, a socket server that serves each connection until it ends, one HTTP/1.1
+// connection (requests read, JSON replies written) and a server over http or https (with a self-signed
+// certificate made at start) on a free port of 127.0.0.1.
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
@@ -60,92 +61,210 @@ public sealed record StandInReply(int Status, JsonNode Body)
             return new StandInReply(500, new JsonObject { ["message"] = e.Message });
         }
     }
+
+    /// <summary>
+    /// The reply of the Garvifen backends (the edge box's analysis server, the Garvifen cloud):
+    /// <c>{"code", "errorMsg", "data"}</c>, code 0 on success.
+    /// </summary>
+    public static StandInReply Garvifen(int code, string? errorMsg, JsonNode? data = null) =>
+        new(200, new JsonObject { ["code"] = code, ["errorMsg"] = errorMsg, ["data"] = data });
 }
 
 /// <summary>
-/// http on 127.0.0.1 through <see cref="HttpListener"/>, on a free port.
+/// Listens on a socket (TCP or unix) and hands each connection's stream to <c>serve</c> until it returns or the
+/// client drops it. Disposing stops listening and closes the open connections.
 /// </summary>
-public sealed class LoopbackHttpServer(Func<StandInRequest, StandInReply> handle) : IDisposable
+internal sealed class StandInSocketServer(Func<Stream, Task> serve) : IDisposable
 {
-    private HttpListener? _listener;
+    private readonly object _gate = new();
+    private readonly List<Socket> _connections = new();
+    private Socket? _listener;
 
-    public Uri Start()
+    /// <summary>
+    /// Starts listening; returns the bound end point (with the port chosen for port 0).
+    /// </summary>
+    public EndPoint Listen(EndPoint endPoint)
     {
-        for (var attempt = 0; ; attempt++)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            try
-            {
-                listener.Start();
-            }
-            catch (HttpListenerException) when (attempt < 5)
-            {
-                continue; // the port was taken meanwhile
-            }
-
-            _listener = listener;
-            _ = ServeAsync(listener);
-            return new Uri($"http://127.0.0.1:{port}/");
-        }
+        _listener = new Socket(endPoint.AddressFamily, SocketType.Stream, ProtocolType.Unspecified);
+        _listener.Bind(endPoint);
+        _listener.Listen();
+        _ = AcceptAsync(_listener);
+        return _listener.LocalEndPoint!;
     }
 
-    private async Task ServeAsync(HttpListener listener)
+    private async Task AcceptAsync(Socket listener)
     {
-        while (listener.IsListening)
+        while (true)
         {
-            HttpListenerContext context;
+            Socket socket;
             try
             {
-                context = await listener.GetContextAsync();
+                socket = await listener.AcceptAsync();
             }
             catch (Exception)
             {
-                return; // stopped
+                return; // disposed
             }
 
-            _ = Task.Run(async () =>
-            {
-                using var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8);
-                var request = new StandInRequest(context.Request.HttpMethod, context.Request.Url!.AbsolutePath,
-                    StandInRequest.ParseQuery(context.Request.Url.Query),
-                    context.Request.Headers.AllKeys.OfType<string>()
-                        .ToDictionary(k => k, k => context.Request.Headers[k] ?? "", StringComparer.OrdinalIgnoreCase),
-                    await reader.ReadToEndAsync());
-                var reply = StandInReply.Of(handle, request);
-                var body = Encoding.UTF8.GetBytes(reply.Body.ToJsonString());
-                context.Response.StatusCode = reply.Status;
-                context.Response.ContentType = "application/json; charset=utf-8";
-                context.Response.ContentLength64 = body.Length;
-                await context.Response.OutputStream.WriteAsync(body);
-                context.Response.Close();
-            });
+            lock (_gate)
+                _connections.Add(socket);
+            _ = ServeAsync(socket);
         }
     }
 
-    public void Dispose() => _listener?.Close();
+    private async Task ServeAsync(Socket socket)
+    {
+        try
+        {
+            await using var stream = new NetworkStream(socket, ownsSocket: true);
+            await serve(stream);
+        }
+        catch (Exception)
+        {
+            // The client dropped the connection or the server was disposed.
+        }
+        finally
+        {
+            lock (_gate)
+                _connections.Remove(socket);
+        }
+    }
+
+    public void Dispose()
+    {
+        _listener?.Dispose();
+        lock (_gate)
+            foreach (var connection in _connections)
+                connection.Dispose();
+    }
 }
 
 /// <summary>
-/// https on 127.0.0.1 on a free port, with a self-signed certificate for 127.0.0.1 made at start (clients turn
-/// their server certificate check off). Keeps connections open between requests; bodies come by Content-Length.
+/// One HTTP/1.1 connection: reads requests (request line, headers, a body by Content-Length or chunked) and
+/// writes JSON replies.
 /// </summary>
-public sealed class LoopbackHttpsServer(Func<StandInRequest, StandInReply> handle) : IDisposable
+internal sealed class StandInHttpConnection(Stream stream)
 {
-    private TcpListener? _listener;
+    private readonly byte[] _buffer = new byte[8192];
+    private int _start;
+    private int _end;
+
+    /// <summary>
+    /// The next request; null when the client closed the connection.
+    /// </summary>
+    public async Task<StandInRequest?> ReadRequestAsync()
+    {
+        var requestLine = await ReadLineAsync();
+        if (string.IsNullOrEmpty(requestLine))
+            return null;
+        var parts = requestLine.Split(' ');
+        var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        while (await ReadLineAsync() is { Length: > 0 } line)
+        {
+            var colon = line.IndexOf(':');
+            headers[line[..colon].Trim()] = line[(colon + 1)..].Trim();
+        }
+
+        var body = new MemoryStream();
+        if (headers.TryGetValue("Transfer-Encoding", out var encoding) && encoding.Contains("chunked"))
+        {
+            while (Convert.ToInt32((await ReadLineAsync())?.Split(';')[0], 16) is var size and > 0)
+            {
+                await ReadBytesAsync(body, size);
+                await ReadLineAsync();
+            }
+
+            while (await ReadLineAsync() is { Length: > 0 })
+            {
+            }
+        }
+        else if (headers.TryGetValue("Content-Length", out var length))
+            await ReadBytesAsync(body, int.Parse(length));
+
+        var target = parts[1].Split('?', 2);
+        return new StandInRequest(parts[0], target[0], StandInRequest.ParseQuery(target.ElementAtOrDefault(1) ?? ""),
+            headers, Encoding.UTF8.GetString(body.ToArray()));
+    }
+
+    /// <summary>
+    /// Reads whatever comes next; 0 when the client closed the connection.
+    /// </summary>
+    public async Task<int> ReadAsync()
+    {
+        if (_start < _end)
+        {
+            var count = _end - _start;
+            _start = _end;
+            return count;
+        }
+
+        return await stream.ReadAsync(_buffer);
+    }
+
+    /// <summary>
+    /// Writes <paramref name="reply"/> as a JSON response.
+    /// </summary>
+    public async Task WriteAsync(StandInReply reply)
+    {
+        var body = Encoding.UTF8.GetBytes(reply.Body.ToJsonString());
+        using var status = new HttpResponseMessage((HttpStatusCode)reply.Status);
+        var head = $"HTTP/1.1 {reply.Status} {status.ReasonPhrase}\r\n" +
+                   $"Content-Type: application/json; charset=utf-8\r\nContent-Length: {body.Length}\r\n\r\n";
+        await stream.WriteAsync(Encoding.ASCII.GetBytes(head).Concat(body).ToArray());
+        await stream.FlushAsync();
+    }
+
+    private async Task<bool> FillAsync()
+    {
+        if (_start < _end)
+            return true;
+        _start = 0;
+        _end = await stream.ReadAsync(_buffer);
+        return _end > 0;
+    }
+
+    private async Task<string?> ReadLineAsync()
+    {
+        var line = new StringBuilder();
+        while (await FillAsync())
+        {
+            var b = (char)_buffer[_start++];
+            if (b == '\n')
+                return line.ToString().TrimEnd('\r');
+            line.Append(b);
+        }
+
+        return line.Length > 0 ? line.ToString() : null;
+    }
+
+    private async Task ReadBytesAsync(MemoryStream body, int count)
+    {
+        while (count > 0 && await FillAsync())
+        {
+            var n = Math.Min(count, _end - _start);
+            body.Write(_buffer, _start, n);
+            _start += n;
+            count -= n;
+        }
+    }
+}
+
+/// <summary>
+/// http, or with <paramref name="https"/> https with a self-signed certificate for 127.0.0.1 made at start
+/// (clients turn their server certificate check off), on a free port of 127.0.0.1. Keeps connections open
+/// between requests.
+/// </summary>
+public sealed class LoopbackHttpServer(Func<StandInRequest, StandInReply> handle, bool https = false) : IDisposable
+{
+    private StandInSocketServer? _server;
     private X509Certificate2? _certificate;
 
     public Uri Start()
     {
-        _certificate = CreateCertificate();
-        _listener = new TcpListener(IPAddress.Loopback, 0);
-        _listener.Start();
-        _ = AcceptAsync(_listener);
-        return new Uri($"https://127.0.0.1:{((IPEndPoint)_listener.LocalEndpoint).Port}/");
+        _certificate = https ? CreateCertificate() : null;
+        _server = new StandInSocketServer(ServeAsync);
+        var endPoint = (IPEndPoint)_server.Listen(new IPEndPoint(IPAddress.Loopback, 0));
+        return new Uri($"{(https ? "https" : "http")}://127.0.0.1:{endPoint.Port}/");
     }
 
     private static X509Certificate2 CreateCertificate()
@@ -160,115 +279,26 @@ public sealed class LoopbackHttpsServer(Func<StandInRequest, StandInReply> handl
         return X509CertificateLoader.LoadPkcs12(certificate.Export(X509ContentType.Pfx), null);
     }
 
-    private async Task AcceptAsync(TcpListener listener)
+    private async Task ServeAsync(Stream stream)
     {
-        while (true)
+        if (_certificate is not null)
         {
-            TcpClient client;
-            try
-            {
-                client = await listener.AcceptTcpClientAsync();
-            }
-            catch (Exception)
-            {
-                return; // stopped
-            }
-
-            _ = ServeAsync(client);
+            var ssl = new SslStream(stream);
+            await ssl.AuthenticateAsServerAsync(new SslServerAuthenticationOptions { ServerCertificate = _certificate });
+            stream = ssl;
         }
-    }
 
-    private async Task ServeAsync(TcpClient client)
-    {
-        try
+        await using (stream)
         {
-            using (client)
-            await using (var stream = new SslStream(client.GetStream()))
-            {
-                await stream.AuthenticateAsServerAsync(new SslServerAuthenticationOptions { ServerCertificate = _certificate });
-                var reader = new RequestReader(stream);
-                while (await reader.ReadAsync() is { } request)
-                {
-                    var reply = StandInReply.Of(handle, request);
-                    var body = Encoding.UTF8.GetBytes(reply.Body.ToJsonString());
-                    var head = $"HTTP/1.1 {reply.Status} {(HttpStatusCode)reply.Status}\r\n" +
-                               $"Content-Type: application/json; charset=utf-8\r\nContent-Length: {body.Length}\r\n\r\n";
-                    await stream.WriteAsync(Encoding.ASCII.GetBytes(head));
-                    await stream.WriteAsync(body);
-                    await stream.FlushAsync();
-                }
-            }
-        }
-        catch (Exception)
-        {
-            // The client dropped the connection or the server was stopped.
+            var connection = new StandInHttpConnection(stream);
+            while (await connection.ReadRequestAsync() is { } request)
+                await connection.WriteAsync(StandInReply.Of(handle, request));
         }
     }
 
     public void Dispose()
     {
-        _listener?.Stop();
+        _server?.Dispose();
         _certificate?.Dispose();
-    }
-
-    /// <summary>
-    /// Reads HTTP/1.1 requests (request line, headers, a body by Content-Length) from one connection.
-    /// </summary>
-    private sealed class RequestReader(Stream stream)
-    {
-        private readonly byte[] _buffer = new byte[8192];
-        private int _start;
-        private int _end;
-
-        public async Task<StandInRequest?> ReadAsync()
-        {
-            var requestLine = await ReadLineAsync();
-            if (string.IsNullOrEmpty(requestLine))
-                return null;
-            var parts = requestLine.Split(' ');
-            var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            while (await ReadLineAsync() is { Length: > 0 } line)
-            {
-                var colon = line.IndexOf(':');
-                headers[line[..colon].Trim()] = line[(colon + 1)..].Trim();
-            }
-
-            var body = new MemoryStream();
-            var length = headers.TryGetValue("Content-Length", out var value) ? int.Parse(value) : 0;
-            while (length > 0 && await FillAsync())
-            {
-                var n = Math.Min(length, _end - _start);
-                body.Write(_buffer, _start, n);
-                _start += n;
-                length -= n;
-            }
-
-            var target = parts[1].Split('?', 2);
-            return new StandInRequest(parts[0], target[0], StandInRequest.ParseQuery(target.ElementAtOrDefault(1) ?? ""),
-                headers, Encoding.UTF8.GetString(body.ToArray()));
-        }
-
-        private async Task<bool> FillAsync()
-        {
-            if (_start < _end)
-                return true;
-            _start = 0;
-            _end = await stream.ReadAsync(_buffer);
-            return _end > 0;
-        }
-
-        private async Task<string?> ReadLineAsync()
-        {
-            var line = new StringBuilder();
-            while (await FillAsync())
-            {
-                var b = (char)_buffer[_start++];
-                if (b == '\n')
-                    return line.ToString().TrimEnd('\r');
-                line.Append(b);
-            }
-
-            return line.Length > 0 ? line.ToString() : null;
-        }
     }
 }

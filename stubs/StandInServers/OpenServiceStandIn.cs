@@ -83,12 +83,11 @@ public sealed class OpenServiceStandIn : IDisposable
     {
         if (!args.Contains("--open-service"))
             return null;
-        string? Option(string name) => args.FirstOrDefault(a => a.StartsWith(name + "="))?[(name.Length + 1)..];
-        var devicesFile = Option("--open-service-devices");
+        var devicesFile = args.Option("--open-service-devices");
         var devices = devicesFile is null ? ReadMachineDevices() : JsonNode.Parse(File.ReadAllText(devicesFile))!.AsObject();
-        var schoolCode = Option("--open-service-school-code");
-        var service = new OpenServiceStandIn(devices, Option("--open-service-iot-device-id"),
-            schoolCode is null ? null : new JsonObject { ["schoolCode"] = schoolCode, ["schoolName"] = Option("--open-service-school-name") });
+        var schoolCode = args.Option("--open-service-school-code");
+        var service = new OpenServiceStandIn(devices, args.Option("--open-service-iot-device-id"),
+            schoolCode is null ? null : new JsonObject { ["schoolCode"] = schoolCode, ["schoolName"] = args.Option("--open-service-school-name") });
         Console.WriteLine($"Open service stand-in on {service.Start()} (record in {RecordFilePath})");
         return service;
     }

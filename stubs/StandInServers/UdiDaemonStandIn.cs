@@ -24,8 +24,7 @@ public sealed class UdiDaemonStandIn : IDisposable
     private readonly string? _packagePath;
     private readonly object _gate = new();
     private readonly Dictionary<string, Subscriber> _subscribers = new();
-    private readonly List<Socket> _connections = new();
-    private Socket? _listener;
+    private StandInSocketServer? _server;
     private string? _socketPath;
 
     public UdiDaemonStandIn(string model, string? newVersion = null, string? packagePath = null)
@@ -48,10 +47,9 @@ public sealed class UdiDaemonStandIn : IDisposable
     {
         if (!args.Contains("--udi"))
             return null;
-        string? Option(string name) => args.FirstOrDefault(a => a.StartsWith(name + "="))?[(name.Length + 1)..];
-        var daemon = new UdiDaemonStandIn(Option("--udi-model") ?? "UDI-STAND-IN", Option("--udi-new-version"),
-            Option("--udi-package")) { Silent = args.Contains("--udi-silent") };
-        daemon.Start(Option("--udi-socket") ?? DefaultSocketPath);
+        var daemon = new UdiDaemonStandIn(args.Option("--udi-model") ?? "UDI-STAND-IN", args.Option("--udi-new-version"),
+            args.Option("--udi-package")) { Silent = args.Contains("--udi-silent") };
+        daemon.Start(args.Option("--udi-socket") ?? DefaultSocketPath);
         Console.WriteLine($"UDI daemon stand-in on {daemon._socketPath}");
         return daemon;
     }
@@ -60,69 +58,34 @@ public sealed class UdiDaemonStandIn : IDisposable
     {
         File.Delete(socketPath);
         _socketPath = socketPath;
-        _listener = new Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified);
-        _listener.Bind(new UnixDomainSocketEndPoint(socketPath));
-        _listener.Listen();
-        _ = AcceptAsync(_listener);
+        _server = new StandInSocketServer(ServeAsync);
+        _server.Listen(new UnixDomainSocketEndPoint(socketPath));
     }
 
-    private async Task AcceptAsync(Socket listener)
+    private async Task ServeAsync(Stream stream)
     {
-        while (true)
+        var connection = new StandInHttpConnection(stream);
+        while (await connection.ReadRequestAsync() is { } request)
         {
-            Socket socket;
-            try
+            if (!request.Headers.TryGetValue("Authorization", out var auth) || auth.Length <= "Bearer ".Length)
+                await connection.WriteAsync(new StandInReply(401, new JsonObject()));
+            else if (request.Method == "GET" && request.Path == "/v1/udi/events/subscribe")
             {
-                socket = await listener.AcceptAsync();
+                await StreamEventsAsync(stream, connection, request.Query.GetValueOrDefault("uuid") ?? "");
+                return;
             }
-            catch (Exception)
-            {
-                return; // disposed
-            }
-
-            lock (_gate)
-                _connections.Add(socket);
-            _ = ServeAsync(socket);
+            else
+                await connection.WriteAsync(Handle(request));
         }
     }
 
-    private async Task ServeAsync(Socket socket)
-    {
-        try
-        {
-            await using var stream = new NetworkStream(socket, ownsSocket: true);
-            var reader = new HttpReader(stream);
-            while (await reader.ReadRequestAsync() is { } request)
-            {
-                if (!request.Headers.TryGetValue("Authorization", out var auth) || auth.Length <= "Bearer ".Length)
-                    await WriteAsync(stream, Reply("401 Unauthorized", "{}"));
-                else if (request.Method == "GET" && request.Path == "/v1/udi/events/subscribe")
-                {
-                    await StreamEventsAsync(stream, reader, request.Query.GetValueOrDefault("uuid") ?? "");
-                    return;
-                }
-                else
-                    await WriteAsync(stream, Reply(Handle(request)));
-            }
-        }
-        catch (Exception)
-        {
-            // The client dropped the connection or the stand-in was disposed.
-        }
-        finally
-        {
-            lock (_gate)
-                _connections.Remove(socket);
-        }
-    }
-
-    private (string Status, string Body) Handle(HttpRequest request)
+    private StandInReply Handle(StandInRequest request)
     {
         var segments = request.Path.Split('/', StringSplitOptions.RemoveEmptyEntries);
         switch (request.Method, request.Path)
         {
             case ("GET", "/v1/device/product/model"):
-                return ("200 OK", new JsonObject { ["value"] = _model }.ToJsonString());
+                return new StandInReply(200, new JsonObject { ["value"] = _model });
             case ("POST", "/v1/udi/events/add/list"):
                 return ChangeSubscriptions(request.Body, add: true);
             case ("POST", "/v1/udi/events/remove"):
@@ -130,18 +93,18 @@ public sealed class UdiDaemonStandIn : IDisposable
             case ("POST", _) when segments is ["v1", "ota", ("canupdate" or "download" or "install") and var topic, var app]:
                 if (!Silent)
                     AnswerOta(request.Path, topic, app);
-                return ("200 OK", "{}");
+                return new StandInReply(200, new JsonObject());
             default:
-                return ("404 Not Found", "{}");
+                return new StandInReply(404, new JsonObject());
         }
     }
 
-    private (string, string) ChangeSubscriptions(string body, bool add)
+    private StandInReply ChangeSubscriptions(string body, bool add)
     {
         var list = JsonNode.Parse(body);
         var uuid = list?["uuid"]?.GetValue<string>();
         if (uuid is null)
-            return ("400 Bad Request", "{}");
+            return new StandInReply(400, new JsonObject());
         lock (_gate)
         {
             var subscriber = GetSubscriber(uuid);
@@ -152,7 +115,7 @@ public sealed class UdiDaemonStandIn : IDisposable
                     subscriber.Topics.Remove(topic);
         }
 
-        return ("200 OK", "{}");
+        return new StandInReply(200, new JsonObject());
     }
 
     private void AnswerOta(string path, string topic, string app)
@@ -196,10 +159,10 @@ public sealed class UdiDaemonStandIn : IDisposable
     /// <summary>
     /// Sends the events waiting for this uuid, then every later one, until the client closes the stream.
     /// </summary>
-    private async Task StreamEventsAsync(NetworkStream stream, HttpReader reader, string uuid)
+    private async Task StreamEventsAsync(Stream stream, StandInHttpConnection connection, string uuid)
     {
-        await WriteAsync(stream,
-            "HTTP/1.1 200 OK\r\nContent-Type: text/event-stream\r\nCache-Control: no-cache\r\nConnection: close\r\n\r\n");
+        await stream.WriteAsync(Encoding.UTF8.GetBytes(
+            "HTTP/1.1 200 OK\r\nContent-Type: text/event-stream\r\nCache-Control: no-cache\r\nConnection: close\r\n\r\n"));
         Subscriber subscriber;
         lock (_gate)
         {
@@ -211,7 +174,7 @@ public sealed class UdiDaemonStandIn : IDisposable
 
         try
         {
-            while (await reader.ReadAsync() > 0)
+            while (await connection.ReadAsync() > 0)
             {
             }
         }
@@ -230,19 +193,9 @@ public sealed class UdiDaemonStandIn : IDisposable
         return subscriber;
     }
 
-    private static string Reply((string Status, string Body) reply) => Reply(reply.Status, reply.Body);
-
-    private static string Reply(string status, string body) =>
-        $"HTTP/1.1 {status}\r\nContent-Type: application/json\r\nContent-Length: {Encoding.UTF8.GetByteCount(body)}\r\n\r\n{body}";
-
-    private static Task WriteAsync(NetworkStream stream, string text) => stream.WriteAsync(Encoding.UTF8.GetBytes(text)).AsTask();
-
     public void Dispose()
     {
-        _listener?.Dispose();
-        lock (_gate)
-            foreach (var connection in _connections)
-                connection.Dispose();
+        _server?.Dispose();
         if (_socketPath is not null)
             File.Delete(_socketPath);
     }
@@ -253,105 +206,6 @@ public sealed class UdiDaemonStandIn : IDisposable
 
         public StringBuilder Pending { get; } = new();
 
-        public NetworkStream? Stream { get; set; }
-    }
-
-    private sealed record HttpRequest(string Method, string Path, Dictionary<string, string> Query,
-        Dictionary<string, string> Headers, string Body);
-
-    /// <summary>
-    /// Reads HTTP/1.1 requests (request line, headers, a body by Content-Length or chunked) from a connection.
-    /// </summary>
-    private sealed class HttpReader(Stream stream)
-    {
-        private readonly byte[] _buffer = new byte[8192];
-        private int _start;
-        private int _end;
-
-        public async Task<HttpRequest?> ReadRequestAsync()
-        {
-            var requestLine = await ReadLineAsync();
-            if (string.IsNullOrEmpty(requestLine))
-                return null;
-            var parts = requestLine.Split(' ');
-            var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            while (await ReadLineAsync() is { Length: > 0 } line)
-            {
-                var colon = line.IndexOf(':');
-                headers[line[..colon].Trim()] = line[(colon + 1)..].Trim();
-            }
-
-            var body = new MemoryStream();
-            if (headers.TryGetValue("Transfer-Encoding", out var encoding) && encoding.Contains("chunked"))
-            {
-                while (Convert.ToInt32((await ReadLineAsync())?.Split(';')[0], 16) is var size and > 0)
-                {
-                    await ReadBytesAsync(body, size);
-                    await ReadLineAsync();
-                }
-
-                while (await ReadLineAsync() is { Length: > 0 })
-                {
-                }
-            }
-            else if (headers.TryGetValue("Content-Length", out var length))
-                await ReadBytesAsync(body, int.Parse(length));
-
-            var target = parts[1].Split('?', 2);
-            var query = target.Length < 2
-                ? new Dictionary<string, string>()
-                : target[1].Split('&').Select(p => p.Split('=', 2))
-                    .ToDictionary(p => Uri.UnescapeDataString(p[0]), p => Uri.UnescapeDataString(p.ElementAtOrDefault(1) ?? ""));
-            return new HttpRequest(parts[0], target[0], query, headers, Encoding.UTF8.GetString(body.ToArray()));
-        }
-
-        /// <summary>
-        /// Reads whatever comes next; 0 when the client closed the connection.
-        /// </summary>
-        public async Task<int> ReadAsync()
-        {
-            if (_start < _end)
-            {
-                var count = _end - _start;
-                _start = _end;
-                return count;
-            }
-
-            return await stream.ReadAsync(_buffer);
-        }
-
-        private async Task<bool> FillAsync()
-        {
-            if (_start < _end)
-                return true;
-            _start = 0;
-            _end = await stream.ReadAsync(_buffer);
-            return _end > 0;
-        }
-
-        private async Task<string?> ReadLineAsync()
-        {
-            var line = new StringBuilder();
-            while (await FillAsync())
-            {
-                var b = (char)_buffer[_start++];
-                if (b == '\n')
-                    return line.ToString().TrimEnd('\r');
-                line.Append(b);
-            }
-
-            return line.Length > 0 ? line.ToString() : null;
-        }
-
-        private async Task ReadBytesAsync(MemoryStream body, int count)
-        {
-            while (count > 0 && await FillAsync())
-            {
-                var n = Math.Min(count, _end - _start);
-                body.Write(_buffer, _start, n);
-                _start += n;
-                count -= n;
-            }
-        }
+        public Stream? Stream { get; set; }
     }
 }

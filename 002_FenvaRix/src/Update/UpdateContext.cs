@@ -6,11 +6,6 @@ namespace FenvaRix.Update;
 public class UpdateContext
 {
     /// <summary>
-    /// 更新步骤的类型
-    /// </summary>
-    public UpdateType UpdateType { get; init; }
-
-    /// <summary>
     /// 产品名，也是可执行文件的文件名
     /// </summary>
     public string ProduceName { get; init; } = string.Empty;

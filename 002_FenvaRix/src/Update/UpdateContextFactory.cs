@@ -19,7 +19,6 @@ public static class UpdateContextFactory
 
         return new UpdateContext
         {
-            UpdateType = updateType,
             ProduceName = "FenvaRix",
             ProduceDisplayName = "希沃课堂智能反馈系统",
             OtaAppKey = "<windows-ota-app-key>",

@@ -90,7 +90,6 @@ namespace FenvaRix.Workers
                 var toolkitProvider = ActivatorUtilities.CreateInstance<ToolkitProvider>(this.serviceProvider);
                 this.toolkitLauncher = new ToolkitLauncher(toolkitProvider);
                 this.toolkitLauncher.Show();
-                Log.Message("[Toolkit] 工具窗口已显示");
             });
         }
     }

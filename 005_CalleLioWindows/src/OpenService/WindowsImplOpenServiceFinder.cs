@@ -1,8 +1,8 @@
-using System.Diagnostics;
 using System.Net;
 using System.Runtime.Versioning;
 using Microsoft.Win32;
 using CalleLio.Logging;
+using CalleLio.Windows.InsightService;
 
 namespace CalleLio.Windows.OpenService;
 
@@ -18,14 +18,7 @@ internal static class WindowsImplOpenServiceFinder
     /// <summary>
     /// 服务进程正在运行时为 true
     /// </summary>
-    public static Task<bool> GetServiceEnabledAsync()
-    {
-        return Task.Run(() =>
-        {
-            var exe = FindValue(key => key.GetValue("exe") as string);
-            return !string.IsNullOrWhiteSpace(exe) && Process.GetProcessesByName(Path.GetFileNameWithoutExtension(exe)).Any();
-        });
-    }
+    public static Task<bool> GetServiceEnabledAsync() => WindowsImplInsightServiceFinder.GetServiceEnabledAsync();
 
     /// <summary>
     /// 形如 http://127.0.0.1:端口，协议只接受 http 和 https；找不到时为 null
