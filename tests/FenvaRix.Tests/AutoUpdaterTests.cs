@@ -5,10 +5,8 @@ using AutoUpdaterRoot = Sytazo.AutoUpdater.AutoUpdater;
 namespace FenvaRix.Tests;
 
 /// <summary>
-/// 006 <c>AutoUpdater</c> against the UDI daemon stand-in on the daemon's fixed socket, so these tests share a
-/// collection and never run at the same time as other tests of that socket.
+/// 006 <c>AutoUpdater</c> against the UDI daemon stand-in on the daemon's fixed socket.
 /// </summary>
-[Collection("UdiDaemonSocket")]
 public class AutoUpdaterTests
 {
     private const string AppName = "com.velsatec.fenvarix";

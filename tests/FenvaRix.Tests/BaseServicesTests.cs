@@ -1,30 +1,15 @@
-using System.Runtime.CompilerServices;
-using CalleLio;
 using CalleLio.Configuration;
-using CalleLio.Context;
 using CalleLio.Logging;
-using Microsoft.Extensions.DependencyInjection;
-
-// The tests share the UDI socket, the open-service record, the IPC pipe names and the static UI commands, so they
-// run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
+using static FenvaRix.Tests.TestSupport;
 
 namespace FenvaRix.Tests;
 
 /// <summary>
-/// Logging, reporting and settings (issue 3). <see cref="Log.Initialize"/> takes effect once per process, so the
-/// test assembly joins CalleLio once, before any test runs, with its log folder under <see cref="LogRoot"/>.
+/// Logging, reporting and settings (issue 3), the log in the folder the test assembly joined CalleLio with
+/// (<see cref="LogRoot"/>).
 /// </summary>
 public class BaseServicesTests
 {
-    private static readonly string LogRoot = Directory.CreateTempSubdirectory("fenvarix-log").FullName;
-
-    [ModuleInitializer]
-    internal static void JoinCalleLioOnce()
-    {
-        new ServiceCollection().AddCalleLio(CreateContext(LogRoot));
-    }
-
     [Fact]
     public void Log_WritesInfoAndErrorFilesWithEncryptedPayload()
     {
@@ -62,19 +47,4 @@ public class BaseServicesTests
         var line = File.ReadLines(Path.Combine(folder, "Info.txt")).Single(l => l.Contains("[QOS] flow ") && l.Contains(id));
         Assert.Contains($"\"Event\":\"Test\",\"Message\":\"flow {id}\",\"Params\":\"", line);
     }
-
-    private static CalleLioContext CreateContext(string root) => new()
-    {
-        AppCode = "FenvaRixTest",
-        ProduceName = "FenvaRixTest",
-        ProduceDisplayName = "FenvaRixTest",
-        PathContext = new VelsatecAiPathContext
-        {
-            ConfigFilePath = Path.Combine(root, "Configs.coin"),
-            LogFilePath = root,
-            TempPath = root
-        },
-        ReporterContext = new VelsatecAiReporterContext { EsSourceType = "linux" },
-        CommunicationContext = new VelsatecAiCommunicationContext { UdiToken = "token" }
-    };
 }

@@ -1,16 +1,10 @@
 using System.Text.Json;
-using System.Text.Json.Nodes;
 using CalleLio;
 using CalleLio.Account;
 using CalleLio.Behaviour;
 using CalleLio.Behaviour.Models;
 using CalleLio.Classroom;
 using CalleLio.Classroom.Models;
-using CalleLio.Configuration;
-using CalleLio.Context;
-using CalleLio.Device;
-using CalleLio.Environment;
-using CalleLio.Platforms;
 using CalleLio.Strategy.Models;
 using dotnetCampus.Ipc.Context;
 using dotnetCampus.Ipc.IpcRouteds.DirectRouteds;
@@ -23,18 +17,11 @@ namespace FenvaRix.Tests;
 /// <summary>
 /// The AI classroom (issue 6) on a Linux device (so an adapted one: the DF16 standard strategy) with a bound DF16
 /// edge box, all reached as the program reaches them: the box through the cloud stand-in, the local media capture
-/// through the open service stand-in, the whiteboard over the behaviour pipe. The open service's record file is one
-/// per machine, so these tests run apart from the others that start one.
+/// through the open service stand-in, the whiteboard over the behaviour pipe.
 /// </summary>
-[Collection("UdiDaemonSocket")]
 public class ClassroomTests
 {
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
-
-    /// <summary>
-    /// The log folder is taken once per process, so it outlives each test's settings folder.
-    /// </summary>
-    private static readonly string LogRoot = Directory.CreateTempSubdirectory("classroom-log").FullName;
 
     [Fact]
     public async Task Class_StartsReportsHealthAndBehaviourThenStopsWithAlgorithmData()
@@ -104,79 +91,18 @@ public class ClassroomTests
     }
 
     /// <summary>
-    /// The stand-ins (edge box bound through the cloud, open service with a recording camera and a microphone) and
-    /// the program's services on one settings file; <see cref="Restart"/> builds the services anew on that file.
+    /// The classroom network with the open service (a recording camera and a microphone);
+    /// <see cref="ClassroomNetwork.Restart"/> builds the services anew on its settings file.
     /// </summary>
-    private sealed class Room : IDisposable
+    private sealed class Room() : ClassroomNetwork(new OpenServiceStandIn(MediaDevices()))
     {
-        private readonly string _root = Directory.CreateTempSubdirectory("classroom").FullName;
-        private readonly GarvifenCloudStandIn _cloud = new();
-        private readonly OpenServiceStandIn _openService = new(JsonNode.Parse("""
-            {"cameraList": [{"id": "cam0", "name": "Smart Camera", "isSensor": true,
-                             "capabilities": [{"width": 1920, "height": 1080}]}],
-             "microphoneList": [{"id": "mic0", "name": "MIC DEVICE", "console": true}],
-             "speakerList": [], "screenList": []}
-            """)!.AsObject());
-
-        public Room()
-        {
-            Box.Start();
-            _cloud.AddEdgeBox(Box);
-            _cloud.Start();
-            _openService.Start();
-            Restart();
-        }
-
-        public EdgeBoxStandIn Box { get; } = new();
-
-        public ServiceProvider Services { get; private set; } = null!;
-
         public IAiClassroomService Classroom => Services.GetRequiredService<IAiClassroomService>();
-
-        public void Restart()
-        {
-            Services?.Dispose();
-            Services = new ServiceCollection()
-                .AddCalleLio(new CalleLioContext
-                {
-                    AppCode = "FenvaRixTest",
-                    ProduceName = "FenvaRixTest",
-                    ProduceDisplayName = "FenvaRixTest",
-                    PathContext = new VelsatecAiPathContext
-                    {
-                        ConfigFilePath = Path.Combine(_root, "Configs.coin"),
-                        LogFilePath = LogRoot,
-                        TempPath = _root
-                    },
-                    ReporterContext = new VelsatecAiReporterContext { EsSourceType = "linux" },
-                    CommunicationContext = new VelsatecAiCommunicationContext { UdiToken = "token" }
-                })
-                .AddVelsatecAiPlatformDependentService()
-                .BuildServiceProvider();
-            var debug = Services.GetRequiredService<IConfigurationService>().Debug;
-            debug.UseTestEnvironment = true;
-            debug.IsUseCustomGarvifenDeviceTestHost = true;
-            debug.CustomGarvifenDeviceTestHost = _cloud.BaseUri!.AbsoluteUri;
-            debug.IsServerCertificateDisabled = true;
-            Services.GetRequiredService<IDeviceService>().SetDFDeviceBindingInfo(Box.Msn, "pc-1", true, "test");
-        }
 
         /// <summary>
         /// Starts a class on the services found, once the bound DF16 is found.
         /// </summary>
-        public async Task<FlowExecutionResult<AiClassroomStartInfo>> StartAsync()
-        {
-            var environment = Services.GetRequiredService<IEnvironmentService>();
-            var deadline = DateTime.Now + Wait;
-            AvailabilityServiceInfo services;
-            while (!(services = await environment.GetAvailableServicesAsync()).DF16.IsGarvifenExist)
-            {
-                Assert.True(DateTime.Now < deadline, "the bound DF16 was not discovered");
-                await Task.Delay(100);
-            }
-
-            return await Classroom.StartAsync(services, new AccountInfo { UserId = "teacher-1", Token = "token-1" });
-        }
+        public async Task<FlowExecutionResult<AiClassroomStartInfo>> StartAsync() =>
+            await Classroom.StartAsync(await DiscoverAsync(), new AccountInfo { UserId = "teacher-1", Token = "token-1" });
 
         /// <summary>
         /// The whiteboard, once its behaviour pipe is served, tells of switches to the given pages.
@@ -201,15 +127,6 @@ public class ClassroomTests
                     BehaviourInfos = [new ClassroomBehaviourInfo(BehaviourKeys.SwitchSlide, JsonSerializer.Serialize(slide))]
                 });
             }
-        }
-
-        public void Dispose()
-        {
-            Services.Dispose();
-            _openService.Dispose();
-            _cloud.Dispose();
-            Box.Dispose();
-            Directory.Delete(_root, true);
         }
     }
 }

@@ -2,11 +2,8 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Text.Json.Nodes;
-using CalleLio;
-using CalleLio.Context;
 using CalleLio.Device;
 using CalleLio.Environment;
-using CalleLio.Platforms;
 using CalleLio.Platforms.Media;
 using CalleLio.ServiceDiscovery;
 using Makaretu.Dns;
@@ -17,10 +14,8 @@ namespace FenvaRix.Tests;
 
 /// <summary>
 /// Device facts, local media capture, the environment check and service discovery (issue 5), through the services
-/// as AddCalleLio and the platform services register them. The UDI daemon stand-in sits on the daemon's fixed
-/// socket, so these tests share its collection.
+/// as AddCalleLio and the platform services register them.
 /// </summary>
-[Collection("UdiDaemonSocket")]
 public class DeviceEnvironmentTests
 {
     private const string DeviceTypeProbe = "--probe-device-type";
@@ -205,27 +200,8 @@ public class DeviceEnvironmentTests
         Console.WriteLine($"{device.MachineModel} {device.Is7GenMachine} {device.IsFlagshipDevice}");
     }
 
-    private static ServiceProvider BuildServices()
-    {
-        var root = Directory.CreateTempSubdirectory("device-environment").FullName;
-        return new ServiceCollection()
-            .AddCalleLio(new CalleLioContext
-            {
-                AppCode = "FenvaRixTest",
-                ProduceName = "FenvaRixTest",
-                ProduceDisplayName = "FenvaRixTest",
-                PathContext = new VelsatecAiPathContext
-                {
-                    ConfigFilePath = Path.Combine(root, "Configs.coin"),
-                    LogFilePath = root,
-                    TempPath = root
-                },
-                ReporterContext = new VelsatecAiReporterContext { EsSourceType = "linux" },
-                CommunicationContext = new VelsatecAiCommunicationContext { UdiToken = "token" }
-            })
-            .AddVelsatecAiPlatformDependentService()
-            .BuildServiceProvider();
-    }
+    private static ServiceProvider BuildServices() =>
+        TestSupport.BuildServices(Directory.CreateTempSubdirectory("device-environment").FullName);
 
     private static ServiceEndPoint EndPoint(string name, string type) => new()
     {

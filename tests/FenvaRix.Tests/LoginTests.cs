@@ -1,7 +1,5 @@
 using Avalonia.Headless.XUnit;
 using CalleLio;
-using CalleLio.Configuration;
-using CalleLio.Context;
 using CommunityToolkit.Mvvm.Input;
 using FenvaRix.Account;
 using FenvaRix.Avalonia;
@@ -28,17 +26,7 @@ public sealed class LoginTests : IDisposable
 
     public LoginTests()
     {
-        var services = new ServiceCollection()
-            .AddCalleLio(new CalleLioContext
-            {
-                AppCode = "FenvaRixTest",
-                ProduceName = "FenvaRixTest",
-                ProduceDisplayName = "FenvaRixTest",
-                PathContext = new VelsatecAiPathContext { ConfigFilePath = Path.Combine(_root, "Configs.coin"), LogFilePath = _root, TempPath = _root },
-                ReporterContext = new VelsatecAiReporterContext { EsSourceType = "linux" },
-                CommunicationContext = new VelsatecAiCommunicationContext { UdiToken = "token" }
-            })
-            .BuildServiceProvider();
+        var services = new ServiceCollection().AddCalleLio(TestSupport.CreateContext(_root)).BuildServiceProvider();
         var accountService = new VelsatecAccountService(ActivatorUtilities.CreateInstance<VelsatecAccountConfiguration>(services));
         _viewModel.Reset();
         _provider = new LoginUIProvider(new WindowProvider(_viewModel, null!), _viewModel.LauncherViewModel, accountService, new EventCollection("test"));

@@ -1,16 +1,12 @@
-using System.Text.Json.Nodes;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using Avalonia.VisualTree;
-using CalleLio;
 using CalleLio.Account;
 using CalleLio.Classroom;
 using CalleLio.Configuration;
-using CalleLio.Context;
 using CalleLio.Device;
 using CalleLio.Environment;
-using CalleLio.Platforms;
 using CalleLio.Platforms.Device;
 using CommunityToolkit.Mvvm.Input;
 using FenvaRix.Account;
@@ -82,40 +78,8 @@ public sealed class RecordingTests
     [AvaloniaFact]
     public async Task StopConfirmed_EndsTheClassOnTheEdgeBoxAndReturnsToTheLauncherWithTheReportTips()
     {
-        var root = Directory.CreateTempSubdirectory("recording").FullName;
-        using var box = new EdgeBoxStandIn();
-        using var cloud = new GarvifenCloudStandIn();
-        using var openService = new OpenServiceStandIn(JsonNode.Parse("""
-            {"cameraList": [{"id": "cam0", "name": "Smart Camera", "isSensor": true,
-                             "capabilities": [{"width": 1920, "height": 1080}]}],
-             "microphoneList": [{"id": "mic0", "name": "MIC DEVICE", "console": true}],
-             "speakerList": [], "screenList": []}
-            """)!.AsObject());
-        box.Start();
-        cloud.AddEdgeBox(box);
-        cloud.Start();
-        openService.Start();
-        await using var services = new ServiceCollection()
-            .AddCalleLio(new CalleLioContext
-            {
-                AppCode = "FenvaRixTest",
-                ProduceName = "FenvaRixTest",
-                ProduceDisplayName = "FenvaRixTest",
-                PathContext = new VelsatecAiPathContext
-                {
-                    ConfigFilePath = Path.Combine(root, "Configs.coin"), LogFilePath = root, TempPath = root
-                },
-                ReporterContext = new VelsatecAiReporterContext { EsSourceType = "linux" },
-                CommunicationContext = new VelsatecAiCommunicationContext { UdiToken = "token" }
-            })
-            .AddVelsatecAiPlatformDependentService()
-            .BuildServiceProvider();
-        var debug = services.GetRequiredService<IConfigurationService>().Debug;
-        debug.UseTestEnvironment = true;
-        debug.IsUseCustomGarvifenDeviceTestHost = true;
-        debug.CustomGarvifenDeviceTestHost = cloud.BaseUri!.AbsoluteUri;
-        debug.IsServerCertificateDisabled = true;
-        services.GetRequiredService<IDeviceService>().SetDFDeviceBindingInfo(box.Msn, "pc-1", true, "test");
+        using var network = new ClassroomNetwork(new OpenServiceStandIn(ClassroomNetwork.MediaDevices()));
+        var services = network.Services;
         var environment = services.GetRequiredService<IEnvironmentService>();
         var classroom = services.GetRequiredService<IAiClassroomService>();
         var windows = new List<Window>();
@@ -125,10 +89,7 @@ public sealed class RecordingTests
             new VelsatecAccountService(ActivatorUtilities.CreateInstance<VelsatecAccountConfiguration>(services)),
             environment, classroom, services.GetRequiredService<IPlatformImplMicrophonePeakService>());
         runner.Initialize();
-        for (var i = 0; i < 300 && !(await environment.GetAvailableServicesAsync()).DF16.IsGarvifenExist; i++)
-        {
-            await Task.Delay(100);
-        }
+        await network.DiscoverAsync();
 
         UICommands.StartClassRecord!.Execute(new StartClassRecordCommandArgs
         {
@@ -146,7 +107,7 @@ public sealed class RecordingTests
         await UntilAsync(() => windows.OfType<LauncherWindow>()
             .Any(l => l.IsVisible && ((LauncherViewModel)l.DataContext!).ToBeStartedViewModel.IsReportTipsVisible));
         Assert.False(classroom.HasRecordingClass);
-        Assert.NotNull(box.Classes.Single().EndTime);
+        Assert.NotNull(network.Box.Classes.Single().EndTime);
         Assert.DoesNotContain(windows, w => w is RecordingMainWindow or RecordingSidebarWindow && w.IsVisible);
     }
 }

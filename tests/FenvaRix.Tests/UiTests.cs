@@ -6,9 +6,6 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Logging;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
-using CalleLio;
-using CalleLio.Context;
-using CalleLio.Platforms;
 using FenvaRix.Avalonia;
 using FenvaRix.Avalonia.IndependentRunner;
 using FenvaRix.Avalonia.IndependentRunner.ViewModel;
@@ -34,23 +31,7 @@ public class UiTests
         var problems = new ProblemSink();
         Logger.Sink = problems;
         var root = Directory.CreateTempSubdirectory("fenvarix-ui").FullName;
-        using var services = new ServiceCollection()
-            .AddCalleLio(new CalleLioContext
-            {
-                AppCode = "FenvaRixTest",
-                ProduceName = "FenvaRixTest",
-                ProduceDisplayName = "FenvaRixTest",
-                PathContext = new VelsatecAiPathContext
-                {
-                    ConfigFilePath = Path.Combine(root, "Configs.coin"),
-                    LogFilePath = root,
-                    TempPath = root
-                },
-                ReporterContext = new VelsatecAiReporterContext { EsSourceType = "linux" },
-                CommunicationContext = new VelsatecAiCommunicationContext { UdiToken = "token" }
-            })
-            .AddVelsatecAiPlatformDependentService()
-            .BuildServiceProvider();
+        using var services = TestSupport.BuildServices(root);
 
         try
         {

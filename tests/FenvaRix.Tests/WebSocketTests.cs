@@ -3,10 +3,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Json;
-using CalleLio;
-using CalleLio.Context;
 using CalleLio.HttpService;
-using CalleLio.Platforms;
 using CalleLio.ServiceDiscovery;
 using CalleLio.Utils;
 using CalleLio.WebSocket;
@@ -27,24 +24,7 @@ public class WebSocketTests
         var createdCertificate = EnsureServerCertificate();
         var root = Directory.CreateTempSubdirectory("websocket").FullName;
         var discovery = new ChangingServiceDiscoveryManager();
-        var services = new ServiceCollection()
-            .AddCalleLio(new CalleLioContext
-            {
-                AppCode = "FenvaRixTest",
-                ProduceName = "FenvaRixTest",
-                ProduceDisplayName = "FenvaRixTest",
-                PathContext = new VelsatecAiPathContext
-                {
-                    ConfigFilePath = Path.Combine(root, "Configs.coin"),
-                    LogFilePath = root,
-                    TempPath = root
-                },
-                ReporterContext = new VelsatecAiReporterContext { EsSourceType = "linux" },
-                CommunicationContext = new VelsatecAiCommunicationContext { UdiToken = "token" }
-            })
-            .AddVelsatecAiPlatformDependentService()
-            .AddSingleton<IServiceDiscoveryManager>(discovery)
-            .BuildServiceProvider();
+        var services = TestSupport.BuildServices(root, s => s.AddSingleton<IServiceDiscoveryManager>(discovery));
         try
         {
             var server = services.GetRequiredService<IVelsatecAiWebSocketServer>();

@@ -101,17 +101,9 @@ public class DF16BindingProvider
         return res;
     }
 
-    public async Task<Response> UnbindDF16Async(string df16Msn, string deviceId)
+    public Task<Response> UnbindDF16Async(string df16Msn, string deviceId)
     {
-        var res = await _garvifenDeviceService.UnbindDF16InfoAsync(df16Msn, deviceId);
-        // Local binding info is cleared only after the service reports success; kept, the next
-        // binding check would push the binding back to the service.
-        if (res.Success)
-        {
-            _deviceService.SetDFDeviceBindingInfo(null!, null!, false, "绑定工具");
-        }
-
-        return res;
+        return _garvifenDeviceService.UnbindDF16InfoAsync(df16Msn, deviceId);
     }
 
     /// <summary>
