@@ -27,12 +27,6 @@ public class RawDataHttpJsonResponse
     public Exception? Error { get; set; }
 
     /// <summary>
-    /// The reply body as received.
-    /// </summary>
-    [JsonIgnore]
-    public string? RawData { get; set; }
-
-    /// <summary>
     /// Whether the body reports success; true unless a derived class reads its own code.
     /// </summary>
     [JsonIgnore]

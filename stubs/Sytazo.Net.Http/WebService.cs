@@ -31,7 +31,6 @@ public class WebService : IDisposable
         where TResponse : RawDataHttpJsonResponse, new()
     {
         var statusCode = default(System.Net.HttpStatusCode);
-        string? rawData = null;
         try
         {
             var host = HostUri ?? throw new InvalidOperationException("The web service has no host.");
@@ -51,17 +50,16 @@ public class WebService : IDisposable
             message.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             using var reply = await _httpClient.Value.SendAsync(message, completionOption).ConfigureAwait(false);
             statusCode = reply.StatusCode;
-            rawData = await reply.Content.ReadAsStringAsync().ConfigureAwait(false);
+            var rawData = await reply.Content.ReadAsStringAsync().ConfigureAwait(false);
             var response = string.IsNullOrWhiteSpace(rawData)
                 ? new TResponse()
                 : JsonSerializer.Deserialize<TResponse>(rawData, JsonOptions) ?? new TResponse();
             response.StatusCode = statusCode;
-            response.RawData = rawData;
             return response;
         }
         catch (Exception e)
         {
-            return new TResponse { StatusCode = statusCode, RawData = rawData, Error = e };
+            return new TResponse { StatusCode = statusCode, Error = e };
         }
     }
 
