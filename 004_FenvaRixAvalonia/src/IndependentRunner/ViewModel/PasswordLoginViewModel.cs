@@ -1,18 +1,15 @@
-using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace FenvaRix.Avalonia.IndependentRunner.ViewModel;
 
 /// <summary>
 /// 账号密码登录的视图模型：输入框警告、图片验证码与异常提示。
 /// </summary>
-public class PasswordLoginViewModel : ObservableObject
+public class PasswordLoginViewModel : LoginPartViewModel
 {
     private bool _isUsernameInputBoxWarningVisible;
     private bool _isPasswordInputBoxWarningVisible;
     private bool _isCaptureInputBoxWarningVisible;
     private bool _isNeedPasswordLoginCapture;
-    private bool _isExceptionVisible;
-    private string? _exceptionMessage;
 
     /// <summary>
     /// 账号输入框是否显示警告。
@@ -48,24 +45,6 @@ public class PasswordLoginViewModel : ObservableObject
     {
         get => _isNeedPasswordLoginCapture;
         set => SetProperty(ref _isNeedPasswordLoginCapture, value);
-    }
-
-    /// <summary>
-    /// 是否显示异常提示。
-    /// </summary>
-    public bool IsExceptionVisible
-    {
-        get => _isExceptionVisible;
-        set => SetProperty(ref _isExceptionVisible, value);
-    }
-
-    /// <summary>
-    /// 异常提示。
-    /// </summary>
-    public string? ExceptionMessage
-    {
-        get => _exceptionMessage;
-        set => SetProperty(ref _exceptionMessage, value);
     }
 
     /// <summary>

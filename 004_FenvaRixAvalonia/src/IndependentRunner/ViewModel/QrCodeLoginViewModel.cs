@@ -1,18 +1,15 @@
 using Avalonia.Media;
-using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace FenvaRix.Avalonia.IndependentRunner.ViewModel;
 
 /// <summary>
 /// 扫码登录的视图模型。
 /// </summary>
-public class QrCodeLoginViewModel : ObservableObject
+public class QrCodeLoginViewModel : LoginPartViewModel
 {
     private IImage? _qrCodeImage;
     private bool _isLoadingVisible;
     private bool _isScanned;
-    private bool _isExceptionVisible;
-    private string? _exceptionMessage;
 
     /// <summary>
     /// 二维码图片。
@@ -39,24 +36,6 @@ public class QrCodeLoginViewModel : ObservableObject
     {
         get => _isScanned;
         set => SetProperty(ref _isScanned, value);
-    }
-
-    /// <summary>
-    /// 是否显示二维码异常（加载失败、过期、网络异常），异常时二维码失效，需点击刷新。
-    /// </summary>
-    public bool IsExceptionVisible
-    {
-        get => _isExceptionVisible;
-        set => SetProperty(ref _isExceptionVisible, value);
-    }
-
-    /// <summary>
-    /// 二维码异常的提示。
-    /// </summary>
-    public string? ExceptionMessage
-    {
-        get => _exceptionMessage;
-        set => SetProperty(ref _exceptionMessage, value);
     }
 
     /// <summary>

@@ -1,17 +1,14 @@
-using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace FenvaRix.Avalonia.IndependentRunner.ViewModel;
 
 /// <summary>
 /// 注册新账号与找回密码（共用一个视图）的视图模型：第一步手机号、图片验证码与短信验证码，第二步设置密码。
 /// </summary>
-public class RegisterViewModel : ObservableObject
+public class RegisterViewModel : LoginPartViewModel
 {
     private bool _isViewVisible;
     private bool _isRegisterNewAccount;
     private bool _isFirstStepView = true;
-    private bool _isExceptionVisible;
-    private string? _exceptionMessage;
     private bool _isUsernameInputBoxWarningVisible;
     private bool _isCaptureInputBoxWarningVisible;
     private bool _isRefreshValidateCodeLoadingVisible;
@@ -53,24 +50,6 @@ public class RegisterViewModel : ObservableObject
     {
         get => _isFirstStepView;
         set => SetProperty(ref _isFirstStepView, value);
-    }
-
-    /// <summary>
-    /// 是否显示异常提示。
-    /// </summary>
-    public bool IsExceptionVisible
-    {
-        get => _isExceptionVisible;
-        set => SetProperty(ref _isExceptionVisible, value);
-    }
-
-    /// <summary>
-    /// 异常提示。
-    /// </summary>
-    public string? ExceptionMessage
-    {
-        get => _exceptionMessage;
-        set => SetProperty(ref _exceptionMessage, value);
     }
 
     /// <summary>
