@@ -1,4 +1,3 @@
-
 namespace FenvaRix.Avalonia.IndependentRunner.ViewModel;
 
 /// <summary>
