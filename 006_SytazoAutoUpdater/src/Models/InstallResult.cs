@@ -1,21 +1,6 @@
 namespace Sytazo.AutoUpdater.Models;
 
 /// <summary>
-/// 安装结果
+/// 安装结果：与下载结果同样的字段
 /// </summary>
-public class InstallResult
-{
-    public GeneralState State { get; set; }
-
-    public string? Message { get; set; }
-
-    public string? NewVersion { get; set; }
-
-    public string? DownloadUrl { get; set; }
-
-    public string? FileMd5 { get; set; }
-
-    public string? LocalFilePath { get; set; }
-
-    public long? FileSize { get; set; }
-}
+public class InstallResult : DownloadResult;

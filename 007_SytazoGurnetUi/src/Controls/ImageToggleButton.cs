@@ -13,25 +13,25 @@ public class ImageToggleButton : ToggleButton
     ///     图片。
     /// </summary>
     public static readonly StyledProperty<IImage?> ImageSourceProperty =
-        AvaloniaProperty.Register<ImageToggleButton, IImage?>(nameof(ImageSource));
+        ImageButton.ImageSourceProperty.AddOwner<ImageToggleButton>();
 
     /// <summary>
     ///     图片宽度。
     /// </summary>
     public static readonly StyledProperty<double> ImageWidthProperty =
-        AvaloniaProperty.Register<ImageToggleButton, double>(nameof(ImageWidth), double.NaN);
+        ImageButton.ImageWidthProperty.AddOwner<ImageToggleButton>();
 
     /// <summary>
     ///     图片高度。
     /// </summary>
     public static readonly StyledProperty<double> ImageHeightProperty =
-        AvaloniaProperty.Register<ImageToggleButton, double>(nameof(ImageHeight), double.NaN);
+        ImageButton.ImageHeightProperty.AddOwner<ImageToggleButton>();
 
     /// <summary>
     ///     图片拉伸方式。
     /// </summary>
     public static readonly StyledProperty<Stretch> ImageStretchProperty =
-        AvaloniaProperty.Register<ImageToggleButton, Stretch>(nameof(ImageStretch), Stretch.Uniform);
+        ImageButton.ImageStretchProperty.AddOwner<ImageToggleButton>();
 
     /// <summary>
     ///     图片。
