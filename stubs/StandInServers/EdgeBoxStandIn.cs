@@ -47,17 +47,16 @@ public sealed record EdgeBoxCamera(string Name, string Sn, string Rtsp, string? 
 
 /// <summary>
 /// The edge box. <see cref="Start"/> serves it and returns its address. A class goes created → started →
-/// ended by the calls the program makes; health is good while a class is started and not ended (unless
-/// <see cref="Unhealthy"/>); starts are refused while <see cref="RefuseStart"/> is set. The CCS agent
-/// activates a software for any non-empty serial code and runs the offered OTA updates, each status poll
-/// moving the download on by <see cref="OtaProgressStep"/> percent.
+/// ended by the calls the program makes; health is good while a class is started and not ended; starts are
+/// refused while <see cref="RefuseStart"/> is set. The CCS agent is no licence server: it refuses every software
+/// activation and reports every software inactive. It runs the offered OTA updates, each status poll moving the
+/// download on by <see cref="OtaProgressStep"/> percent.
 /// </summary>
 public sealed class EdgeBoxStandIn : IDisposable
 {
     private readonly object _gate = new();
     private readonly Dictionary<string, EdgeBoxClass> _classes = new();
     private readonly List<EdgeBoxBusinessPoint> _businessPoints = new();
-    private readonly Dictionary<string, JsonObject> _activations = new();
     private readonly Dictionary<string, OtaResource> _ota = new();
     private readonly LoopbackHttpServer _server;
     private int _proxyCount;
@@ -90,18 +89,11 @@ public sealed class EdgeBoxStandIn : IDisposable
     /// </summary>
     public bool RefuseStart { get; set; }
 
-    /// <summary>
-    /// When set, health checks report the class unhealthy.
-    /// </summary>
-    public bool Unhealthy { get; set; }
-
     public int MaxCourseDurationMinutes { get; set; } = 45;
 
     public double OtaProgressStep { get; set; } = 50;
 
     public List<EdgeBoxCamera> Cameras { get; }
-
-    public int RebootCount { get; private set; }
 
     /// <summary>
     /// Raised for each business point received.
@@ -114,15 +106,6 @@ public sealed class EdgeBoxStandIn : IDisposable
         {
             lock (_gate)
                 return _classes.Values.ToList();
-        }
-    }
-
-    public IReadOnlyList<EdgeBoxBusinessPoint> BusinessPoints
-    {
-        get
-        {
-            lock (_gate)
-                return _businessPoints.ToList();
         }
     }
 
@@ -275,7 +258,7 @@ public sealed class EdgeBoxStandIn : IDisposable
     {
         if (!_classes.TryGetValue(uid, out var course))
             return Garvifen(40401, "class not found: " + uid);
-        var health = course.StartTime is not null && course.EndTime is null && !Unhealthy;
+        var health = course.StartTime is not null && course.EndTime is null;
         return Garvifen(0, health ? null : "class is not being recorded", new JsonObject { ["health"] = health });
     }
 
@@ -308,43 +291,24 @@ public sealed class EdgeBoxStandIn : IDisposable
     private static StandInReply Ccs(int code, string message, JsonNode? data = null) =>
         new(200, new JsonObject { ["code"] = code, ["message"] = message, ["data"] = data });
 
-    private StandInReply Activate(JsonNode? body)
-    {
-        var softwareCode = Text(body, "softwareCode");
-        var serialCode = Text(body, "serialCode");
-        if (string.IsNullOrWhiteSpace(softwareCode) || string.IsNullOrWhiteSpace(serialCode))
-            return Ccs(40001, "softwareCode and serialCode are required");
-        if (_activations.TryGetValue(softwareCode, out var known) && Text(known, "serialCode") != serialCode)
-            return Ccs(40002, $"{softwareCode} is already activated with another serial code");
-        var now = DateTime.Now;
-        _activations[softwareCode] = new JsonObject
-        {
-            ["msn"] = Msn,
-            ["deviceType"] = "DF16",
-            ["authType"] = "SERIAL",
-            ["openNum"] = 1,
-            ["activationTime"] = now.ToString("yyyy-MM-dd HH:mm:ss"),
-            ["failureTime"] = now.AddYears(1).ToString("yyyy-MM-dd HH:mm:ss"),
-            ["softwareCode"] = softwareCode,
-            ["serialCode"] = serialCode,
-            ["activationStatus"] = "EFFICIENT",
-        };
-        return Ccs(0, "success", _activations[softwareCode].DeepClone());
-    }
+    /// <summary>
+    /// A licence server is not rebuilt: every activation is refused, and nothing is recorded.
+    /// </summary>
+    private static StandInReply Activate(JsonNode? body) =>
+        Ccs(40301, $"activation of {Text(body, "softwareCode")} refused: this stand-in grants no licence");
 
     private StandInReply ActivationStatus(string? softwareCode)
     {
         if (string.IsNullOrWhiteSpace(softwareCode))
             return Ccs(40001, "softwareCode is required");
-        var activation = _activations.GetValueOrDefault(softwareCode)?.DeepClone() ?? new JsonObject
-        {
-            ["msn"] = Msn,
-            ["softwareCode"] = softwareCode,
-            ["activationStatus"] = "INACTIVE",
-        };
         return Ccs(0, "success", new JsonObject
         {
-            ["softwareActivate"] = activation,
+            ["softwareActivate"] = new JsonObject
+            {
+                ["msn"] = Msn,
+                ["softwareCode"] = softwareCode,
+                ["activationStatus"] = "INACTIVE",
+            },
             ["extend"] = new JsonObject { ["systemDateTime"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), ["ccsVersion"] = "1.0.0" },
         });
     }
@@ -383,11 +347,7 @@ public sealed class EdgeBoxStandIn : IDisposable
         }
     }
 
-    private StandInReply Reboot()
-    {
-        RebootCount++;
-        return Ccs(0, "success", new JsonObject { ["msn"] = Msn, ["reboot"] = true });
-    }
+    private StandInReply Reboot() => Ccs(0, "success", new JsonObject { ["msn"] = Msn, ["reboot"] = true });
 
     private sealed class OtaResource
     {

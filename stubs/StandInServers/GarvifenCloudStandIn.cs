@@ -8,9 +8,9 @@ using static StandInServers.StandInReply;
 namespace StandInServers;
 
 /// <summary>
-/// The Garvifen cloud. Keeps what PCs upload (by device id) and the DF16 ↔ PC bindings (by box msn); hands out
-/// the service list of each edge box added with <see cref="AddEdgeBox"/>. A teacher counts as a new user unless
-/// their token is in <see cref="KnownUserTokens"/>.
+/// The Garvifen cloud. Takes what PCs upload (by device id), keeps the DF16 ↔ PC bindings (by box msn) and hands
+/// out the service list of each edge box added with <see cref="AddEdgeBox"/>. As a plain sign-in stand-in it knows
+/// no teacher's history, so every teacher with a token counts as a new user.
 /// </summary>
 public sealed class GarvifenCloudStandIn : IDisposable
 {
@@ -19,7 +19,6 @@ public sealed class GarvifenCloudStandIn : IDisposable
     private readonly object _gate = new();
     private readonly Dictionary<string, EdgeBoxStandIn> _edgeBoxes = new();
     private readonly Dictionary<string, string> _bindings = new();
-    private readonly Dictionary<string, JsonNode?> _uploads = new();
     private readonly LoopbackHttpServer _server;
 
     public GarvifenCloudStandIn()
@@ -28,20 +27,6 @@ public sealed class GarvifenCloudStandIn : IDisposable
     }
 
     public Uri? BaseUri { get; private set; }
-
-    public HashSet<string> KnownUserTokens { get; } = new();
-
-    /// <summary>
-    /// The last upload of each PC, by device id.
-    /// </summary>
-    public IReadOnlyDictionary<string, JsonNode?> Uploads
-    {
-        get
-        {
-            lock (_gate)
-                return new Dictionary<string, JsonNode?>(_uploads);
-        }
-    }
 
     /// <summary>
     /// The PC device id each box msn is bound to.
@@ -122,11 +107,10 @@ public sealed class GarvifenCloudStandIn : IDisposable
     private static string? Text(JsonNode? node) =>
         node is JsonValue v && v.TryGetValue<string>(out var s) && !string.IsNullOrWhiteSpace(s) ? s : null;
 
-    private StandInReply Upload(JsonNode? body)
+    private static StandInReply Upload(JsonNode? body)
     {
-        if (Text(body?["deviceId"]) is not { } deviceId)
+        if (Text(body?["deviceId"]) is null)
             return new StandInReply(400, new JsonObject { ["code"] = 400, ["message"] = "deviceId is required" });
-        _uploads[deviceId] = body!.DeepClone();
         return new StandInReply(200, new JsonObject { ["code"] = 0, ["message"] = "success" });
     }
 
@@ -151,9 +135,9 @@ public sealed class GarvifenCloudStandIn : IDisposable
     }
 
     /// <summary>
-    /// The account service's reply: code 200 on success.
+    /// The account service's reply: code 200 on success; every signed-in teacher is new to a plain sign-in stand-in.
     /// </summary>
-    private StandInReply IsNewUser(string? token)
+    private static StandInReply IsNewUser(string? token)
     {
         if (string.IsNullOrWhiteSpace(token))
             return new StandInReply(200, new JsonObject { ["code"] = 401, ["message"] = "token is required" });
@@ -161,7 +145,7 @@ public sealed class GarvifenCloudStandIn : IDisposable
         {
             ["code"] = 200,
             ["message"] = "success",
-            ["data"] = !KnownUserTokens.Contains(token),
+            ["data"] = true,
         });
     }
 

@@ -58,14 +58,16 @@ public sealed class DF16BindingTests : IDisposable
     }
 
     [Fact]
-    public async Task Unbind_RemovesTheBindingInTheCloud()
+    public async Task Unbind_RemovesTheBindingInTheCloudAndLocally()
     {
         _network.Cloud.Bind(_network.Box.Msn, "pc-1");
+        Device.SetDFDeviceBindingInfo(_network.Box.Msn, "pc-1", true, "test");
 
         var response = await _provider.UnbindDF16Async(_network.Box.Msn, "pc-1");
 
         Assert.True(response.Success, response.Message);
         Assert.False(_network.Cloud.Bindings.ContainsKey(_network.Box.Msn));
+        Assert.False((await _provider.CheckBoundDf16InfoAsync())!.HasDf16Bound);
     }
 
     public void Dispose() => _network.Dispose();

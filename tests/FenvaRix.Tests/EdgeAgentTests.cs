@@ -2,6 +2,7 @@ using System.Text.Json;
 using CalleLio.Environment;
 using CalleLio.Garvifen;
 using CalleLio.IotAgent;
+using CalleLio.WebSocket.Call;
 using CalleLio.WebSocket.Models;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -48,16 +49,28 @@ public sealed class EdgeAgentTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task Activation_AgentErrorCodeComesBackAsAFailedFlow()
+    public async Task Activation_IsRefusedAndTheServiceStaysInactive()
     {
-        var agent = (await _edge.Services.GetRequiredService<IEnvironmentService>().GetAvailableServicesAsync()).GetCCSAgent()!;
-        var ccs = _edge.Services.GetRequiredService<IGarvifenCCSAgentService>();
+        var calls = new VelsatecAiWebSocketCallProvider(_edge.Services);
+        calls.Initialize();
 
-        var result = await ccs.ActivateSoftwareServiceAsync(agent, "classroom-ai", "");
+        var activated = await CallActivationAsync(calls, "ActivateService", """{"serviceId":"classroom-ai","activationCode":"ABC-123"}""");
+        var status = await CallActivationAsync(calls, "GetServiceActivationStatus", """{"serviceId":"classroom-ai"}""");
 
-        Assert.False(result.Success);
-        Assert.Equal(VelsatecAiWebSocketErrorCodes.CallCCSFailedRequestException.Key, result.ErrorCode);
-        Assert.Equal(40001, result.Content.ErrorCode);
-        Assert.EndsWith("(40001)", result.Message);
+        Assert.Equal(VelsatecAiWebSocketErrorCodes.CallCCSFailedRequestException.Key, activated.GetProperty("errorCode").GetInt32());
+        Assert.False(activated.GetProperty("data").GetProperty("IsActive").GetBoolean());
+        Assert.Equal(VelsatecAiWebSocketErrorCodes.Success.Key, status.GetProperty("errorCode").GetInt32());
+        Assert.False(status.GetProperty("data").GetProperty("IsActive").GetBoolean());
+    }
+
+    /// <summary>
+    /// A <c>Call/Activation</c> request as a wss client sends it, answered by the program's call provider.
+    /// </summary>
+    private static async Task<JsonElement> CallActivationAsync(VelsatecAiWebSocketCallProvider calls, string action, string actionParams)
+    {
+        var request = $$$"""{"jsonrpc":"2.0","id":1,"method":"Call/Activation","params":{"action":"{{{action}}}","actionParams":{{{actionParams}}}}}""";
+        var requestData = JsonSerializer.Deserialize<VelsatecAiWebSocketCallRequestData<object>>(request)!;
+        var response = await calls.CallAsync(new VelsatecAiWebSocketCallParam(requestData, request, isSecure: true));
+        return JsonSerializer.SerializeToElement<object>(response.Result!);
     }
 }

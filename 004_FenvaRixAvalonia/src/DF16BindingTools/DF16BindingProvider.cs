@@ -101,9 +101,15 @@ public class DF16BindingProvider
         return res;
     }
 
-    public Task<Response> UnbindDF16Async(string df16Msn, string deviceId)
+    public async Task<Response> UnbindDF16Async(string df16Msn, string deviceId)
     {
-        return _garvifenDeviceService.UnbindDF16InfoAsync(df16Msn, deviceId);
+        var res = await _garvifenDeviceService.UnbindDF16InfoAsync(df16Msn, deviceId);
+        if (res.Success)
+        {
+            _deviceService.SetDFDeviceBindingInfo(null, null, false, "解绑工具");
+        }
+
+        return res;
     }
 
     /// <summary>
