@@ -1,7 +1,9 @@
 // Stand-in for the edge box (DF16 compute box, a device on the classroom network): its analysis server
 // (/api/analyse/...), its CCS agent (/api/ccs/...: activation, OTA, reboot) and its media proxy
-// (/api/v1/addStreamProxy), all on one https port of 127.0.0.1. The program finds it through discovery: the
-// Garvifen cloud stand-in hands out its service list (GetServiceList) for its msn.
+// (/api/v1/addStreamProxy), all on one https port of 127.0.0.1, or with --mdns of every address of this machine, where
+// the mDNS stand-in announces them. The program finds it through discovery: the Garvifen cloud stand-in hands out its
+// service list (GetServiceList) for its msn, and with --mdns the mDNS stand-in announces it.
+using System.Net;
 using System.Text.Json.Nodes;
 using static StandInServers.StandInReply;
 
@@ -109,10 +111,15 @@ public sealed class EdgeBoxStandIn : IDisposable
         }
     }
 
-    public Uri Start() => BaseUri = _server.Start();
+    /// <summary>
+    /// Serves on 127.0.0.1, or on <paramref name="address"/> (<see cref="IPAddress.Any"/>: where the mDNS stand-in
+    /// announces it).
+    /// </summary>
+    public Uri Start(IPAddress? address = null) => BaseUri = _server.Start(address);
 
     /// <summary>
-    /// With <c>--edge-box</c> on the command line, starts a box (msn from <c>--edge-box-msn=</c>); otherwise null.
+    /// With <c>--edge-box</c> on the command line, starts a box (msn from <c>--edge-box-msn=</c>), on every address
+    /// of this machine with <c>--mdns</c>; otherwise null.
     /// </summary>
     public static EdgeBoxStandIn? StartFromCommandLine(string[] args)
     {
@@ -120,7 +127,8 @@ public sealed class EdgeBoxStandIn : IDisposable
             return null;
         var msn = args.Option("--edge-box-msn");
         var box = msn is null ? new EdgeBoxStandIn() : new EdgeBoxStandIn(msn);
-        Console.WriteLine($"Edge box stand-in (msn {box.Msn}) on {box.Start()}");
+        var address = args.Contains("--mdns") ? IPAddress.Any : null;
+        Console.WriteLine($"Edge box stand-in (msn {box.Msn}) on {box.Start(address)}{(address is null ? "" : " and every address of this machine")}");
         return box;
     }
 

@@ -251,19 +251,19 @@ internal sealed class StandInHttpConnection(Stream stream)
 
 /// <summary>
 /// http, or with <paramref name="https"/> https with a self-signed certificate for 127.0.0.1 made at start
-/// (clients turn their server certificate check off), on a free port of 127.0.0.1. Keeps connections open
-/// between requests.
+/// (clients turn their server certificate check off), on a free port of 127.0.0.1 (or of the address given to
+/// <see cref="Start"/>). Keeps connections open between requests.
 /// </summary>
 public sealed class LoopbackHttpServer(Func<StandInRequest, StandInReply> handle, bool https = false) : IDisposable
 {
     private StandInSocketServer? _server;
     private X509Certificate2? _certificate;
 
-    public Uri Start()
+    public Uri Start(IPAddress? address = null)
     {
         _certificate = https ? CreateCertificate() : null;
         _server = new StandInSocketServer(ServeAsync);
-        var endPoint = (IPEndPoint)_server.Listen(new IPEndPoint(IPAddress.Loopback, 0));
+        var endPoint = (IPEndPoint)_server.Listen(new IPEndPoint(address ?? IPAddress.Loopback, 0));
         return new Uri($"{(https ? "https" : "http")}://127.0.0.1:{endPoint.Port}/");
     }
 

@@ -1,12 +1,16 @@
 // Stand-in for the maker's Sytazo.Net.WebServices.Account (the sign-in service and its client, not in this repo):
-// a plain sign-in service run in-process, with no network, so that every login path of the program runs here.
+// a plain sign-in service run in-process, with no network, so that every login path of the program runs here. What
+// a sign-in makes is shared by every process of this machine through one file, as one sign-in service would share it.
+using System.Text.Json;
 using Sytazo.Net.WebServices.Account.Velsatec.QrCode;
 
 namespace Sytazo.Net.WebServices.Account;
 
 /// <summary>
-/// The sign-in service, kept in memory for the life of the object: accounts (made by their first sign-in or by
-/// registering), tokens, captchas, SMS validate codes and login QR codes.
+/// The sign-in service. Accounts (made by their first sign-in or by registering), their tokens and the accounts
+/// signed in on this PC are kept in <see cref="AccountsFile"/>, read and written under the file's lock on each call,
+/// so that every process of this machine sees the same sign-ins; captchas, SMS validate codes and login QR codes
+/// are kept in memory for the life of the object.
 /// <list type="bullet">
 /// <item>A password sign-in succeeds for any non-empty password.</item>
 /// <item>A login QR code counts as scanned <see cref="QrScanDelay"/> after it was made and as confirmed (signed in
@@ -31,10 +35,12 @@ public class AccountWebService
     /// </summary>
     public static string SmsOutboxFolder { get; } = Path.Combine(Path.GetTempPath(), "Sytazo.Net.WebServices.Account", "sms");
 
+    /// <summary>
+    /// The accounts, their tokens and the accounts signed in on this PC, shared by the processes of this machine.
+    /// </summary>
+    public static string AccountsFile { get; } = Path.Combine(Path.GetTempPath(), "Sytazo.Net.WebServices.Account", "accounts.json");
+
     private readonly object _lock = new();
-    private readonly Dictionary<string, AccountUser> _usersByAccount = new();
-    private readonly Dictionary<string, AccountUser> _usersByToken = new();
-    private readonly List<AccountUser> _signedInUsers = new();
     private readonly HashSet<string> _captchaKeys = new();
     private readonly Dictionary<string, string> _validateCodes = new();
     private readonly Dictionary<string, (DateTime Created, string? Token)> _qrCodes = new();
@@ -55,7 +61,7 @@ public class AccountWebService
         {
             if (CheckCaptcha(captcha) is { } captchaError) return Fail<string>(captchaError);
             if (string.IsNullOrEmpty(password)) return Fail<string>(4909, "账号或密码错误");
-            return Ok(SignIn(GetOrAddUser(userName)));
+            return Ok(UseStore(store => SignIn(store, userName)));
         }
     }
 
@@ -64,11 +70,10 @@ public class AccountWebService
     /// </summary>
     public Task<ServiceResult<string>> LoginByUserIdAsync(string userId)
     {
-        lock (_lock)
-        {
-            var user = _signedInUsers.FirstOrDefault(u => u.UserId == userId);
-            return user is null ? Fail<string>(4908, "账号不存在") : Ok(SignIn(user));
-        }
+        var token = UseStore(store => store.SignedIn.FirstOrDefault(a => store.Accounts[a].UserId == userId) is { } account
+            ? SignIn(store, account)
+            : null);
+        return token is null ? Fail<string>(4908, "账号不存在") : Ok(token);
     }
 
     /// <summary>
@@ -76,12 +81,14 @@ public class AccountWebService
     /// </summary>
     public Task<IList<AccountUser>> GetSignedInUsersAsync()
     {
-        lock (_lock) return Task.FromResult<IList<AccountUser>>(_signedInUsers.AsEnumerable().Reverse().ToList());
+        return Task.FromResult<IList<AccountUser>>(UseStore(store =>
+            store.SignedIn.AsEnumerable().Reverse().Select(a => store.Accounts[a]).ToList()));
     }
 
     public Task<ServiceResult<AccountUser>> GetUserAsync(string token)
     {
-        lock (_lock) return _usersByToken.TryGetValue(token, out var user) ? Ok(user) : Fail<AccountUser>(401, "登录已失效，请重新登录");
+        var user = UseStore(store => store.Tokens.TryGetValue(token, out var account) ? store.Accounts[account] : null);
+        return user is null ? Fail<AccountUser>(401, "登录已失效，请重新登录") : Ok(user);
     }
 
     /// <summary>
@@ -89,22 +96,19 @@ public class AccountWebService
     /// </summary>
     public Task<ServiceResult<string>> ExchangeTokenAsync(string token)
     {
-        lock (_lock)
-        {
-            if (!_usersByToken.Remove(token, out var user)) return Fail<string>(401, "登录已失效，请重新登录");
-            return Ok(SignIn(user));
-        }
+        var newToken = UseStore(store => store.Tokens.Remove(token, out var account) ? SignIn(store, account) : null);
+        return newToken is null ? Fail<string>(401, "登录已失效，请重新登录") : Ok(newToken);
     }
 
     public Task<ServiceResult> LogoutAsync(string token)
     {
-        lock (_lock) _usersByToken.Remove(token);
+        UseStore(store => store.Tokens.Remove(token));
         return Task.FromResult(new ServiceResult { Success = true });
     }
 
     public Task<ServiceResult<bool>> CheckUserExistenceAsync(string account)
     {
-        lock (_lock) return Ok(_usersByAccount.ContainsKey(account));
+        return Ok(UseStore(store => store.Accounts.ContainsKey(account)));
     }
 
     /// <summary>
@@ -138,10 +142,15 @@ public class AccountWebService
         lock (_lock)
         {
             if (CheckValidateCode(registerInfo.Phone, registerInfo.ValidateCode) is { } codeError) return Fail<RegisterAccountData>(codeError);
-            if (_usersByAccount.ContainsKey(registerInfo.Phone)) return Fail<RegisterAccountData>(4910, "账号已存在");
-            var user = GetOrAddUser(registerInfo.Phone);
+            var registered = UseStore(store =>
+            {
+                if (store.Accounts.ContainsKey(registerInfo.Phone)) return null;
+                var token = SignIn(store, registerInfo.Phone);
+                return new RegisterAccountData { TokenId = token, User = store.Accounts[registerInfo.Phone] };
+            });
+            if (registered is null) return Fail<RegisterAccountData>(4910, "账号已存在");
             _validateCodes.Remove(registerInfo.Phone);
-            return Ok(new RegisterAccountData { TokenId = SignIn(user), User = user });
+            return Ok(registered);
         }
     }
 
@@ -150,7 +159,7 @@ public class AccountWebService
         lock (_lock)
         {
             if (CheckValidateCode(phone, validateCode) is { } codeError) return Task.FromResult(codeError);
-            if (!_usersByAccount.ContainsKey(phone)) return Task.FromResult(Error(4908, "账号不存在"));
+            if (!UseStore(store => store.Accounts.ContainsKey(phone))) return Task.FromResult(Error(4908, "账号不存在"));
             if (string.IsNullOrEmpty(password)) return Task.FromResult(Error(4911, "请输入新密码"));
             _validateCodes.Remove(phone);
             return Task.FromResult(new ServiceResult { Success = true });
@@ -177,30 +186,67 @@ public class AccountWebService
             if (qrCode.Token is null && age >= QrLifetime) return Ok(new QrCodeStatus { State = QrState.Disabled });
             if (age < QrScanDelay) return Ok(new QrCodeStatus { State = QrState.Ok });
             if (age < QrConfirmDelay) return Ok(new QrCodeStatus { State = QrState.Scanned });
-            qrCode.Token ??= SignIn(GetOrAddUser($"qr-{barCode}"));
+            qrCode.Token ??= UseStore(store => SignIn(store, $"qr-{barCode}"));
             _qrCodes[barCode] = qrCode;
             return Ok(new QrCodeStatus { State = QrState.Logined, Token = qrCode.Token });
         }
     }
 
-    private AccountUser GetOrAddUser(string account)
+    /// <summary>
+    /// Signs <paramref name="account"/> in (making it on its first sign-in) and gives its new token.
+    /// </summary>
+    private static string SignIn(AccountStore store, string account)
     {
-        if (!_usersByAccount.TryGetValue(account, out var user))
-        {
-            user = new AccountUser { UserId = NewId(), Phone = account.All(char.IsDigit) ? account : "", Nickname = account };
-            _usersByAccount[account] = user;
-        }
-
-        return user;
+        store.Accounts.TryAdd(account,
+            new AccountUser { UserId = NewId(), Phone = account.All(char.IsDigit) ? account : "", Nickname = account });
+        var token = NewId();
+        store.Tokens[token] = account;
+        store.SignedIn.Remove(account);
+        store.SignedIn.Add(account);
+        return token;
     }
 
-    private string SignIn(AccountUser user)
+    /// <summary>
+    /// Reads <see cref="AccountsFile"/> under its lock (held against every other process and call), lets
+    /// <paramref name="use"/> read and change it, and writes it back.
+    /// </summary>
+    private static T UseStore<T>(Func<AccountStore, T> use)
     {
-        var token = NewId();
-        _usersByToken[token] = user;
-        _signedInUsers.Remove(user);
-        _signedInUsers.Add(user);
-        return token;
+        Directory.CreateDirectory(Path.GetDirectoryName(AccountsFile)!);
+        using var file = OpenLocked();
+        var store = file.Length == 0 ? new AccountStore() : JsonSerializer.Deserialize<AccountStore>(file)!;
+        var result = use(store);
+        file.SetLength(0);
+        JsonSerializer.Serialize(file, store);
+        return result;
+    }
+
+    private static FileStream OpenLocked()
+    {
+        for (var attempt = 0; ; attempt++)
+        {
+            try
+            {
+                return new FileStream(AccountsFile, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+            }
+            catch (IOException) when (attempt < 400)
+            {
+                Thread.Sleep(25);
+            }
+        }
+    }
+
+    /// <summary>
+    /// What <see cref="AccountsFile"/> holds: the accounts by account name, the account of each token, and the
+    /// accounts signed in on this PC, oldest first.
+    /// </summary>
+    private sealed class AccountStore
+    {
+        public Dictionary<string, AccountUser> Accounts { get; set; } = new();
+
+        public Dictionary<string, string> Tokens { get; set; } = new();
+
+        public List<string> SignedIn { get; set; } = new();
     }
 
     /// <summary>

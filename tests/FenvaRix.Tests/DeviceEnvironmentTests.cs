@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Text.Json.Nodes;
+using CalleLio.Configuration;
 using CalleLio.Device;
 using CalleLio.Environment;
 using CalleLio.Platforms.Media;
@@ -159,17 +160,17 @@ public class DeviceEnvironmentTests
 
     /// <summary>
     /// Runs only inside <c>../shared/in-private-net</c>: the edge box announced by the mDNS stand-in is found by the
-    /// program's service discovery.
+    /// program's service discovery, and reached where it was announced (its cameras, through the program's own call).
     /// </summary>
     [PrivateNetFact]
     public async Task ServiceDiscovery_FindsTheEdgeBoxAnnouncedOverMdns()
     {
-        using var announcer = new EdgeBoxMdnsStandIn([
-            new MdnsService("df16-MSN1", ServiceEndPointType.DF16ServiceType, 8443, new Dictionary<string, string> { ["sn"] = "SN1", ["msn"] = "MSN1" }),
-            new MdnsService("tc-MSN1", ServiceEndPointType.CameraServiceType, 8554, new Dictionary<string, string> { ["sn"] = "TC1", ["rtsp"] = "rtsp://10.77.0.2:8554/tc" }),
-        ]);
+        using var box = new EdgeBoxStandIn("MSN1");
+        box.Start(IPAddress.Any);
+        using var announcer = new EdgeBoxMdnsStandIn(EdgeBoxMdnsStandIn.ServicesOf(box));
         announcer.Start();
         using var services = BuildServices();
+        services.GetRequiredService<IConfigurationService>().Debug.IsServerCertificateDisabled = true;
         var discovery = services.GetRequiredService<IServiceDiscoveryManager>();
         var changed = new TaskCompletionSource();
         discovery.ServiceEndPointsChanged += (_, e) =>
@@ -182,8 +183,10 @@ public class DeviceEnvironmentTests
         await changed.Task.WaitAsync(TimeSpan.FromSeconds(20));
         var edgeBox = discovery.GetAllDiscoveredServiceEndPoints().Single(x => x.IsMatchedDF16Service("MSN1"));
 
-        Assert.Equal(((int)ServiceEndPointPriority.MDNS, 8443), (edgeBox.Priority, edgeBox.HostInfo.Port));
+        Assert.Equal(((int)ServiceEndPointPriority.MDNS, box.BaseUri!.Port), (edgeBox.Priority, edgeBox.HostInfo.Port));
         Assert.Contains(edgeBox.HostInfo.Address, new[] { "10.77.0.1", "10.77.0.2" });
+        var cameras = await discovery.GetDF16CameraInfosAsync(edgeBox);
+        Assert.Equal(box.Cameras.Select(c => c.Name), cameras.Select(c => c.Name));
     }
 
     /// <summary>

@@ -10,6 +10,7 @@ using FenvaRix.Update;
 using FenvaRix.Workers;
 using Microsoft.Extensions.DependencyInjection;
 using StandInServers;
+using Sytazo.Net.WebServices.Account;
 using static FenvaRix.Services.SidebarIpcService;
 
 namespace FenvaRix.Tests;
@@ -29,12 +30,12 @@ public class ProgramTests : IClassFixture<ProgramTests.Device>
     [Fact]
     public async Task Sidebar_StartsAndStopsARecordOverThePipe()
     {
-        var account = _device.Services.GetRequiredService<IVelsatecAccountService>();
-        var teacher = (await account.LoginAsync("13800000000", "password", "86", null!)).Data!;
+        // The sidebar signs the teacher in through a sign-in client of its own, not through the program's.
+        var token = (await new AccountWebService().LoginAsync("13800000000", "password", null)).Data!;
         var sidebar = await _device.ConnectSidebarAsync();
 
         var start = await sidebar.GetResponseAsync<IpcResponseMessage<SidebarClassStartResult>>("StartRecord",
-            new SidebarStartRecordArgument { Token = teacher.Token, UserId = teacher.UserId });
+            new SidebarStartRecordArgument { Token = token, UserId = "" });
         Assert.True(start!.Success, start.Message);
         Assert.Equal("pc_start_edgebox_df16", start.Data!.StrategyEventId);
 
