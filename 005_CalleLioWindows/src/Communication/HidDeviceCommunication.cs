@@ -12,13 +12,14 @@ internal class HidDeviceCommunication
 
     /// <summary>
     /// Each report schedules the next blocking read on the thread pool, which gives a continuous
-    /// read loop. Subscribers also receive the NotConnected report, and that report ends the loop.
+    /// read loop on the given device. Subscribers also receive the NotConnected report, and that
+    /// report ends the loop.
     /// </summary>
-    private void OnReport(HidReport report)
+    private void OnReport(HidDevice device, HidReport report)
     {
         try
         {
-            DataReport?.Invoke(_hidDevice, report);
+            DataReport?.Invoke(device, report);
             if (report.ReadStatus == HidDeviceData.ReadStatus.NotConnected)
             {
                 return;
@@ -26,11 +27,11 @@ internal class HidDeviceCommunication
 
             Task.Run(() =>
             {
-                // Once the device has been released this is null, so the loop stops.
-                var reportResp = _hidDevice?.ReadReport();
+                // Once the device has been released or replaced, the loop stops.
+                var reportResp = _hidDevice == device ? device.ReadReport() : null;
                 if (reportResp != null)
                 {
-                    OnReport(reportResp);
+                    OnReport(device, reportResp);
                 }
             });
         }
@@ -127,7 +128,7 @@ internal class HidDeviceCommunication
                     var report = hidDevice.ReadReport();
 
                     Log.Message("[Hid] Register HID Device succeed......" + hidDevice.DevicePath);
-                    OnReport(report);
+                    OnReport(hidDevice, report);
                     flag = true;
                 }
                 else
@@ -148,7 +149,7 @@ internal class HidDeviceCommunication
     {
         var device = _hidDevice;
         // Disposed off the calling thread. The field is cleared at once, so pending reads find
-        // null and stop.
+        // it no longer holds their device and stop.
         Task.Run(() =>
         {
             device?.Dispose();

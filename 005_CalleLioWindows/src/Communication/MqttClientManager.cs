@@ -20,6 +20,8 @@ internal static class MqttClientManager
 
     private const string Certificate = @"CalleLio.Windows.Communication.Mqtt.windows.pfx";
 
+    private static readonly SemaphoreSlim ConnectLock = new(1, 1);
+
     public static bool IsConnected => MqttClient?.IsConnected ?? false;
 
     static MqttClientManager()
@@ -30,8 +32,10 @@ internal static class MqttClientManager
 
     public static async Task<bool> Connect(string appId)
     {
+        await ConnectLock.WaitAsync().ConfigureAwait(false);
         if (MqttClient.IsConnected)
         {
+            ConnectLock.Release();
             return true;
         }
 
@@ -49,7 +53,7 @@ internal static class MqttClientManager
             var tlsOptions = new MqttClientTlsOptions
             {
                 SslProtocol = SslProtocols.Tls12,
-                AllowUntrustedCertificates = true,
+                AllowUntrustedCertificates = false,
                 UseTls = true,
                 IgnoreCertificateRevocationErrors = true,
                 EncryptionPolicy = System.Net.Security.EncryptionPolicy.AllowNoEncryption,
@@ -82,6 +86,7 @@ internal static class MqttClientManager
         {
             if (stream != null)
                 await stream.DisposeAsync();
+            ConnectLock.Release();
         }
 
         return true;

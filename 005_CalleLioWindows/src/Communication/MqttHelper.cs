@@ -13,7 +13,7 @@ public class MqttHelper
     {
         return Task.Run(() =>
         {
-            Ping ping = new Ping();
+            using Ping ping = new Ping();
             PingReply reply = ping.Send(MqttServerHost);
 
             if (reply.Status == IPStatus.Success)

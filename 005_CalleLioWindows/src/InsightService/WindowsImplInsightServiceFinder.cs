@@ -31,11 +31,11 @@ internal static class WindowsImplInsightServiceFinder
                 }
             }
 
-            // GetProcessesByName expects a name without extension, e.g. "Capture.exe" becomes
-            // "Capture". The comparison is case-sensitive, so ".EXE" is left as it is.
-            if (path?.EndsWith(".exe") == true)
+            // GetProcessesByName expects a name without extension, e.g. "Capture.exe" or "Capture.EXE"
+            // becomes "Capture".
+            if (path?.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) == true)
             {
-                path = path.Replace(".exe", string.Empty);
+                path = path.Replace(".exe", string.Empty, StringComparison.OrdinalIgnoreCase);
             }
 
             // With no registry entry found, this reports the service as not running and does not
