@@ -45,10 +45,10 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.HidLibrary
 
     public void Open()
     {
-      this.CheckDisposed();
-
       lock (this)
       {
+        this.CheckDisposed();
+
         // Reopening an open connection closes it first, so the device never gets a second read
         // loop on top of the first.
         if (IsOpen) { this.CloseHelper(); }
@@ -79,14 +79,14 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.HidLibrary
       var startOffset = offset;
       var totalCount = count;
 
-      // Each report holds at most InputReportByteLength - 2 payload bytes, so a 100-byte send with
+      // Each report holds at most OutputReportByteLength - 2 payload bytes, so a 100-byte send with
       // a 64-byte report goes out as 62 + 38 bytes. A count of zero writes no report but still
       // raises DataTransmitted.
       while (count > 0)
       {
         // A fresh buffer per report means the bytes after a short final chunk stay zero instead of
         // carrying the previous chunk's data.
-        var data = new byte[_device.Capabilities.InputReportByteLength];
+        var data = new byte[_device.Capabilities.OutputReportByteLength];
         var datasize = Math.Min(data.Length - 2, count);
         data[0] = 0x00; // report ID
         // The length byte allows at most 255, so a report length above 257 would truncate it.
@@ -108,7 +108,7 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.HidLibrary
 
     /// <summary>
     /// The flag is set under the lock so only the first caller goes on to close the device and
-    /// dispose the log.
+    /// dispose the log; the device is closed under the same lock as Open, Close and the read callback.
     /// </summary>
     public void Dispose()
     {
@@ -116,11 +116,10 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.HidLibrary
       {
         if (_disposed) return;
         _disposed = true;
-      }
 
-      // This runs outside the lock, so it can overlap a concurrent Open or Close.
-      if (this.IsOpen)
-        this.CloseHelper();
+        if (this.IsOpen)
+          this.CloseHelper();
+      }
 
       this.Log.Dispose();
 
@@ -260,8 +259,9 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.HidLibrary
         }
 
         // The next read is queued even after a handler fails, so one bad handler does not stop
-        // reception.
-        _device.ReadReport(ReadProcessWorker);
+        // reception; it is not queued once the connection is closed or the device is gone.
+        if (IsOpen && report.ReadStatus != HidDeviceData.ReadStatus.NotConnected)
+          _device.ReadReport(ReadProcessWorker);
       }
     }
 
@@ -286,9 +286,11 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.HidLibrary
           this.Log.Warn("Exception in handler of DataReceived event", ex);
         }
 
-        // The read is re-armed on every callback, including after a handler throws, to keep
-        // receiving continuously.
-        _device.Read(ReadProcess);
+        // The read is re-armed after each callback, including after a handler throws, to keep
+        // receiving continuously; it is not re-armed once the connection is closed (a read on a
+        // closed device would open it again) or the device is gone.
+        if (IsOpen && report.Status != HidDeviceData.ReadStatus.NotConnected)
+          _device.Read(ReadProcess);
       }
     }
   }
