@@ -102,6 +102,12 @@ public sealed class EdgeBoxStandIn : IDisposable
     /// </summary>
     public event Action<EdgeBoxBusinessPoint>? BusinessPointReceived;
 
+    /// <summary>
+    /// Raised for each health check before it is answered, on the thread that answers it: a handler that blocks
+    /// holds that reply, while other requests are served.
+    /// </summary>
+    public event Action? HealthCheckReceived;
+
     public IReadOnlyList<EdgeBoxClass> Classes
     {
         get
@@ -175,6 +181,8 @@ public sealed class EdgeBoxStandIn : IDisposable
     private StandInReply Handle(StandInRequest request)
     {
         var segments = request.Path.Split('/', StringSplitOptions.RemoveEmptyEntries);
+        if (segments is [.., "healthCheck"])
+            HealthCheckReceived?.Invoke();
         lock (_gate)
         {
             return (request.Method, segments) switch

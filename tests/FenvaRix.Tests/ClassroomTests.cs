@@ -83,6 +83,43 @@ public class ClassroomTests
         Assert.NotNull(room.Box.Classes.Single().EndTime);
     }
 
+    [Fact]
+    public async Task Class_StoppedWhileAHealthCheckAwaitsItsReply_ChecksHealthNoMore()
+    {
+        using var room = new Room();
+        var checking = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        var reply = new ManualResetEventSlim();
+        // The box holds its reply to the first health check until the class has stopped.
+        room.Box.HealthCheckReceived += () =>
+        {
+            checking.TrySetResult();
+            reply.Wait(Wait);
+        };
+        Assert.True((await room.StartAsync()).Success);
+        // The strategy itself is stopped, as the classroom service disposes it right after a stop.
+        var strategy = ((AiClassroomService)room.Classroom).AiStrategy!;
+        try
+        {
+            var events = 0;
+            strategy.HealthChanged += (_, _) => Interlocked.Increment(ref events);
+            var inFlight = Signal<AiClassroomHealthChangedEventArgs>(h => strategy.HealthChanged += h);
+            await checking.Task.WaitAsync(Wait);
+
+            Assert.True((await strategy.StopAsync()).Success);
+            reply.Set();
+
+            await inFlight.WaitAsync(Wait);
+            // A further check would report 10 s (the health check interval) after the one in flight.
+            await Task.Delay(TimeSpan.FromSeconds(12));
+            Assert.Equal(1, events);
+        }
+        finally
+        {
+            reply.Set();
+            strategy.Dispose();
+        }
+    }
+
     private static Task<T> Signal<T>(Action<EventHandler<T>> subscribe)
     {
         var signal = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);

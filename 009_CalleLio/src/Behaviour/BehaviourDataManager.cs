@@ -31,7 +31,7 @@ class BehaviourDataManager : IDisposable
 
     /// <summary>
     /// One-shot timer (AutoReset false) that drains the queue about every 5 seconds; the elapsed
-    /// handler re-enables it after each drain.
+    /// handler re-enables it after each drain until the exit.
     /// </summary>
     private readonly System.Timers.Timer _timer;
 
@@ -49,6 +49,11 @@ class BehaviourDataManager : IDisposable
     /// the next page switch or exit closes it.
     /// </summary>
     private GarvifenBehaviourData? _toBeReportedData = null;
+
+    /// <summary>
+    /// Set by the final drain before exit; the elapsed handler then neither drains nor re-arms.
+    /// </summary>
+    private volatile bool _exiting;
 
     #endregion
 
@@ -106,8 +111,9 @@ class BehaviourDataManager : IDisposable
     /// </summary>
     public async Task UpdateBehaviourInfoBeforeExit()
     {
-        // The timer is stopped first so the elapsed handler does not drain at the same time as
-        // this final drain.
+        // The flag is set and the timer stopped first so the elapsed handler does not drain at
+        // the same time as this final drain, nor re-arm the timer.
+        _exiting = true;
         if (!IsDisposed)
         {
             _timer.Stop();
@@ -133,14 +139,17 @@ class BehaviourDataManager : IDisposable
     {
         try
         {
-            while (_concurrentQueue.IsEmpty == false && _concurrentQueue.TryDequeue(out var processInfo))
+            while (!_exiting && _concurrentQueue.IsEmpty == false && _concurrentQueue.TryDequeue(out var processInfo))
             {
                 await UpdateBehaviourInfo(processInfo);
             }
 
-            // Re-arms the one-shot timer, so draining continues every interval until Dispose or an
-            // exception.
-            _timer.Enabled = true;
+            // Re-arms the one-shot timer, so draining continues every interval until the exit,
+            // Dispose or an exception.
+            if (!_exiting)
+            {
+                _timer.Enabled = true;
+            }
         }
         catch (Exception)
         {
@@ -182,9 +191,9 @@ class BehaviourDataManager : IDisposable
                     if (string.IsNullOrWhiteSpace(switchSlideInfo?.NewSlideId) && 
                         string.IsNullOrWhiteSpace(switchSlideInfo?.OldSlideId))
                     {
-                        // An event with neither an old nor a new slide id ends processing of this
-                        // whole batch, not only this entry, so any later entries are skipped.
-                        return;
+                        // An event with neither an old nor a new slide id is skipped; the later
+                        // entries of the batch are still processed.
+                        continue;
                     }
                         
                     if (_toBeReportedData is not null)

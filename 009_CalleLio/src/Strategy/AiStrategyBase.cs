@@ -375,7 +375,7 @@ internal abstract class AiStrategyBase : IAiStrategy
 
     /// <summary>
     /// 当时间提示计时器到期时执行的操作。
-    /// <para>若课堂未运行则输出日志；若未初始化，则输出日志并跳过后续流程。
+    /// <para>若课堂未运行或未初始化，则输出日志并跳过后续流程。
     /// 否则读取时间提示配置，计算从开课至今已逝去的时间，若未超过剩余时间则调用超时事件。
     /// 如果时间提示计时器存在，则重置其间隔为配置中的延迟时间并重新启动计时器。
     /// </para>
@@ -384,10 +384,10 @@ internal abstract class AiStrategyBase : IAiStrategy
     /// <param name="e">计时器到期事件的参数。</param>
     private void TimePromptTimerOnElapsed(object? sender, ElapsedEventArgs e)
     {
-        // This only logs; the method goes on even when the class is not running.
         if (!IsRunning)
         {
             Log.Message("[Timer] 录制已结束，跳过时间提示。");
+            return;
         }
 
         if (!Initialized || StrategyConfig == null)
@@ -429,17 +429,17 @@ internal abstract class AiStrategyBase : IAiStrategy
 
     /// <summary>
     /// 当课堂最大时长计时器到期时执行的操作。
-    /// <para>若计时器到期时课堂未运行，则输出日志。</para>
+    /// <para>若计时器到期时课堂未运行，则输出日志并跳过。</para>
     /// <para>随后触发到达最大课堂时长的课堂超时事件。</para>
     /// </summary>
     /// <param name="sender">事件源，即触发事件的对象。</param>
     /// <param name="e">计时器到期事件的参数。</param>
     private void MaxDurationTimerOnElapsed(object? sender, ElapsedEventArgs e)
     {
-        // Only logs; the timeout event is raised even after the class has stopped.
         if (!IsRunning)
         {
             Log.Message("[Timer] 录制已结束，跳过超时退出。");
+            return;
         }
 
         ClassroomTimeout?.Invoke(sender, new AiClassroomTimeoutEventArgs
@@ -460,11 +460,12 @@ internal abstract class AiStrategyBase : IAiStrategy
     /// </remarks>
     private async void CheckRecordHealthTimerOnElapsed(object? sender, ElapsedEventArgs e)
     {
-        // This only logs; the check still runs. The handler is async void, so an exception from
-        // CheckClassroomHealthAsync is not caught here.
+        // The handler is async void, so an exception from CheckClassroomHealthAsync is not caught
+        // here.
         if (!IsRunning)
         {
             Log.Message("[Timer] 录制已结束，跳过健康检测。");
+            return;
         }
 
         var health = await CheckClassroomHealthAsync();
@@ -482,10 +483,11 @@ internal abstract class AiStrategyBase : IAiStrategy
         // The event fires after every check, not only when the state changes.
         HealthChanged?.Invoke(sender, new AiClassroomHealthChangedEventArgs(IsHealth, health.ErrorCode, health.Message));
 
-        if (_checkHealthTimer != null)
+        if (_checkHealthTimer != null && IsRunning)
         {
             // The timer is re-enabled only after the await finishes, so checks never overlap. They
-            // are 10 s plus the time each check takes apart.
+            // are 10 s plus the time each check takes apart. A class that stopped meanwhile keeps
+            // its timer stopped.
             _checkHealthTimer.Enabled = true;
         }
     }

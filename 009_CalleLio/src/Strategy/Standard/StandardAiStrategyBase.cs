@@ -379,7 +379,9 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
                     Resolution = param == null ? null : ($"{param.Width}x{param.Height}")
                 });
 
-                RecordLocalCameraInfo(param?.Id, captureDeviceList.CameraList, recordingCameraStreamInfos);
+                // The 1080p stream is listed too only when it comes from this camera.
+                RecordLocalCameraInfo(param?.Id, captureDeviceList.CameraList, recordingCameraStreamInfos
+                    .Where(x => x.ChannelIndex == 2 || param?.Id == getFhdCameraResult.Content?.Id).ToList());
                 RecordLocalMicrophoneInfo(microphoneInfo);
             }
             else
