@@ -65,8 +65,8 @@ public class AutoUpdater : IAutoUpdater
 
         try
         {
-            // WaitAsync throws TimeoutException when the wait expires, but the entry stays, so a
-            // later call for the same app waits on the same request instead of posting a new one.
+            // WaitAsync throws TimeoutException when the wait expires; the catches below remove the
+            // entry too, so a later call for the same app posts a new request.
             var result = await tcs.Task.WaitAsync(timeout ?? TimeSpan.FromSeconds(CheckUpdateDefaultTimeout));
             // Reached only after a reply, so the next call for this app posts a new request.
             _checkUpdateTaskSources.TryRemove(url, out _);
@@ -78,10 +78,12 @@ public class AutoUpdater : IAutoUpdater
         }
         catch (TimeoutException)
         {
+            _checkUpdateTaskSources.TryRemove(url, out _);
             return new CheckUpdateResult { State = GeneralState.Timeout };
         }
         catch (Exception ex)
         {
+            _checkUpdateTaskSources.TryRemove(url, out _);
             AutoUpdaterLogger.Error("CheckHasUpdateAsync Error", ex);
             return new CheckUpdateResult { State = GeneralState.Failed, Message = ex.Message };
         }
@@ -117,10 +119,12 @@ public class AutoUpdater : IAutoUpdater
         }
         catch (TimeoutException)
         {
+            _downloadTaskSources.TryRemove(url, out _);
             return new DownloadResult { State = GeneralState.Timeout };
         }
         catch (Exception ex)
         {
+            _downloadTaskSources.TryRemove(url, out _);
             AutoUpdaterLogger.Error("DownloadAsync Error", ex);
             return new DownloadResult { State = GeneralState.Failed, Message = ex.Message };
         }
@@ -159,10 +163,12 @@ public class AutoUpdater : IAutoUpdater
         }
         catch (TimeoutException)
         {
+            _installTaskSources.TryRemove(url, out _);
             return new InstallResult { State = GeneralState.Timeout };
         }
         catch (Exception ex)
         {
+            _installTaskSources.TryRemove(url, out _);
             AutoUpdaterLogger.Error("InstallAsync Error", ex);
             return new InstallResult { State = GeneralState.Failed, Message = ex.Message };
         }

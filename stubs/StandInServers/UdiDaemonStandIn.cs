@@ -37,7 +37,7 @@ public sealed class UdiDaemonStandIn : IDisposable
     /// <summary>
     /// When set, OTA posts are accepted but never answered by an event.
     /// </summary>
-    public bool Silent { get; init; }
+    public bool Silent { get; set; }
 
     /// <summary>
     /// With <c>--udi</c> on the command line, starts a stand-in from <c>--udi-model=</c>, <c>--udi-new-version=</c>,

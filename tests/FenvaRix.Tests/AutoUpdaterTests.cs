@@ -47,4 +47,31 @@ public class AutoUpdaterTests
 
         Assert.Equal(GeneralState.Timeout, result.State);
     }
+
+    [Fact]
+    public async Task CheckDownloadInstall_AfterATimeout_AskTheDaemonAgain()
+    {
+        using var daemon = new UdiDaemonStandIn("IFP-TEST", "2.0.0") { Silent = true };
+        daemon.Start(UdiDaemonStandIn.DefaultSocketPath);
+        using var updater = new AutoUpdaterRoot("token");
+        var missed = TimeSpan.FromMilliseconds(500);
+        var timeout = TimeSpan.FromSeconds(5);
+
+        GeneralState[] timedOut =
+        [
+            (await updater.CheckHasUpdateAsync(AppName, "key", missed)).State,
+            (await updater.DownloadAsync(AppName, "key", missed)).State,
+            (await updater.InstallAsync(AppName, "key", missed)).State
+        ];
+        daemon.Silent = false;
+        GeneralState[] answered =
+        [
+            (await updater.CheckHasUpdateAsync(AppName, "key", timeout)).State,
+            (await updater.DownloadAsync(AppName, "key", timeout)).State,
+            (await updater.InstallAsync(AppName, "key", timeout)).State
+        ];
+
+        Assert.Equal([GeneralState.Timeout, GeneralState.Timeout, GeneralState.Timeout], timedOut);
+        Assert.Equal([GeneralState.Success, GeneralState.Success, GeneralState.Success], answered);
+    }
 }

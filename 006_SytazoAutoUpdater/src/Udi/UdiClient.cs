@@ -24,7 +24,7 @@ public sealed class UdiClient : IDisposable
     private readonly Lazy<HttpClient> _httpClient;
     private HttpClient HttpClient => _httpClient.Value;
 
-    private readonly IList<string> _subscribedEvents = new List<string>();
+    private ImmutableList<string> _subscribedEvents = ImmutableList<string>.Empty;
     private readonly ConcurrentDictionary<string, Action<string, string>> _handlers = new();
 
     private EventSource _eventSource;
@@ -42,10 +42,10 @@ public sealed class UdiClient : IDisposable
 
     public Task SubscribeEventAsync(string urlPath, Action<string, string> jsonHandler)
     {
-        // A later handler for the same path replaces the earlier one. The path is still added to
-        // the list again, so a repeated path is sent more than once.
+        // A later handler for the same path replaces the earlier one, and the path stays in the
+        // list once, so one unsubscribe removes it.
         _handlers[urlPath] = jsonHandler;
-        _subscribedEvents.Add(urlPath);
+        ImmutableInterlocked.Update(ref _subscribedEvents, l => l.Contains(urlPath) ? l : l.Add(urlPath));
         // The full current list is sent, not just the new path.
         return SubscribeEvents(
             ImmutableCollectionsMarshal.AsImmutableArray(
@@ -57,7 +57,7 @@ public sealed class UdiClient : IDisposable
     public Task UnsubscribeEventAsync(string urlPath)
     {
         _handlers.TryRemove(urlPath, out _);
-        _subscribedEvents.Remove(urlPath);
+        ImmutableInterlocked.Update(ref _subscribedEvents, l => l.Remove(urlPath));
         // Only the removed path is sent, unlike subscribe, which sends the whole list.
         return UnsubscribeEvents(ImmutableCollectionsMarshal.AsImmutableArray(new[] { urlPath }));
     }
@@ -92,6 +92,7 @@ public sealed class UdiClient : IDisposable
                 .ReadAsStringAsync(cancellationToken);
             AutoUpdaterLogger.Info(
                 $"[UDI] POST {urlPath} {jsonBody}: {response.StatusCode} {responseContent}");
+            response.EnsureSuccessStatusCode();
             return responseContent;
         }
         catch (Exception ex)
@@ -103,12 +104,13 @@ public sealed class UdiClient : IDisposable
 
     private async Task ConnectAsync(CancellationToken cancellationToken = default)
     {
-        // Only the first caller creates the connection source; later calls return at once. The
-        // check and the assignment are not atomic, so two threads reaching here together can both
-        // start a connection.
-        if (_connectionTaskSource is not null)
+        // Only the first caller creates the connection source; a later call waits for it. The check
+        // and the assignment are one atomic step, so only one connection is ever started.
+        if (Interlocked.CompareExchange(ref _connectionTaskSource, new TaskCompletionSource(), null) is { } existing)
+        {
+            await existing.Task;
             return;
-        _connectionTaskSource = new TaskCompletionSource();
+        }
         try
         {
             await ConnectUdiAndSetCallback(cancellationToken);
