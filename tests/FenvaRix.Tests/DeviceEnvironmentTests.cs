@@ -70,6 +70,16 @@ public class DeviceEnvironmentTests
     }
 
     [Fact]
+    public void AgentService_MatchesOnlyAGivenSnOrMsn()
+    {
+        var agent = EndPoint("agent", ServiceEndPointType.AgentServiceType);
+        agent.Properties.Add(new ServiceEndPointProperty { Key = "msn", Value = "MSN2" });
+
+        Assert.False(agent.IsMatchedAgentService(null, "MSN1"));
+        Assert.True(agent.IsMatchedAgentService(null, "MSN2"));
+    }
+
+    [Fact]
     public void RecordBuilder_RefusesAnAnswerWithoutTheHostAddress()
     {
         var answers = Answers("df16-1", "_edgeBox-df16._tcp", withAddress: false);

@@ -7,7 +7,7 @@ public class UtilsTests
     [Fact]
     public void CommandLineParser_ReadsFlagsAndValues()
     {
-        string[] args = ["FenvaRix", "--toolkit", "--device-type=\"IFP-75\"", "--empty="];
+        string[] args = ["FenvaRix", "--toolkit", "--device-type=\"IFP-75\"", "--empty=", "--log-path=/Tmp/Logs"];
 
         Assert.True(CommandLineParser.TryGetArgument(args, "toolkit"));
         Assert.True(CommandLineParser.TryGetArgument(args, "--TOOLKIT", isOrdinalIgnoreCase: true));
@@ -18,6 +18,8 @@ public class UtilsTests
         Assert.False(CommandLineParser.TryGetArgument(args, "empty", out var empty));
         Assert.Equal(string.Empty, empty);
         Assert.False(CommandLineParser.TryGetArgument(args, "toolkit", out _));
+        Assert.True(CommandLineParser.TryGetArgument(args, "--LOG-PATH", out var logPath, isOrdinalIgnoreCase: true));
+        Assert.Equal("/Tmp/Logs", logPath);
     }
 
     [Fact]

@@ -4,6 +4,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Json;
 using CalleLio.HttpService;
+using CalleLio.Platforms.WebSocket;
 using CalleLio.ServiceDiscovery;
 using CalleLio.Utils;
 using CalleLio.WebSocket;
@@ -61,6 +62,33 @@ public class WebSocketTests
         {
             await services.DisposeAsync();
             if (createdCertificate) File.Delete(CertificateManager.ServerCertificatePath);
+            Directory.Delete(root, true);
+        }
+    }
+
+    [Fact]
+    public async Task RecordService_StartsTheServerSectionOnALineOfItsOwnAndFindsItLater()
+    {
+        var path = new VelsatecAiPathProvider("CalleLio").GetConfigFilePath("config.ini");
+        var saved = File.Exists(path) ? File.ReadAllText(path) : null;
+        var root = Directory.CreateTempSubdirectory("websocket").FullName;
+        var services = TestSupport.BuildServices(root);
+        try
+        {
+            File.WriteAllText(path, "[Other]\nName=value");
+            var record = services.GetRequiredService<IPlatformImplWebSocketRecordService>();
+            record.Record(1234, false);
+            record.Record(1235, true);
+
+            var lines = File.ReadAllLines(path);
+            Assert.Equal(["[Other]", "Name=value", "[Server]"], lines[..3]);
+            Assert.Contains("WebSocketPort=1234", lines);
+            Assert.Contains("WebSocketSecurePort=1235", lines);
+        }
+        finally
+        {
+            await services.DisposeAsync();
+            if (saved is null) File.Delete(path); else File.WriteAllText(path, saved);
             Directory.Delete(root, true);
         }
     }

@@ -168,10 +168,11 @@ public static class ServiceEndPointExtension
         if (string.IsNullOrWhiteSpace(msn) && string.IsNullOrWhiteSpace(sn))
             return false;
 
-        // A match on either sn or msn is enough; the guard above rejects the case where both are
-        // blank, so null never equals null.
+        // A match on either sn or msn is enough; a blank one is not compared, so null never
+        // equals null.
         return serviceEndPoint.IsAgentService() &&
-               (serviceEndPoint.GetSn() == sn || serviceEndPoint.GetMsn() == msn);
+               (!string.IsNullOrWhiteSpace(sn) && serviceEndPoint.GetSn() == sn ||
+                !string.IsNullOrWhiteSpace(msn) && serviceEndPoint.GetMsn() == msn);
     }
 
     public static bool IsNorvavanInsightService(this ServiceEndPoint serviceEndPoint)

@@ -76,7 +76,8 @@ public static class CommandLineParser
             var match = regex.Match(t);
             if (match.Success)
             {
-                args = match.Groups["args"].Value;
+                // The value is taken from the argument as given, so ignoring case keeps its case.
+                args = t1.Substring(match.Groups["args"].Index, match.Groups["args"].Length);
 
                 // Strips any number of wrapping quote pairs, e.g. "\"\"a\"\"" becomes a. A value
                 // of just two quotes is kept as is.

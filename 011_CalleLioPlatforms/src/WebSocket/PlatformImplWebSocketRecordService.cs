@@ -59,8 +59,10 @@ internal class PlatformImplWebSocketRecordService : IPlatformImplWebSocketRecord
             }
 
             // This is reached when the file is missing or has no [Server] section; a fresh section
-            // is appended, creating the file if needed.
+            // is appended, creating the file if needed, on a line of its own.
             var content = $"{ServerSection}\r\n{portName}={port}\r\nProcessId={processId}\r\nProcessName={processName}";
+            if (File.Exists(filePath) && !File.ReadAllText(filePath).EndsWith('\n'))
+                content = "\r\n" + content;
             File.AppendAllText(filePath, content);
         }
         catch (Exception e)
@@ -70,14 +72,16 @@ internal class PlatformImplWebSocketRecordService : IPlatformImplWebSocketRecord
     }
 
     /// <summary>
-    /// Replaces the first "name=" line in the array, or inserts one just after the section header.
+    /// Replaces the first "name=" line of the section, or inserts one just after the section header.
     /// Because inserted lines go directly under the header, keys added in one pass end up in
     /// reverse order of insertion.
     /// </summary>
     private static string[] AddOrUpdateServerInfo(string[] allLines, int serverSectionIndex, string name, string content)
     {
-        // Looks for the key anywhere in the file, not only inside the section.
-        var lineIndex = allLines.FirstIndexOf(x => x.StartsWith($"{name}="));
+        // Looks for the key only inside the section, which ends at the next section header.
+        var sectionEnd = Array.FindIndex(allLines, serverSectionIndex + 1, x => x.StartsWith('['));
+        var lineIndex = Array.FindIndex(allLines, serverSectionIndex + 1,
+            (sectionEnd < 0 ? allLines.Length : sectionEnd) - serverSectionIndex - 1, x => x.StartsWith($"{name}="));
         if (lineIndex >= 0)
         {
             allLines[lineIndex] = $"{name}={content}";
