@@ -52,6 +52,20 @@ public class ClassroomTests
     }
 
     [Fact]
+    public async Task HealthChanged_ReachesAHandlerSubscribedAfterTheStart()
+    {
+        using var room = new Room();
+        var start = await room.StartAsync();
+        Assert.True(start.Success, start.Message);
+
+        var health = Signal<AiClassroomHealthChangedEventArgs>(h => room.Classroom.HealthChanged += h);
+
+        var report = await health.WaitAsync(Wait);
+        Assert.Equal((false, 188), (report.Health, report.ErrorCode));
+        Assert.True((await room.Classroom.StopAsync()).Success);
+    }
+
+    [Fact]
     public async Task Start_RefusedByTheServer_RaisesStartFailed()
     {
         using var room = new Room();

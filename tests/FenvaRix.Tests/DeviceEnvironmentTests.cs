@@ -169,6 +169,62 @@ public class DeviceEnvironmentTests
     }
 
     /// <summary>
+    /// A discovery change with the bound DF16, whose camera query fails: the environment's handler, started on a
+    /// context that records what an async void method lets escape to it, lets nothing escape.
+    /// </summary>
+    [Fact]
+    public async Task Environment_DiscoveryChangeWhoseCameraQueryFails_LetsNoExceptionEscape()
+    {
+        var discovery = new CameraQueryFailingDiscovery();
+        using var services = TestSupport.BuildServices(Directory.CreateTempSubdirectory("device-environment").FullName,
+            s => s.AddSingleton<IServiceDiscoveryManager>(discovery));
+        services.GetRequiredService<IDeviceService>().SetDFDeviceBindingInfo("MSN1", "pc-1", true, "test");
+        services.GetRequiredService<IEnvironmentService>();
+        var df16 = EndPoint("df16-1", ServiceEndPointType.DF16ServiceType);
+        df16.Properties.Add(new ServiceEndPointProperty { Key = "msn", Value = "MSN1" });
+        var context = new EscapeRecordingContext();
+        var previous = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(context);
+        try
+        {
+            discovery.Raise(df16);
+        }
+        finally
+        {
+            SynchronizationContext.SetSynchronizationContext(previous);
+        }
+
+        await context.Completed.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        Assert.Null(context.Escaped);
+    }
+
+    /// <summary>
+    /// The bound DF16 comes back on another port, so the cloud lists as many services as before at a new address:
+    /// the cloud discovery reports the change, and the list it handed out before still holds the old services.
+    /// </summary>
+    [Fact]
+    public async Task CloudDiscovery_ReportsServicesThatMovedAndKeepsTheListHandedOutBefore()
+    {
+        using var network = new ClassroomNetwork();
+        var cloud = new CloudServiceDiscovery(network.Services.GetRequiredService<IDeviceService>(),
+            network.Services.GetRequiredService<IGarvifenDeviceService>());
+        var changed = new TaskCompletionSource<IReadOnlyList<ServiceEndPoint>>(TaskCreationOptions.RunContinuationsAsynchronously);
+        cloud.EndPointsChanged += (_, e) => changed.TrySetResult(e.ServiceEndPoints);
+        cloud.Initialize();
+        var before = await changed.Task.WaitAsync(TimeSpan.FromSeconds(30));
+
+        using var moved = new EdgeBoxStandIn(network.Box.Msn);
+        moved.Start();
+        network.Cloud.AddEdgeBox(moved);
+        changed = new TaskCompletionSource<IReadOnlyList<ServiceEndPoint>>(TaskCreationOptions.RunContinuationsAsynchronously);
+        cloud.Refresh();
+        var after = await changed.Task.WaitAsync(TimeSpan.FromSeconds(30));
+
+        Assert.Equal(Enumerable.Repeat(moved.BaseUri!.Port, 3), after.Select(x => x.HostInfo.Port));
+        Assert.Equal(Enumerable.Repeat(network.Box.BaseUri!.Port, 3), before.Select(x => x.HostInfo.Port));
+    }
+
+    /// <summary>
     /// Runs only inside <c>../shared/in-private-net</c>: the edge box announced by the mDNS stand-in is found by the
     /// program's service discovery, and reached where it was announced (its cameras, through the program's own call).
     /// </summary>
@@ -256,6 +312,55 @@ public class DeviceEnvironmentTests
         ["speakerList"] = new JsonArray(),
         ["screenList"] = new JsonArray(new JsonObject { ["id"] = ":0", ["name"] = "display" }),
     };
+
+    /// <summary>
+    /// Discovers nothing of its own and raises the change it is given; its DF16 camera query fails.
+    /// </summary>
+    private sealed class CameraQueryFailingDiscovery : IServiceDiscoveryManager
+    {
+        public event EventHandler<ServiceEndPointsChangedEventArgs>? ServiceEndPointsChanged;
+
+        public void Raise(params ServiceEndPoint[] endPoints) =>
+            ServiceEndPointsChanged?.Invoke(this, new ServiceEndPointsChangedEventArgs(endPoints));
+
+        public void Initialize()
+        {
+        }
+
+        public IReadOnlyList<ServiceEndPoint> GetAllDiscoveredServiceEndPoints(string? caller = null) => [];
+
+        public Task<IReadOnlyList<ServiceEndPoint>> GetDF16CameraInfosAsync(ServiceEndPoint df16ServiceItem) =>
+            Task.FromException<IReadOnlyList<ServiceEndPoint>>(new HttpRequestException("the edge box did not answer"));
+
+        public void Dispose()
+        {
+        }
+    }
+
+    /// <summary>
+    /// Runs what is posted to it at once, recording the exception that an async void method started on it lets
+    /// escape (it is posted here) and when that method completes.
+    /// </summary>
+    private sealed class EscapeRecordingContext : SynchronizationContext
+    {
+        public Exception? Escaped { get; private set; }
+
+        public TaskCompletionSource Completed { get; } = new();
+
+        public override void Post(SendOrPostCallback d, object? state)
+        {
+            try
+            {
+                d(state);
+            }
+            catch (Exception e)
+            {
+                Escaped = e;
+            }
+        }
+
+        public override void OperationCompleted() => Completed.TrySetResult();
+    }
 
     /// <summary>
     /// A fact that is skipped unless the veth pair of <c>../shared/in-private-net</c> is there.

@@ -4,10 +4,13 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Json;
 using CalleLio.HttpService;
+using CalleLio.Platforms.Media;
 using CalleLio.Platforms.WebSocket;
 using CalleLio.ServiceDiscovery;
 using CalleLio.Utils;
 using CalleLio.WebSocket;
+using CalleLio.WebSocket.Call;
+using CalleLio.WebSocket.Models;
 using Microsoft.Extensions.DependencyInjection;
 using WebSocketSharp.Server;
 
@@ -56,6 +59,9 @@ public class WebSocketTests
             await SendAsync(ws, "{not json");
             var malformed = await ReceiveAsync(ws);
             Assert.Equal(-32000, malformed.GetProperty("error").GetProperty("code").GetInt32());
+            await SendAsync(ws, """{"jsonrpc":"2.0","id":5,"method":"Query","params":{"path":"Modules"}}""");
+            var mistyped = await ReceiveAsync(ws);
+            Assert.Equal(-32000, mistyped.GetProperty("error").GetProperty("code").GetInt32());
 
         }
         finally
@@ -91,6 +97,26 @@ public class WebSocketTests
             if (saved is null) File.Delete(path); else File.WriteAllText(path, saved);
             Directory.Delete(root, true);
         }
+    }
+
+    /// <summary>
+    /// A local device capture call whose capture service throws (the camera busy) is answered, with the call's id,
+    /// method and action.
+    /// </summary>
+    [Fact]
+    public async Task CaptureLocalDevice_WhenTheCaptureServiceThrows_AnswersTheCall()
+    {
+        using var services = TestSupport.BuildServices(Directory.CreateTempSubdirectory("websocket").FullName,
+            s => s.AddSingleton<IPlatformImplMediaCaptureService>(new BusyCameraCaptureService()));
+        var calls = new VelsatecAiWebSocketCallProvider(services);
+        calls.Initialize();
+        const string request = """{"jsonrpc":"2.0","id":6,"method":"Call/Device","params":{"action":"CaptureLocalDevice","actionParams":{"captureParams":{"camera":{"id":"cam0"}}}}}""";
+
+        var response = await calls.CallAsync(new VelsatecAiWebSocketCallParam(
+            JsonSerializer.Deserialize<VelsatecAiWebSocketCallRequestData<object>>(request)!, request, isSecure: true));
+
+        Assert.Equal(("6", "Call/Device", "CaptureLocalDevice", 4101),
+            (response.Id?.ToString(), response.Method, response.Result!.Action, response.Result.ErrorCode));
     }
 
     /// <summary>
@@ -151,6 +177,33 @@ public class WebSocketTests
             count += result.Count;
         } while (!result.EndOfMessage);
         return JsonDocument.Parse(buffer.AsMemory(0, count)).RootElement;
+    }
+
+    /// <summary>
+    /// A capture service whose camera is busy: creating a stream fails.
+    /// </summary>
+    private sealed class BusyCameraCaptureService : IPlatformImplMediaCaptureService
+    {
+        public Task<bool> GetServiceAvailabilityAsync() => Task.FromResult(true);
+
+        public Task<MediaCaptureDeviceList> GetMediaCaptureDeviceList() => Task.FromResult(new MediaCaptureDeviceList());
+
+        public Task<string> GetCameraFirmwareParamAsync() => Task.FromResult("");
+
+        public async Task<CreateStreamResult> CreateStreamAsync(CreateCameraStreamParam cameraParam,
+            CreateMicrophoneStreamParam microphoneParam)
+        {
+            await Task.Yield();
+            throw new InvalidOperationException("the camera is busy");
+        }
+
+        public Task<CreateStreamResult> CreateScreenStreamAsync(CreateScreenStreamParam screenStreamParam) =>
+            CreateStreamAsync(null!, null!);
+
+        public void ReportMediaCaptureDeviceInfoAsync(List<MediaCaptureMicrophoneInfo> microphones,
+            List<MediaCaptureCameraInfo> cameras)
+        {
+        }
     }
 
     /// <summary>

@@ -311,10 +311,15 @@ internal class AiClassroomService : IAiClassroomService, IDisposable
         {
             return null;
         }
-        strategy.HealthChanged += HealthChanged;
-        strategy.ClassroomTimeout += ClassroomTimeout;
+        strategy.HealthChanged += OnStrategyHealthChanged;
+        strategy.ClassroomTimeout += OnStrategyClassroomTimeout;
         return strategy;
     }
+
+    // The strategy's events are passed on to the handlers subscribed at the time they are raised.
+    private void OnStrategyHealthChanged(object? sender, AiClassroomHealthChangedEventArgs e) => HealthChanged?.Invoke(sender, e);
+
+    private void OnStrategyClassroomTimeout(object? sender, AiClassroomTimeoutEventArgs e) => ClassroomTimeout?.Invoke(sender, e);
 
     private void DisposeAiStrategy()
     {
@@ -323,8 +328,8 @@ internal class AiClassroomService : IAiClassroomService, IDisposable
             return;
         }
         Log.Message("[StopClass] 开始释放AI策略");
-        AiStrategy.HealthChanged -= HealthChanged;
-        AiStrategy.ClassroomTimeout -= ClassroomTimeout;
+        AiStrategy.HealthChanged -= OnStrategyHealthChanged;
+        AiStrategy.ClassroomTimeout -= OnStrategyClassroomTimeout;
         AiStrategy?.Dispose();
         AiStrategy = null;
         Log.Message("[StopClass] AI策略已释放");

@@ -326,28 +326,35 @@ internal class EnvironmentService : IEnvironmentService, IDisposable
     }
 
     /// <summary>
-    /// This is async void because it is an event handler; any exception thrown here is not observed
-    /// by the event source.
+    /// This is async void because it is an event handler; the event source observes no exception, so
+    /// any exception thrown here is caught and reported.
     /// </summary>
     private async void OnEndPointChanged(object? sender, ServiceEndPointsChangedEventArgs e)
     {
-        var serviceInfo = await GetAvailableServicesAsync(e.ServiceEndPoints)
-            .ConfigureAwait(continueOnCapturedContext: false);
-        // Compares against the last uploaded info, so the event fires on the first discovery and
-        // otherwise only when DF15, DF16 or NorvavanInsight services differ.
-        if (!IsServiceInfoChanged(serviceInfo))
+        try
         {
-            // 当发现的服务没有发生变化，且可用性没有发生变化时，则不触发 environment.available 事件
-            return;
+            var serviceInfo = await GetAvailableServicesAsync(e.ServiceEndPoints)
+                .ConfigureAwait(continueOnCapturedContext: false);
+            // Compares against the last uploaded info, so the event fires on the first discovery and
+            // otherwise only when DF15, DF16 or NorvavanInsight services differ.
+            if (!IsServiceInfoChanged(serviceInfo))
+            {
+                // 当发现的服务没有发生变化，且可用性没有发生变化时，则不触发 environment.available 事件
+                return;
+            }
+
+            EsReporter.ReportFlowInfoAsync("Environment", $"[ServiceDiscovery] 环境信息发生变化，可用服务发生变更",serviceInfo );
+            // Subscribers are notified before the upload, so a slow upload does not delay them; the
+            // upload then becomes the new baseline.
+            AvailabilityItemsChanged?.Invoke(this, new EnvironmentAvailabilityItemsChangedEventArgs(serviceInfo));
+
+            await UploadEnvironmentInfo(serviceInfo)
+                .ConfigureAwait(continueOnCapturedContext: false);
         }
-
-        EsReporter.ReportFlowInfoAsync("Environment", $"[ServiceDiscovery] 环境信息发生变化，可用服务发生变更",serviceInfo );
-        // Subscribers are notified before the upload, so a slow upload does not delay them; the
-        // upload then becomes the new baseline.
-        AvailabilityItemsChanged?.Invoke(this, new EnvironmentAvailabilityItemsChangedEventArgs(serviceInfo));
-
-        await UploadEnvironmentInfo(serviceInfo)
-            .ConfigureAwait(continueOnCapturedContext: false);
+        catch (Exception exception)
+        {
+            _ = EsReporter.ReportExceptionAsync(["Environment", "ServiceDiscovery"], $"处理服务发现变化时发生异常 {exception}");
+        }
     }
 
     private async Task UploadEnvironmentInfo(AvailabilityServiceInfo serviceInfo)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json;
 using System.Threading.Tasks;
 using CalleLio.Device;
 using CalleLio.HttpService;
@@ -72,18 +73,18 @@ internal class CloudServiceDiscovery : IServiceDiscoveryAgency, IDisposable
                     // empty.
                     if (_serviceEndPointCaches.Any())
                     {
-                        _serviceEndPointCaches.Clear();
+                        _serviceEndPointCaches = [];
                         RaiseServiceChanged();
                     }
 
                     return;
                 }
 
-                // Change is judged by count only; a list with the same number of different
-                // endpoints replaces the cache without raising the event.
-                var hasUpdatedServiceList = _serviceEndPointCaches.Count != endPoints.Count;
-                _serviceEndPointCaches.Clear();
-                _serviceEndPointCaches = endPoints.Select(x => x.ToMdnsServiceEndPoint(ServiceEndPointPriority.Cloud)).ToList();
+                // Change is judged by the endpoints' content, so a list with the same number of
+                // different endpoints raises the event too.
+                var serviceEndPoints = endPoints.Select(x => x.ToMdnsServiceEndPoint(ServiceEndPointPriority.Cloud)).ToList();
+                var hasUpdatedServiceList = JsonSerializer.Serialize(_serviceEndPointCaches) != JsonSerializer.Serialize(serviceEndPoints);
+                _serviceEndPointCaches = serviceEndPoints;
                 if (hasUpdatedServiceList)
                 {
                     RaiseServiceChanged();
@@ -98,7 +99,7 @@ internal class CloudServiceDiscovery : IServiceDiscoveryAgency, IDisposable
         }
         else if (_serviceEndPointCaches.Any())
         {
-            _serviceEndPointCaches.Clear();
+            _serviceEndPointCaches = [];
             RaiseServiceChanged();
         }
     }

@@ -111,10 +111,10 @@ internal class VelsatecAiWebSocketBehavior : WebSocketBehavior
                 // Query
                 if (data.Method == "Query")
                 {
-                    // Query and Call run without being awaited, so their exceptions never reach
-                    // the catch below, and replies can go out in a different order from the
-                    // requests.
-                    _ = QueryAsync(e.Data);
+                    // Query and Call run without being awaited, so replies can go out in a
+                    // different order from the requests; their exceptions never reach the catch
+                    // below, so OnReplyFailed answers them as it does.
+                    _ = QueryAsync(e.Data).ContinueWith(OnReplyFailed, TaskContinuationOptions.OnlyOnFaulted);
                 }
                 // Subscribe
                 else if (data.Method.StartsWith("Subscribe/"))
@@ -132,7 +132,7 @@ internal class VelsatecAiWebSocketBehavior : WebSocketBehavior
                 // Call
                 else if (data.Method.StartsWith("Call/"))
                 {
-                    _ = CallAsync(e.Data);
+                    _ = CallAsync(e.Data).ContinueWith(OnReplyFailed, TaskContinuationOptions.OnlyOnFaulted);
                 }
                 else
                 {
@@ -153,6 +153,12 @@ internal class VelsatecAiWebSocketBehavior : WebSocketBehavior
             EsReporter.ReportExceptionAsync(["WebSocket", "WebSocketBehavior"], $"[{LogTag}] 处理消息失败", ex);
             Send(ServerError);
         }
+    }
+
+    private void OnReplyFailed(Task task)
+    {
+        EsReporter.ReportExceptionAsync(["WebSocket", "WebSocketBehavior"], $"[{LogTag}] 处理消息失败", task.Exception);
+        Send(ServerError);
     }
 
     /// <param name="isUnsubscribe">退订事件标记</param>

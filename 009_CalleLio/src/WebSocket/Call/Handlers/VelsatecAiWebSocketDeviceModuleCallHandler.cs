@@ -48,11 +48,20 @@ internal class VelsatecAiWebSocketDeviceModuleCallHandler : VelsatecAiWebSocketC
 
             // EnableSSL is not passed to the service here; only camera and microphone settings
             // are.
-            var result = await _mediaCaptureService.CreateStreamAsync(captureParams.Camera, captureParams.Microphone);
+            CreateStreamResult? result;
+            try
+            {
+                result = await _mediaCaptureService.CreateStreamAsync(captureParams.Camera, captureParams.Microphone);
+            }
+            catch (Exception ex)
+            {
+                return CreateResultData(callParam, VelsatecAiWebSocketErrorCodes.CaptureLocalDeviceFailedCreateStreamFailed)
+                    .AttachMessage(ex.Message);
+            }
             if (result == null)
             {
-                // A null result from the capture service is the only failure reported; exceptions
-                // thrown after the await leave no response code set here.
+                // A null result from the capture service, like an exception it throws, is reported
+                // as a failure to create the stream.
                 return CreateResultData(callParam, VelsatecAiWebSocketErrorCodes.CaptureLocalDeviceFailedCreateStreamFailed);
             }
 
