@@ -107,8 +107,9 @@ class BehaviourIpcService : IBehaviourIpcService
             // 防止一些进程在连接时卡住
             await Task.WhenAll(taskList).WaitAsync(ipcConnectTimeOut);
         }
-        catch (TimeoutException)
+        catch (Exception)
         {
+            // A process that failed to connect or timed out is skipped below; the others are queried.
         }
 
         // 目前由于白板并没有实现多进程，因此只需要拿到一个就行

@@ -148,7 +148,8 @@ internal sealed class DeviceService : IDeviceService
 
             // 如果尚未确定为本品牌机器
             // 通过检查 iot 节点确定。
-            if (!IsVelsatecMachine) IsVelsatecMachine = _iotInfoService.CheckIsVelsatecMachine();
+            // Only sets the flag, so a true set meanwhile by the model poll is not overwritten.
+            if (!IsVelsatecMachine && _iotInfoService.CheckIsVelsatecMachine()) IsVelsatecMachine = true;
         }
         catch (Exception e)
         {

@@ -50,7 +50,8 @@ class GarvifenDeviceService : HttpServiceBase, IGarvifenDeviceService
 
     /// <summary>
     /// Base path for every request. The "/test" suffix applies only in the test environment without
-    /// a custom host. Production and custom test hosts both use "/api/device".
+    /// a custom host (the flag unset or the host blank, as in Build). Production and custom test
+    /// hosts both use "/api/device".
     /// </summary>
     protected string DeviceApi
     {
@@ -60,7 +61,8 @@ class GarvifenDeviceService : HttpServiceBase, IGarvifenDeviceService
             // Debug is dereferenced here without the null check that Build applies.
             if (!debug.UseTestEnvironment) return $"/api/device";
 
-            if (!debug.IsUseCustomGarvifenDeviceTestHost) return $"/api/device/test";
+            if (!debug.IsUseCustomGarvifenDeviceTestHost || string.IsNullOrWhiteSpace(debug.CustomGarvifenDeviceTestHost))
+                return $"/api/device/test";
 
             return $"/api/device";
         }

@@ -22,6 +22,10 @@ internal class IotOtaAgentService : IIotOtaAgentService
     /// of polling twice.
     /// </summary>
     private readonly System.Collections.Concurrent.ConcurrentDictionary<string/*tag*/, IotOtaInfo> _updateProgress = [];
+    /// <summary>
+    /// 1 while a poll runs; a tick of the timer that StartUpdateAsync restarted meanwhile is skipped.
+    /// </summary>
+    private int _polling;
 
     /// <summary>
     /// 构造一个 <see cref="IotOtaAgentService"/>
@@ -92,6 +96,7 @@ internal class IotOtaAgentService : IIotOtaAgentService
     /// </summary>
     private async void TimerOnElapsed(object? sender, System.Timers.ElapsedEventArgs e)
     {
+        if (Interlocked.Exchange(ref _polling, 1) == 1) return;
         try
         {
             // Entries are replaced while iterating; the concurrent dictionary allows this without
@@ -138,6 +143,10 @@ internal class IotOtaAgentService : IIotOtaAgentService
         catch (Exception exception)
         {
             _ = EsReporter.ReportExceptionAsync(["IOT", "OTA"], $"获取IOT升级进度时发生异常 {exception}");
+        }
+        finally
+        {
+            _polling = 0;
         }
     }
     

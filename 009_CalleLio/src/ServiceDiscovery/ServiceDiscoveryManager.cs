@@ -98,9 +98,13 @@ internal class ServiceDiscoveryManager : IServiceDiscoveryManager
     /// </summary>
     private void TimerOnElapsed(object? o, ElapsedEventArgs elapsedEventArgs)
     {
-        foreach (var serviceDiscoveryAgency in _serviceDiscoveryAgencies)
+        // Locked with Dispose, so a tick neither sees the list change nor refreshes a disposed agency.
+        lock (_serviceDiscoveryAgencies)
         {
-            serviceDiscoveryAgency.Refresh();
+            foreach (var serviceDiscoveryAgency in _serviceDiscoveryAgencies)
+            {
+                serviceDiscoveryAgency.Refresh();
+            }
         }
     }
 
@@ -120,13 +124,16 @@ internal class ServiceDiscoveryManager : IServiceDiscoveryManager
     /// </summary>
     public void Dispose()
     {
-        foreach (var discoveryTool in _serviceDiscoveryAgencies)
+        lock (_serviceDiscoveryAgencies)
         {
-            discoveryTool.EndPointsChanged -= ServiceDiscoveryOnEndPointsChanged;
-            discoveryTool.Dispose();
-        }
+            foreach (var discoveryTool in _serviceDiscoveryAgencies)
+            {
+                discoveryTool.EndPointsChanged -= ServiceDiscoveryOnEndPointsChanged;
+                discoveryTool.Dispose();
+            }
 
-        _serviceDiscoveryAgencies.Clear();
+            _serviceDiscoveryAgencies.Clear();
+        }
         _timer.Dispose();
     }
 }
