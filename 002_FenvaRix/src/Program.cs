@@ -3,6 +3,8 @@ using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Threading;
 using Avalonia.Win32;
 using Sytazo.QOS.Live.Interfaces;
 using FenvaRix.Account;
@@ -118,6 +120,10 @@ internal class Program
 
                     // 平台服务初始化后，立即启动托管服务
                     innerHost.Start();
+                    // The host's console lifetime takes Ctrl+C and SIGTERM as a stop of the host; the stop
+                    // ends the desktop lifetime, so this call returns and the host is stopped below.
+                    innerHost.Services.GetRequiredService<IHostApplicationLifetime>().ApplicationStopping.Register(() =>
+                        Dispatcher.UIThread.Post(() => ((IClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!).Shutdown()));
 
                     // Runs after innerHost.Start(), so the hosted workers are already started when
                     // the runner initializes.
@@ -135,6 +141,9 @@ internal class Program
         }
         finally
         {
+            // Stopped first, so the hosted workers stop and the lifetime's stopping events fire.
+            await host.StopAsync().ConfigureAwait(false);
+
             // 使用异步释放
             if (host is IAsyncDisposable asyncDisposable)
             {

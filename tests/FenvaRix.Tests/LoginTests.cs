@@ -74,6 +74,17 @@ public sealed class LoginTests : IDisposable
     }
 
     [AvaloniaFact]
+    public async Task QrCode_ImageCannotBeStored_ShowsTheLoadFailure()
+    {
+        Directory.CreateDirectory(Path.Combine(_root, "LoginQrCode.png"));
+
+        await _provider.LoadQrCodeAsync();
+
+        Assert.True(Login.QrCodeLogin.IsExceptionVisible);
+        Assert.Equal("二维码加载失败", Login.QrCodeLogin.ExceptionMessage);
+    }
+
+    [AvaloniaFact]
     public async Task Password_Valid_LogsIn()
     {
         var phone = NewPhone();

@@ -153,8 +153,10 @@ internal class LoginUIProvider : IDisposable
       // instead of throwing from the Bitmap constructor.
       if (!string.IsNullOrWhiteSpace(imageInfo?.FilePath) && File.Exists(imageInfo.FilePath))
       {
-        // 加载二维码图片
+        // 加载二维码图片，释放上一张
+        IImage? previousImage = qrCodeLoginViewModel.QrCodeImage;
         qrCodeLoginViewModel.QrCodeImage = new Bitmap(imageInfo.FilePath);
+        (previousImage as IDisposable)?.Dispose();
 
         Log.Message($"[Account] [Login] [QrCode] 开启二维码状态回调监听");
         // The current event and cancellation source are passed to the account service, which is
@@ -169,9 +171,10 @@ internal class LoginUIProvider : IDisposable
     }
     catch (Exception ex)
     {
-      // Exceptions are reported without awaiting and no error view is shown here; the finally
+      // Exceptions are reported without awaiting and show the load-failure message; the finally
       // block still clears the loading indicator.
       _ = EsReporter.ReportExceptionAsync(new[] { "Account", "Login", "QrCode" }, $"加载登录二维码出现异常. {ex}");
+      ShowQrCodeErrorMessage("二维码加载失败");
     }
     finally
     {

@@ -680,9 +680,11 @@ internal class WindowProvider
     /// </summary>
     public void CloseAllPanel()
     {
-        // HideLoadingView queues its work on the UI thread, while the flags below are set at once.
-        // Callers run inside UI-thread lambdas that show their own view right after this call.
-        HideLoadingView();
+        // Callers run inside UI-thread lambdas that show their own view right after this call, so
+        // the loading view is hidden at once like the flags below; a queued hide would also hide a
+        // loading view shown right after the caller's view.
+        LauncherViewModel.IsLoadingViewVisible = false;
+        LauncherViewModel.LoadingViewMessage = null;
 
         LoginViewModel.IsLoginViewVisible = false;
         InitializeViewModel.IsInitializedViewVisible = false;
