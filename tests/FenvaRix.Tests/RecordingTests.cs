@@ -76,6 +76,20 @@ public sealed class RecordingTests
     }
 
     [AvaloniaFact]
+    public async Task MainWindow_ShownAgainAfterAHideRequestedDuringItsSlideIn_EndsShown()
+    {
+        var window = new RecordingMainWindow(new RecordingViewModel(), new RecordingSidebarWindow(), new PlatformImplMicrophonePeakService());
+        window.Show();
+
+        var show = window.ShowMainWindow();
+        var hide = window.HideMainWindow();
+        await Task.WhenAll(show, hide, window.ShowMainWindow());
+
+        Assert.True(window.IsVisible);
+        window.Close();
+    }
+
+    [AvaloniaFact]
     public async Task StopConfirmed_EndsTheClassOnTheEdgeBoxAndReturnsToTheLauncherWithTheReportTips()
     {
         using var network = new ClassroomNetwork(new OpenServiceStandIn(ClassroomNetwork.MediaDevices()));

@@ -135,12 +135,12 @@ public partial class RecordingMainWindow : TopmostWindow
     public void ShowAtAlignmentAndPosition(HorizontalAlignment alignment, double relativeY)
     {
         Log.Debug("[App] MainWindow Show Start");
-        // A show request while the window is already showing or shown returns here, so the
-        // slide-in is not restarted and the window is not moved.
+        // A show request while the window is already showing or shown, with no hide requested
+        // since, returns here, so the slide-in is not restarted and the window is not moved.
         switch (_windowManager.MainWindowState)
         {
-            case MainWindowAnimatedState.Showing:
-            case MainWindowAnimatedState.Shown:
+            case MainWindowAnimatedState.Showing when _windowManager.IsShowRequested:
+            case MainWindowAnimatedState.Shown when _windowManager.IsShowRequested:
                 return;
         }
 

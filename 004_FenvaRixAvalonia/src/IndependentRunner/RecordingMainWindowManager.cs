@@ -67,19 +67,27 @@ public class RecordingMainWindowManager
     /// guards, so either call is accepted first.
     /// </summary>
     public MainWindowAnimatedState MainWindowState { get; private set; }
+
+    /// <summary>
+    /// Whether the last accepted request was a show (false: a hide), which is what the window ends in
+    /// once any running animation and the request queued behind it are done.
+    /// </summary>
+    public bool IsShowRequested { get; private set; }
     private readonly KeepLastReentrancyTask<(bool ShowOrHide, WindowHideOptions Options), int> _showHideTask;
 
     public async Task ShowMainWindow(WindowHideOptions options)
     {
         Dispatcher.UIThread.CheckAccess();
 
-        // A duplicate request returns at once without waiting for the running animation.
-        if (MainWindowState is MainWindowAnimatedState.Showing or MainWindowAnimatedState.Shown)
+        // A duplicate request returns at once without waiting for the running animation; a show
+        // after a hide queued behind the running show is queued in its place.
+        if (IsShowRequested && MainWindowState is MainWindowAnimatedState.Showing or MainWindowAnimatedState.Shown)
         {
             Logging.Log.Debug($"[{nameof(AppWindowManager)}] MainWindow is in {MainWindowState} state, cannot show.");
             return;
         }
 
+        IsShowRequested = true;
         await _showHideTask.InvokeAsync((true, options));
     }
 
@@ -87,12 +95,13 @@ public class RecordingMainWindowManager
     {
         Dispatcher.UIThread.CheckAccess();
 
-        if (MainWindowState is MainWindowAnimatedState.Hiding or MainWindowAnimatedState.Hidden)
+        if (!IsShowRequested && MainWindowState is MainWindowAnimatedState.Hiding or MainWindowAnimatedState.Hidden)
         {
             Logging.Log.Debug($"[{nameof(AppWindowManager)}] MainWindow is in {MainWindowState} state, cannot hide.");
             return;
         }
 
+        IsShowRequested = false;
         await _showHideTask.InvokeAsync((false, options));
     }
 
@@ -200,13 +209,13 @@ public class RecordingMainWindowManager
                     foreach (var sidebarWindow in lifetime.Windows.OfType<RecordingSidebarWindow>())
                     {
                         // This centres the sidebar on the main window, e.g. Y 100, height 400,
-                        // sidebar height 100 at scaling 1.5 gives 100 + (400 - 150) / 2 = 225.
-                        var y0 = window.Position.Y + (int)((window.Height - sidebarWindow.Height * scaling) / 2);
-                        // The clamp keeps the whole sidebar within the working area's height.
+                        // sidebar height 100 at scaling 1.5 gives 100 + (400 - 100) * 1.5 / 2 = 325.
+                        var y0 = window.Position.Y + (int)((window.Height - sidebarWindow.Height) * scaling / 2);
+                        // The clamp keeps the whole sidebar within the working area.
                         var y = Math.Clamp(
                             y0,
-                            0,
-                            workingArea.Height - (int)Math.Round(sidebarWindow.Height * scaling));
+                            workingArea.Y,
+                            workingArea.Bottom - (int)Math.Round(sidebarWindow.Height * scaling));
                         sidebarWindow.Position = new PixelPoint(
                             sidebarWindow.Position.X,
                             y);
