@@ -62,7 +62,6 @@ public class WebSocketTests
             await SendAsync(ws, """{"jsonrpc":"2.0","id":5,"method":"Query","params":{"path":"Modules"}}""");
             var mistyped = await ReceiveAsync(ws);
             Assert.Equal(-32000, mistyped.GetProperty("error").GetProperty("code").GetInt32());
-
         }
         finally
         {
