@@ -49,7 +49,7 @@ public sealed class UdiClient : IDisposable
         // The full current list is sent, not just the new path.
         return SubscribeEvents(
             ImmutableCollectionsMarshal.AsImmutableArray(
-                new List<string>(_subscribedEvents).ToArray()
+                _subscribedEvents.ToArray()
             )
         );
     }
@@ -158,7 +158,7 @@ public sealed class UdiClient : IDisposable
             // what is sent.
             SubscribeEvents(
                 ImmutableCollectionsMarshal.AsImmutableArray(
-                    new List<string>(_subscribedEvents).ToArray()
+                    _subscribedEvents.ToArray()
                 ),
                 cancellationToken
             );
