@@ -34,4 +34,4 @@ settings.update({"Debug.UseTestEnvironment": True, "Debug.IsUseCustomGarvifenDev
                  "Debug.CustomGarvifenDeviceTestHost": cloud, "Debug.IsServerCertificateDisabled": True})
 json.dump(settings, open(path, "w"), indent=2)
 PY
-xvfb-run -a dotnet run --no-build --project 002_FenvaRix -- "$@"
+xvfb-run -a dotnet run --no-build --project FenvaRix -- "$@"
