@@ -55,7 +55,7 @@ public class UiTests
     }
 
     /// <summary>
-    /// The resource keys the views of 004 name that neither their own file declares nor <see cref="App"/> holds (a
+    /// The resource keys the views of FenvaRix.Avalonia name that neither their own file declares nor <see cref="App"/> holds (a
     /// missing key is not reported by Avalonia when a view loads).
     /// </summary>
     private static IEnumerable<string> ResourceKeysMissingFromApp()
@@ -66,7 +66,7 @@ public class UiTests
             repository = repository.Parent!;
         }
 
-        return Directory.EnumerateFiles(Path.Combine(repository.FullName, "004_FenvaRixAvalonia", "src"), "*.axaml", SearchOption.AllDirectories)
+        return Directory.EnumerateFiles(Path.Combine(repository.FullName, "FenvaRix.Avalonia"), "*.axaml", SearchOption.AllDirectories)
             .SelectMany(file =>
             {
                 var xaml = File.ReadAllText(file);
