@@ -11,7 +11,7 @@ dotnet build FenvaRix.sln -v q -nologo >/dev/null
 # self-signed, with its key, under CertificateManager's path and password.
 cert=/usr/share/Velsatec/security/ssl/certs/pc-server.pfx
 if [ ! -e "$cert" ]; then
-    pwd=$(sed -n 's/.*ServerPwd = "\(.*\)";/\1/p' 010_CalleLio/src/HttpService/CertificateManager.cs)
+    pwd=$(sed -n 's/.*ServerPwd = "\(.*\)";/\1/p' CalleLio/HttpService/CertificateManager.cs)
     mkdir -p "$(dirname "$cert")"
     openssl req -x509 -newkey rsa:2048 -nodes -subj /CN=127.0.0.1 -days 365 -keyout "$cert.key" -out "$cert.crt" 2>/dev/null
     openssl pkcs12 -export -inkey "$cert.key" -in "$cert.crt" -passout "pass:$pwd" -out "$cert"
