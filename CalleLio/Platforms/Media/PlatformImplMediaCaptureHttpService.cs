@@ -53,8 +53,8 @@ public class PlatformImplMediaCaptureHttpService : IMediaCaptureHttpService
             // other status means the service could not be reached. The two cases carry different
             // messages and codes.
             var errMsg = response.IsSuccessStatusCode
-                ? $"获取媒体设备列表失败 ({170})。{response.GetErrorInfo()})"
-                : $"与媒体采集服务通信失败，无法获取到设备列表信息 ({162})-{response.GetErrorInfo()}。";
+                ? $"获取媒体设备列表失败 ({ErrorCodes.GetCaptureDeviceListFailed})。{response.GetErrorInfo()})"
+                : $"与媒体采集服务通信失败，无法获取到设备列表信息 ({ErrorCodes.MediaCaptureServiceException})-{response.GetErrorInfo()}。";
             // The report is not awaited, so the failure path does not wait on telemetry.
             EsReporter.ReportExceptionAsync(["WebService", "MediaCapture", "DeviceList"], errMsg,
                 response.Error);
@@ -151,8 +151,8 @@ public class PlatformImplMediaCaptureHttpService : IMediaCaptureHttpService
         else
         {
             var errMsg = response.IsSuccessStatusCode
-                ? $"获取媒体设备固件参数失败 ({170})。{response.GetErrorInfo()})"
-                : $"与媒体采集服务通信失败，无法获取到设备固件参数信息 ({162})-{response.GetErrorInfo()}。";
+                ? $"获取媒体设备固件参数失败 ({ErrorCodes.GetCaptureDeviceListFailed})。{response.GetErrorInfo()})"
+                : $"与媒体采集服务通信失败，无法获取到设备固件参数信息 ({ErrorCodes.MediaCaptureServiceException})-{response.GetErrorInfo()}。";
             EsReporter.ReportExceptionAsync(["WebService", "MediaCapture", "FirmwareParam"], errMsg,
                 response.Error);
         }
