@@ -43,4 +43,4 @@ result=await _linuxImplProvider.GetIotServiceInfoAsync();}
 else{return null;}
 if(result!=null&&result.DeviceId!=null&&result.SchoolInfo!=null){_iotDeviceInfoCache=result;_lastIotDeviceInfoUpdateTime=DateTime.Now;}else{_iotDeviceInfoCache=null;}
 // Failures are reported and become null, the same result callers get on an unsupported OS.
-return result;}catch(Exception e){string[] arg={"Device","IotService","IotInfo"};EsReporter.ReportExceptionAsync(arg,$"获取希沃管家信息失败. {e}");return null;}}}
+return result;}catch(Exception e){EsReporter.ReportExceptionAsync(["Device","IotService","IotInfo"],$"获取希沃管家信息失败. {e}");return null;}}}
