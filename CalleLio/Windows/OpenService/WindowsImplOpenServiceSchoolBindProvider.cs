@@ -22,14 +22,12 @@ internal class WindowsImplOpenServiceSchoolBindProvider
             // returned; null comes back only when an exception is thrown.
             string? iotDeviceId = settingKey?.GetValue("iotDeviceId") as string;
             var schoolInfoStr = settingKey?.GetValue("schoolInfo") as string;
-            var info = new IotServiceInfo()
+            return new IotServiceInfo()
             {
                 DeviceId = iotDeviceId,
                 SchoolInfoStr = schoolInfoStr,
                 SchoolInfo = GetSchoolInfo(schoolInfoStr)
             };
-
-            return info;
         }
         catch (Exception ex)
         {
@@ -49,8 +47,7 @@ internal class WindowsImplOpenServiceSchoolBindProvider
         try
         {
             // Malformed JSON is caught below and yields null, while the device id is still kept.
-            var obj = JsonSerializer.Deserialize<SchoolInfo>(schoolInfo);
-            return obj;
+            return JsonSerializer.Deserialize<SchoolInfo>(schoolInfo);
         }
         catch (Exception ex)
         {
