@@ -48,8 +48,8 @@ internal class HidDeviceCommunication
     private static void LogD(string text)
     {
         var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "NorvavanCameraLogs");
-        var processHtime = Process.GetCurrentProcess().StartTime.ToString("hh.mm.ss");
-        var path = Path.Combine(folder, $"{processHtime}.log");
+        var processStartTime = Process.GetCurrentProcess().StartTime.ToString("hh.mm.ss");
+        var path = Path.Combine(folder, $"{processStartTime}.log");
 
         var logText = $"[{DateTime.Now:hh:mm:ss}] {text}";
         logText += "\r\n";
@@ -109,7 +109,7 @@ internal class HidDeviceCommunication
     {
         return Task.Run(() =>
         {
-            var flag = false;
+            var registered = false;
 
             try
             {
@@ -129,7 +129,7 @@ internal class HidDeviceCommunication
 
                     Log.Message("[Hid] Register HID Device succeed......" + hidDevice.DevicePath);
                     OnReport(hidDevice, report);
-                    flag = true;
+                    registered = true;
                 }
                 else
                 {
@@ -141,7 +141,7 @@ internal class HidDeviceCommunication
                 Log.Error("[Hid] Register HID Device Error: ", e);
             }
 
-            return flag;
+            return registered;
         });
     }
 
