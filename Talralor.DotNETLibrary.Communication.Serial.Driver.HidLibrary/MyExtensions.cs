@@ -13,29 +13,29 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.HidLibrary
     {
       byte[] data;
       if (!hidDevice.ReadManufacturer(out data)) return null;
-      string s = Encoding.Unicode.GetString(data).Trim();
+      string text = Encoding.Unicode.GetString(data).Trim();
       // Keeps only the text before the first NUL. If there is no NUL, IndexOf gives -1, Max makes
       // it 0 and the result is empty; a NUL first gives empty too.
-      s = s.Substring(0, Math.Max(0, s.IndexOf('\0'))); // Strip trailing 0x0000 bytes
-      return s;
+      text = text.Substring(0, Math.Max(0, text.IndexOf('\0'))); // Strip trailing 0x0000 bytes
+      return text;
     }
 
     public static string GetSerialNumber(this HidDevice hidDevice)
     {
       byte[] data;
       if (!hidDevice.ReadSerialNumber(out data)) return null;
-      string s = Encoding.Unicode.GetString(data).Trim();
-      s = s.Substring(0, Math.Max(0, s.IndexOf('\0')));
-      return s;
+      string text = Encoding.Unicode.GetString(data).Trim();
+      text = text.Substring(0, Math.Max(0, text.IndexOf('\0')));
+      return text;
     }
 
     public static string GetProductName(this HidDevice hidDevice)
     {
       byte[] data;
       if (!hidDevice.ReadProduct(out data)) return null;
-      string s = Encoding.Unicode.GetString(data).Trim();
-      s = s.Substring(0, Math.Max(0, s.IndexOf('\0'))); // Strip trailing 0x0000 bytes
-      return s;
+      string text = Encoding.Unicode.GetString(data).Trim();
+      text = text.Substring(0, Math.Max(0, text.IndexOf('\0'))); // Strip trailing 0x0000 bytes
+      return text;
     }
 
   }
