@@ -128,9 +128,9 @@ public sealed class UdiClient : IDisposable
     /// </summary>
     private async Task WaitConnectionAsync()
     {
-        var task = _connectionTaskSource;
-        if (task != null)
-            await task.Task;
+        var connectionSource = _connectionTaskSource;
+        if (connectionSource != null)
+            await connectionSource.Task;
         // Reached on the first call, when no source exists yet, so this starts the connection.
         // Once one exists it returns without doing anything.
         await ConnectAsync();
