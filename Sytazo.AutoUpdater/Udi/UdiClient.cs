@@ -251,10 +251,9 @@ public sealed class UdiClient : IDisposable
 
     private static string GetFullUrl(string urlPath)
     {
-        var full = urlPath.StartsWith('/')
+        return urlPath.StartsWith('/')
             ? $"http://localhost{urlPath}"
             : $"http://localhost/{urlPath}";
-        return full;
     }
 
     public void Dispose()
