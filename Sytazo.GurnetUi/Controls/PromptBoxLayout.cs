@@ -6,19 +6,19 @@ namespace Sytazo.GurnetUi.Controls;
 public enum PromptBoxLayout
 {
     /// <summary>
-    ///     <see cref="PromptBox" /> 将 <see cref="PromptBox.PrimaryTemplate" /> 的内容显示在主要位置，将
-    ///     <see cref="PromptBox.SecondaryTemplate" /> 的内容显示在次要位置，默认为左侧位置。
+    ///     <see cref="PromptBox" /> 将 <see cref="PromptBox.PrimaryButtonText" /> 的内容显示在主要位置，将
+    ///     <see cref="PromptBox.SecondaryButtonText" /> 的内容显示在次要位置，默认为左侧位置。
     /// </summary>
     PrimaryAndSecondary,
 
     /// <summary>
-    ///     <see cref="PromptBox" /> 将 <see cref="PromptBox.PrimaryTemplate" /> 的内容显示在次要位置，将
-    ///     <see cref="PromptBox.SecondaryTemplate" /> 的内容显示在主要位置，默认为右侧位置。
+    ///     <see cref="PromptBox" /> 将 <see cref="PromptBox.PrimaryButtonText" /> 的内容显示在次要位置，将
+    ///     <see cref="PromptBox.SecondaryButtonText" /> 的内容显示在主要位置，默认为右侧位置。
     /// </summary>
     SecondaryAndPrimary,
 
     /// <summary>
-    ///     <see cref="PromptBox" /> 仅将 <see cref="PromptBox.PrimaryTemplate" /> 的内容显示在唯一的位置。
+    ///     <see cref="PromptBox" /> 仅将 <see cref="PromptBox.PrimaryButtonText" /> 的内容显示在唯一的位置。
     /// </summary>
     OnlyPrimary
 }
