@@ -11,9 +11,9 @@ public class LoginModeToVisibilityConverter : IValueConverter
         // This is true only when the bound mode matches the panel's parameter, so only one login
         // panel shows. A missing or mistyped value hides it.
         if (value is LoginMode loginMode
-            && parameter is LoginMode loginMode2)
+            && parameter is LoginMode panelLoginMode)
         {
-            return loginMode == loginMode2;
+            return loginMode == panelLoginMode;
         }
 
         return false;
