@@ -42,9 +42,9 @@ public class ToolkitProvider(IDeviceService deviceService, IGarvifenDeviceServic
     public async Task<DeviceStatusControlViewModel> CreateDeviceStatusControlViewModelAsync()
     {
         var iotServiceInfo = await _deviceService.GetIotServiceInfoAsync(false);
-        var dFDeviceBindingInfo = _deviceService.GetDFDeviceBindingInfo();
+        var bindingInfo = _deviceService.GetDFDeviceBindingInfo();
         // An empty or whitespace-only MSN counts as not bound.
-        var boundDf16Msn = string.IsNullOrWhiteSpace(dFDeviceBindingInfo.Df16Msn) ? "未绑定" : dFDeviceBindingInfo.Df16Msn;
+        var boundDf16Msn = string.IsNullOrWhiteSpace(bindingInfo.Df16Msn) ? "未绑定" : bindingInfo.Df16Msn;
 
         // Each missing value falls back to a readable placeholder, so null IoT info still yields a
         // complete view model.
@@ -82,7 +82,7 @@ public class ToolkitProvider(IDeviceService deviceService, IGarvifenDeviceServic
         catch (Exception ex)
         {
             // Failures are only logged, so callers never see an error.
-            Log.Error($"创建桌面快捷方式失败", ex);
+            Log.Error("创建桌面快捷方式失败", ex);
         }
     }
 }
