@@ -70,8 +70,7 @@ public class DF16BindingProvider
         //给管家推送信息，让管家维护服务器的绑定关系、
         await _garvifenDeviceService.ConfirmValidityDF16BindingInfoAsync(df16List);
         //获取绑定关系
-        var bindingInfo = _deviceService.GetDFDeviceBindingInfo();
-        return bindingInfo;
+        return _deviceService.GetDFDeviceBindingInfo();
     }
 
     /// <summary>

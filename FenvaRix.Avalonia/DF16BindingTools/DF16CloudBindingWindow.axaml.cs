@@ -300,11 +300,11 @@ public partial class DF16CloudBindingWindow : StyledWindow
         {
             foreach (var garvifenDf16BoundInfo in _garvifenDf16BoundInfos)
             {
-                var df16DeviceId = garvifenDf16BoundInfo.PcDeviceId;
+                var boundDeviceId = garvifenDf16BoundInfo.PcDeviceId;
                 // Entries with a blank PcDeviceId are skipped rather than sent to the unbind call.
-                if (!string.IsNullOrWhiteSpace(df16DeviceId))
+                if (!string.IsNullOrWhiteSpace(boundDeviceId))
                 {
-                    var unbindResponse = await _bindingProvider.UnbindDF16Async(df16Msn, df16DeviceId);
+                    var unbindResponse = await _bindingProvider.UnbindDF16Async(df16Msn, boundDeviceId);
                     if (!unbindResponse.Success)
                     {
                         ShowNetworkExceptionView(unbindResponse, "解绑DF16");
