@@ -236,11 +236,11 @@ public partial class RecordingMainWindow : TopmostWindow
         // Opening slides in from one window width off-screen to 0. Closing goes the other way.
         var startValue = isOpen ? GetTransitionActualWidth() : 0;
         var endValue = isOpen ? 0 : GetTransitionActualWidth();
-        var millis = duration ?? TimeSpan.FromMilliseconds(300);
-        await _animation.TranslateAsync(startValue, endValue, millis);
+        var animationDuration = duration ?? TimeSpan.FromMilliseconds(300);
+        await _animation.TranslateAsync(startValue, endValue, animationDuration);
         // This waits a further full duration after the translation completes, so with the default
         // the call takes about 600 ms.
-        await Task.Delay(millis);
+        await Task.Delay(animationDuration);
     }
 
     /// <summary>
@@ -250,8 +250,7 @@ public partial class RecordingMainWindow : TopmostWindow
     {
         var windowWidth = Width;
         // With left alignment the offset is negative, so the window slides out past the left edge.
-        var transitionActualWidth = HorizontalAlignment == HorizontalAlignment.Left ? -windowWidth : windowWidth;
-        return transitionActualWidth;
+        return HorizontalAlignment == HorizontalAlignment.Left ? -windowWidth : windowWidth;
     }
 
     /// <summary>

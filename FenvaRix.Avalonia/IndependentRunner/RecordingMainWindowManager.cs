@@ -123,7 +123,7 @@ public class RecordingMainWindowManager
         try
         {
             MainWindowState = MainWindowAnimatedState.Showing;
-            Logging.Log.Debug($"[" + nameof(AppWindowManager) + "] " + nameof(ShowMainWindow));
+            Logging.Log.Debug("[" + nameof(AppWindowManager) + "] " + nameof(ShowMainWindow));
             // The window is shown before animating so the animation is visible.
             _mainWindow.Show();
 
@@ -135,12 +135,12 @@ public class RecordingMainWindowManager
 
             await Task.WhenAll(tasks.ToArray());
 
-            Logging.Log.Debug($"[" + nameof(AppWindowManager) + "] " + nameof(ShowMainWindow) + " Done");
+            Logging.Log.Debug("[" + nameof(AppWindowManager) + "] " + nameof(ShowMainWindow) + " Done");
             MainWindowState = MainWindowAnimatedState.Shown;
         }
         catch
         {
-            Logging.Log.Error($"[" + nameof(AppWindowManager) + "] " + nameof(ShowMainWindow) + " Failed");
+            Logging.Log.Error("[" + nameof(AppWindowManager) + "] " + nameof(ShowMainWindow) + " Failed");
             // Any failure leaves Broken, which matches neither guard, so a later show or hide is
             // still accepted and can recover the state.
             MainWindowState = MainWindowAnimatedState.Broken;
@@ -153,7 +153,7 @@ public class RecordingMainWindowManager
         try
         {
             MainWindowState = MainWindowAnimatedState.Hiding;
-            Logging.Log.Debug($"[" + nameof(AppWindowManager) + "] " + nameof(HideMainWindow));
+            Logging.Log.Debug("[" + nameof(AppWindowManager) + "] " + nameof(HideMainWindow));
 
             var tasks = new List<Task>();
             tasks.Add(_mainWindow.AnimatedlyAsync(false, options.AnimationDuration));
@@ -164,12 +164,12 @@ public class RecordingMainWindowManager
             // before it disappears.
             _mainWindow.Hide();
 
-            Logging.Log.Debug($"[" + nameof(AppWindowManager) + "] " + nameof(HideMainWindow) + " Done");
+            Logging.Log.Debug("[" + nameof(AppWindowManager) + "] " + nameof(HideMainWindow) + " Done");
             MainWindowState = MainWindowAnimatedState.Hidden;
         }
         catch
         {
-            Logging.Log.Error($"[" + nameof(AppWindowManager) + "] " + nameof(HideMainWindow) + " Failed");
+            Logging.Log.Error("[" + nameof(AppWindowManager) + "] " + nameof(HideMainWindow) + " Failed");
             MainWindowState = MainWindowAnimatedState.Broken;
             throw;
         }
