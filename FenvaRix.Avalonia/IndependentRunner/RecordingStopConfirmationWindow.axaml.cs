@@ -55,7 +55,7 @@ public partial class RecordingStopConfirmationWindow : RecordingCalculateAligned
         UICommands.StopClassRecord?.Execute(new StopClassRecordCommandArgs
         {
             IsLauncherWindowMinimized = false,
-            Source = "StopFromClickButton"
+            Source = UICommandsSource.StopFromClickButton
         });
     }
 }

@@ -47,7 +47,7 @@ public partial class RecordingTimeoutWindow : RecordingCalculateAlignedWindow
         UICommands.StopClassRecord?.Execute(new StopClassRecordCommandArgs
         {
             IsLauncherWindowMinimized = true,
-            Source = "StopFromTimeout"
+            Source = UICommandsSource.StopFromTimeout
         });
     }
 
@@ -81,7 +81,7 @@ public partial class RecordingTimeoutWindow : RecordingCalculateAlignedWindow
         UICommands.StopClassRecord?.Execute(new StopClassRecordCommandArgs
         {
             IsLauncherWindowMinimized = false,
-            Source = "StopFromClickButton"
+            Source = UICommandsSource.StopFromClickButton
         });
     }
 }

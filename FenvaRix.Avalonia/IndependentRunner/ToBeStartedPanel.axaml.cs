@@ -23,7 +23,7 @@ public partial class ToBeStartedPanel : UserControl
                 UICommands.StartClassRecord?.Execute(new StartClassRecordCommandArgs
                 {
                     AccountInfo = accountInfo,
-                    Source = "StartFromClickButton"
+                    Source = UICommandsSource.StartFromClickButton
                 });
             }
         }
