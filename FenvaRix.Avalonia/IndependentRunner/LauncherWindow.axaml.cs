@@ -1,7 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Input;
 using System.Diagnostics.CodeAnalysis;
-using StyledWindow = FenvaRix.Avalonia.StyledWindow;
 using FenvaRix.Avalonia.Utils;
 using FenvaRix.Avalonia.IndependentRunner.ViewModel;
 
