@@ -40,13 +40,13 @@ public static class CommandLineParser
             ? $@"^{name}"
             : $@"^--{name}");
         
-        foreach (var t1 in commandLineArgs)
+        foreach (var commandLineArg in commandLineArgs)
         {
-            var t = t1;
+            var matchText = commandLineArg;
             if (isOrdinalIgnoreCase)
-                t = t.ToLower();
+                matchText = matchText.ToLower();
 
-            var match = regex.Match(t);
+            var match = regex.Match(matchText);
             if (match.Success)
                 return true;
         }
@@ -67,17 +67,17 @@ public static class CommandLineParser
             ? $@"^{name}=(?<args>.+)$"
             : $@"^--{name}=(?<args>.+)$");
 
-        foreach (var t1 in commandLineArgs)
+        foreach (var commandLineArg in commandLineArgs)
         {
-            var t = t1;
+            var matchText = commandLineArg;
             if (isOrdinalIgnoreCase)
-                t = t.ToLower();
+                matchText = matchText.ToLower();
 
-            var match = regex.Match(t);
+            var match = regex.Match(matchText);
             if (match.Success)
             {
                 // The value is taken from the argument as given, so ignoring case keeps its case.
-                args = t1.Substring(match.Groups["args"].Index, match.Groups["args"].Length);
+                args = commandLineArg.Substring(match.Groups["args"].Index, match.Groups["args"].Length);
 
                 // Strips any number of wrapping quote pairs, e.g. "\"\"a\"\"" becomes a. A value
                 // of just two quotes is kept as is.
