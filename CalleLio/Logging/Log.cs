@@ -112,8 +112,8 @@ public static class Log
         var suffix = string.IsNullOrEmpty(logSuffix) ? "" : $" [{logSuffix}]";
         // Folder name is the start time plus the PID, e.g. "20240101_120000,1234 [svc]", so
         // processes started in the same second do not collide.
-        var currentProcessId = $"{currentDateTimeFolderSafe},{currentPid}{suffix}";
-        var targetFolder = Path.Combine(folder, currentProcessId);
+        var folderName = $"{currentDateTimeFolderSafe},{currentPid}{suffix}";
+        var targetFolder = Path.Combine(folder, folderName);
         FolderExtension.EnsureDirectoryExisting(targetFolder);
         return targetFolder;
     }
