@@ -80,7 +80,7 @@ public static class UrlEncodeUtility
         for (int i = 0; i < length - 1; i++)
         {
             string text;
-            if (IsUtf16(value[i], value[i + 1]))
+            if (IsSurrogatePair(value[i], value[i + 1]))
             {
                 text = value.Substring(i, 2);
                 i++;
@@ -93,7 +93,7 @@ public static class UrlEncodeUtility
         }
 
         // An empty string adds nothing here, so it returns an empty list.
-        if (length == 1 || (length > 1 && !IsUtf16(value[length - 2], value[length - 1])))
+        if (length == 1 || (length > 1 && !IsSurrogatePair(value[length - 2], value[length - 1])))
         {
             var text = value.Substring(length - 1);
             unicodeList.Add(text);
@@ -102,9 +102,9 @@ public static class UrlEncodeUtility
         return unicodeList;
     }
 
-    private static bool IsUtf16(char hchar, char lchar)
+    private static bool IsSurrogatePair(char highSurrogate, char lowSurrogate)
     {
-        if (hchar >= '\ud800' && hchar <= '\udbff' && lchar >= '\udc00' && lchar <= '\udfff')
+        if (highSurrogate >= '\ud800' && highSurrogate <= '\udbff' && lowSurrogate >= '\udc00' && lowSurrogate <= '\udfff')
         {
             return true;
         }
