@@ -18,9 +18,7 @@ public class VelsatecAiPathProvider
         var localAppDataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
         // Each level is ensured in turn, so the product folder exists even on first run.
         var velsatecDataPath = EnsureDirectoryExisting(Path.Combine(localAppDataPath, "Velsatec"));
-        var produceDataPath = EnsureDirectoryExisting(Path.Combine(velsatecDataPath, _produceName));
-
-        return produceDataPath;
+        return EnsureDirectoryExisting(Path.Combine(velsatecDataPath, _produceName));
     }
 
     public string GetConfigFilePath(string configName)
@@ -32,16 +30,12 @@ public class VelsatecAiPathProvider
 
     public string GetLogPath()
     {
-        var dataFolder = EnsureDirectoryExisting(Path.Combine(GetServerLocalDataPath(), "Log"));
-
-        return dataFolder;
+        return EnsureDirectoryExisting(Path.Combine(GetServerLocalDataPath(), "Log"));
     }
 
     public string GetTempPath()
     {
-        var dataFolder = EnsureDirectoryExisting(Path.Combine(GetServerLocalDataPath(), "Temp"));
-
-        return dataFolder;
+        return EnsureDirectoryExisting(Path.Combine(GetServerLocalDataPath(), "Temp"));
     }
 
     /// <summary>
