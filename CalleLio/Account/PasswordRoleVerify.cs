@@ -32,7 +32,7 @@ public static class PasswordRoleVerify
         // registration needs at least MinPasswordLength.
         if (password.Length < 6)
         {
-            errorMessage = $"密码最少 {6} 位";
+            errorMessage = "密码最少 6 位";
             return false;
         }
 

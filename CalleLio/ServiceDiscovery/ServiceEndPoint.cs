@@ -96,7 +96,7 @@ public static class ServiceEndPointExtension
             Host = serviceEndPoint.HostInfo.Host,
             Port = serviceEndPoint.HostInfo.Port.ToString(),
             Domain = "local",
-            FullName = $"{serviceEndPoint.Name}.{serviceEndPoint.Type}{"local"}.",
+            FullName = $"{serviceEndPoint.Name}.{serviceEndPoint.Type}local.",
             HostInfo = new DnsServiceHostInfo()
             {
                 Host = serviceEndPoint.HostInfo.Host,
