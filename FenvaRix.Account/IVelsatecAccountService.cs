@@ -1,6 +1,5 @@
 using System.Collections;
 using Sytazo.Net.WebServices.Account;
-using Net = Sytazo.Net.WebServices.Account;
 using CalleLio;
 using CalleLio.Account;
 using CalleLio.HttpService;
@@ -119,5 +118,5 @@ public interface IVelsatecAccountService
     /// 刷新图片验证
     /// </summary>
     /// <returns>图片验证对象</returns>
-    Task<Response<Net.Captcha>> RefreshCaptureAsync();
+    Task<Response<Captcha>> RefreshCaptureAsync();
 }

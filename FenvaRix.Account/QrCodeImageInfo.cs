@@ -3,7 +3,7 @@ namespace FenvaRix.Account
     /// <summary>
     /// Describes a generated QR code: where its image file sits and the code text it encodes.
     /// </summary>
-    public class QrCodeImageInfo()
+    public class QrCodeImageInfo
     {
         public string? FilePath { get; set; }
 
