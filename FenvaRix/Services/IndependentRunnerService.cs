@@ -9,6 +9,7 @@ using FenvaRix.Account;
 using FenvaRix.Avalonia;
 using FenvaRix.Avalonia.IndependentRunner;
 using FenvaRix.Avalonia.IndependentRunner.ViewModel;
+using FenvaRix.Friday;
 using FenvaRix.Services.Providers;
 using Sytazo.QOS.Live.Interfaces;
 using CalleLio;
@@ -119,8 +120,8 @@ internal class IndependentRunnerService : IDisposable
         UICommands.StartClassRecord = new AsyncRelayCommand<StartClassRecordCommandArgs>(OnStartClassRecordAsync);
         UICommands.ShowStopConfirmation = new RelayCommand(_windowProvider.ShowStopConfirmationWindow);
         UICommands.StopClassRecord = new AsyncRelayCommand<StopClassRecordCommandArgs>(OnStopClassRecordAsync);
-        UICommands.ExtendedRecordClick = new RelayCommand(() => _eventCollection.ReportEvent("edge_box_delay_click"));
-        UICommands.ShowQrCodeHintClick = new RelayCommand(() => _eventCollection.ReportEvent("edge_box_qrcode_click"));
+        UICommands.ExtendedRecordClick = new RelayCommand(() => _eventCollection.ReportEvent(FridayEventIds.EndDelayClick));
+        UICommands.ShowQrCodeHintClick = new RelayCommand(() => _eventCollection.ReportEvent(FridayEventIds.EndQrcodeClick));
 
         // The handlers are attached here rather than in the constructor, so no classroom events
         // are handled until Initialize runs.
@@ -140,7 +141,7 @@ internal class IndependentRunnerService : IDisposable
         }
 
         if (source == "ClickRecheckButton")
-            _eventCollection.ReportEvent("edge_box_recheck");
+            _eventCollection.ReportEvent(FridayEventIds.Recheck);
 
         _windowProvider.ShowLoadingView("设备正在检测中，请稍候...");
         // The IoT binding is checked before environment availability; an unbound device stops here
@@ -286,7 +287,7 @@ internal class IndependentRunnerService : IDisposable
     /// </summary>
     private void OnShowLogoutHint()
     {
-        _eventCollection.ReportEvent("edge_box_account_logout");
+        _eventCollection.ReportEvent(FridayEventIds.AccountLogout);
         _windowProvider.ShowLogoutHint();
     }
 
@@ -339,10 +340,10 @@ internal class IndependentRunnerService : IDisposable
         switch (args?.Source)
         {
             case "StartFromQrCode":
-                _eventCollection.ReportEvent("edge_box_start_qrcode");
+                _eventCollection.ReportEvent(FridayEventIds.StartQrcode);
                 break;
             case "StartFromClickButton":
-                _eventCollection.ReportEvent("edge_box_start_click");
+                _eventCollection.ReportEvent(FridayEventIds.StartClick);
                 break;
         }
 
@@ -396,10 +397,10 @@ internal class IndependentRunnerService : IDisposable
         switch (args?.Source)
         {
             case "StopFromTimeout":
-                _eventCollection.ReportEvent("edge_box_end_auto");
+                _eventCollection.ReportEvent(FridayEventIds.EndAuto);
                 break;
             case "StopFromClickButton":
-                _eventCollection.ReportEvent("edge_box_end_manual");
+                _eventCollection.ReportEvent(FridayEventIds.EndManual);
                 break;
         }
 

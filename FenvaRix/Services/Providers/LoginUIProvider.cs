@@ -8,6 +8,7 @@ using FenvaRix.Account;
 using FenvaRix.Avalonia;
 using FenvaRix.Avalonia.IndependentRunner;
 using FenvaRix.Avalonia.IndependentRunner.ViewModel;
+using FenvaRix.Friday;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -253,7 +254,7 @@ internal class LoginUIProvider : IDisposable
         App.UIThreadInvokeAsync(() =>
         {
           OnLoginSuccess(accountInfo);
-          _eventCollection.ReportEvent("edge_box_qrcode_log");
+          _eventCollection.ReportEvent(FridayEventIds.QrcodeLog);
 
           _ = EsReporter.ReportFlowInfoAsync("Login", "二维码登录成功，执行录制流程");
 
@@ -349,7 +350,7 @@ internal class LoginUIProvider : IDisposable
         if (accountInfoResponse.Data != null)
         {
           OnLoginSuccess(accountInfoResponse.Data);
-          _eventCollection.ReportEvent("edge_box_account_log");
+          _eventCollection.ReportEvent(FridayEventIds.AccountLog);
         }
         else
         {
@@ -472,7 +473,7 @@ internal class LoginUIProvider : IDisposable
       {
         PasswordLogin.ClearPasswordLoginInputWarningState();
         OnLoginSuccess(result.Data);
-        _eventCollection.ReportEvent("edge_box_account_log");
+        _eventCollection.ReportEvent(FridayEventIds.AccountLog);
       }
       else
       {
