@@ -1,3 +1,4 @@
+using FenvaRix.Initial;
 using FenvaRix.Workers;
 using CalleLio.Device;
 using CalleLio.Logging;
@@ -20,13 +21,13 @@ public static class DeviceServiceExtension
     {
         // This only ever sets the flag to true; a later launch without the argument leaves it
         // unchanged.
-        if (CommandLineParser.TryGetArgument(commandLines, "--computing-module"))
+        if (CommandLineParser.TryGetArgument(commandLines, StartupManager.ComputingModule))
         {
             // 当有此启动参数时视为旗舰机型
             deviceService.IsFlagshipDevice = true;
         }
 
-        if (CommandLineParser.TryGetArgument(commandLines, "--device-type", out string? machineModel))
+        if (CommandLineParser.TryGetArgument(commandLines, StartupManager.DeviceType, out string? machineModel))
         {
             // The last model is static and shared by every device service. A repeated model skips
             // both the update and the log.

@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using FenvaRix.Initial;
 using FenvaRix.Services;
 using Microsoft.Extensions.Hosting;
 using CalleLio.Classroom;
@@ -46,7 +47,7 @@ namespace FenvaRix.Workers
             this.deviceService.UpdateDeviceInfoFromCommandLines(Environment.GetCommandLineArgs());
 
             // 容灾恢复
-            if (CommandLineParser.TryGetArgument("--host-recording", out var hostRecording, false))
+            if (CommandLineParser.TryGetArgument(StartupManager.HostRecording, out var hostRecording, false))
             {
                 // The value is compared without regard to case. Any value other than "true" skips
                 // recovery and writes no log.

@@ -4,6 +4,7 @@ using dotnetCampus.Ipc.Context;
 using dotnetCampus.Ipc.IpcRouteds.DirectRouteds;
 using dotnetCampus.Ipc.Pipes;
 using FenvaRix.Avalonia;
+using FenvaRix.Initial;
 using FenvaRix.Services;
 using Microsoft.Extensions.Hosting;
 using CalleLio.Device;
@@ -61,11 +62,11 @@ internal class SingletonProcessMasterWorker : BackgroundService
     {
         // --toolkit takes precedence; with --service-mode and no --toolkit, no window is
         // shown.
-        if (CommandLineParser.TryGetArgument(commandLines, "--toolkit"))
+        if (CommandLineParser.TryGetArgument(commandLines, StartupManager.Toolkit))
         {
             UICommands.ShowToolkitWindow?.Execute(null);
         }
-        else if (!CommandLineParser.TryGetArgument(commandLines, "--service-mode"))
+        else if (!CommandLineParser.TryGetArgument(commandLines, StartupManager.ServiceMode))
         {
             UICommands.UIActiveFormOtherProcess?.Execute(commandLines);
         }
