@@ -5,6 +5,7 @@ using dotnetCampus.Ipc.Pipes;
 using FenvaRix.Account;
 using FenvaRix.Avalonia.SchoolBindingHint;
 using Newtonsoft.Json;
+using CalleLio;
 using CalleLio.Classroom;
 using CalleLio.Classroom.Models;
 using CalleLio.Configuration;
@@ -224,10 +225,10 @@ internal class SidebarIpcService : ISidebarIpcService, IDisposable
             {
                 Success = false,
                 Message = "未绑定学校信息",
-                ErrorCode = 47,
+                ErrorCode = ErrorCodes.UnassociatedSchool,
                 Data = new SidebarClassStartResult
                 {
-                    EnvironmentalState = 2
+                    EnvironmentalState = (int)EnvironmentAvailabilityType.Unavailable
                 }
             };
         }
@@ -268,7 +269,7 @@ internal class SidebarIpcService : ISidebarIpcService, IDisposable
             {
                 Success = false,
                 Message = "获取账户信息失败",
-                ErrorCode = 64
+                ErrorCode = ErrorCodes.TokenInvalid
             };
         }
         var accountInfo = tokenResponse.Data;
