@@ -79,7 +79,7 @@ internal class SidebarIpcService : ISidebarIpcService, IDisposable
     /// <summary>
     /// IPC请求课堂实况数据的消息标识
     /// </summary>
-    private const string UpdateSpeechInfoIdMessageId = "UpdateSpeechInfo";
+    private const string UpdateSpeechInfoMessageId = "UpdateSpeechInfo";
 
     /// <summary>
     /// IPC请求检测容灾信息指数的消息标识
@@ -132,7 +132,7 @@ internal class SidebarIpcService : ISidebarIpcService, IDisposable
             StartRecordingMessageId, argument => OnStartRecordAsync(argument));
         _ipcProvider.AddRequestHandler<IpcResponseMessage<SidebarClassEndStatisticsData>>(StopRecordingMessageId, OnStopRecordAsync);
         _ipcProvider.AddRequestHandler<IpcResponseMessage<AiClassroomAlgorithmData>>(
-            UpdateSpeechInfoIdMessageId, OnGetAlgorithmDataAsync);
+            UpdateSpeechInfoMessageId, OnGetAlgorithmDataAsync);
         _ipcProvider.AddRequestHandler<IpcResponseMessage<DisasterRecoverySaveInfo>>(
             GetDisasterRecoverySaveInfoMessageId, OnGetDisasterRecoverySaveInfoAsync);
         // All handlers are registered before the server starts, so the first request from the
@@ -216,8 +216,8 @@ internal class SidebarIpcService : ISidebarIpcService, IDisposable
         // The school binding check runs first. If it fails, the hint window is shown and the
         // request returns state 2 with error 47 at once, before any service or media device is
         // queried.
-        var boundIotInfo = await _environmentService.HasBoundIotInfoAsync();
-        if (!boundIotInfo)
+        var hasBoundIotInfo = await _environmentService.HasBoundIotInfoAsync();
+        if (!hasBoundIotInfo)
         {
             ShowSchoolBindingHintWindow();
             EsReporter.ReportFlowInfoAsync("IPC", "开始录制时，服务进程环境信息检测结果为: 未绑定学校信息");
@@ -365,19 +365,17 @@ internal class SidebarIpcService : ISidebarIpcService, IDisposable
 
         if (data != null)
         {
-            var response = new IpcResponseMessage<AiClassroomAlgorithmData>
+            return Task.FromResult(new IpcResponseMessage<AiClassroomAlgorithmData>
             {
                 Success = true,
                 Data = data
-            };
-            return Task.FromResult(response);
+            });
         }
 
-        var response0 = new IpcResponseMessage<AiClassroomAlgorithmData>()
+        return Task.FromResult(new IpcResponseMessage<AiClassroomAlgorithmData>()
         {
             Success = false, ErrorCode = -1, Message = "未开启录制，无法获取算法信息",
-        };
-        return Task.FromResult(response0);
+        });
     }
 
     /// <summary>
