@@ -37,7 +37,7 @@ internal class LoginUIProvider : IDisposable
   private readonly WindowProvider _viewProvider;
   private readonly LauncherViewModel _viewModel;
   private readonly IEventCollection _eventCollection;
-  private readonly FenvaRix.Account.IVelsatecAccountService _accountService;
+  private readonly IVelsatecAccountService _accountService;
   private ManualResetEvent? _manualResetEvent;
   private CancellationTokenSource? _cancellationTokenSource;
 
@@ -47,7 +47,7 @@ internal class LoginUIProvider : IDisposable
   public LoginUIProvider(
       WindowProvider windowProvider,
       LauncherViewModel launcherViewModel,
-      FenvaRix.Account.IVelsatecAccountService accountService,
+      IVelsatecAccountService accountService,
       IEventCollection eventCollection)
   {
     _viewProvider = windowProvider;
@@ -585,12 +585,12 @@ internal class LoginUIProvider : IDisposable
       if (response.Success)
       {
         // 重置密码成功后使用该账号登录
-        HttpService.Response<AccountInfo> lr = await _accountService.LoginAsync(registerInfo.Phone, registerInfo.Password, null, null);
-        if (lr.Success)
+        HttpService.Response<AccountInfo> loginResponse = await _accountService.LoginAsync(registerInfo.Phone, registerInfo.Password, null, null);
+        if (loginResponse.Success)
         {
-          if (lr.Data != null)
+          if (loginResponse.Data != null)
           {
-            OnLoginSuccess(lr.Data);
+            OnLoginSuccess(loginResponse.Data);
           }
           else
           {
@@ -600,10 +600,10 @@ internal class LoginUIProvider : IDisposable
         }
         else
         {
-          _ = EsReporter.ReportExceptionAsync(new[] { "Account", "Login", "Password" }, $"通过密码登录失败.{lr.Message}（{lr.ErrorCode:X}）");
+          _ = EsReporter.ReportExceptionAsync(new[] { "Account", "Login", "Password" }, $"通过密码登录失败.{loginResponse.Message}（{loginResponse.ErrorCode:X}）");
 
           // 展示注册界面的异常提示
-          ShowFirstStepExceptionView(lr.Message);
+          ShowFirstStepExceptionView(loginResponse.Message);
         }
       }
       else

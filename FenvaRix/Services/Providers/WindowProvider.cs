@@ -440,9 +440,9 @@ internal class WindowProvider
                 _recordingMainWindow = new RecordingMainWindow(RecordingViewModel, GetRecordingSidebarWindow(), _microphonePeakService);
                 _recordingMainWindow.Show();
 
-                var safeGetScreen = _recordingMainWindow.SafeGetScreen();
+                var screen = _recordingMainWindow.SafeGetScreen();
                 // The first showing docks the window to the right edge at half the screen height.
-                _recordingMainWindow.ShowAtAlignmentAndPosition(HorizontalAlignment.Right, safeGetScreen.Bounds.Height / 2d);
+                _recordingMainWindow.ShowAtAlignmentAndPosition(HorizontalAlignment.Right, screen.Bounds.Height / 2d);
             }
             else
             {
