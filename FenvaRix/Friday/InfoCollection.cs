@@ -62,30 +62,27 @@ public class InfoCollection : IEventCollection
         if (OperatingSystem.IsWindows())
         {
             // This reports the platform name, such as Win32NT, not a version number.
-            var version = Environment.OSVersion.Platform;
-            return version.ToString();
+            return Environment.OSVersion.Platform.ToString();
         }
 
         if (OperatingSystem.IsLinux())
         {
-            var osRealsePath = new System.IO.FileInfo(@"/etc/os-release");
-            if (!osRealsePath.Exists)
+            var osReleaseFile = new System.IO.FileInfo(@"/etc/os-release");
+            if (!osReleaseFile.Exists)
                 return "linux";
 
             try
             {
                 var contents = System.IO.File.ReadAllLines(@"/etc/os-release");
 
-                foreach (var part in contents)
+                foreach (var line in contents)
                 {
                     // The first ID= line wins.
-                    if (part.StartsWith("ID="))
+                    if (line.StartsWith("ID="))
                     {
-                        var result = part;
                         // Only the ID= prefix is removed, so ID=ubuntu gives ubuntu and any quotes
                         // are kept.
-                        result = result.Substring(3, result.Length - 3);
-                        return result;
+                        return line.Substring(3, line.Length - 3);
                     }
                 }
             }
