@@ -102,7 +102,6 @@ internal class Program
 
         try
         {
-            IHost innerHost = host;
             // With OnExplicitShutdown, closing the last window does not end the app; only an
             // explicit shutdown returns from this call.
             BuildAvaloniaApp()
@@ -119,15 +118,15 @@ internal class Program
                     }
 
                     // 平台服务初始化后，立即启动托管服务
-                    innerHost.Start();
+                    host.Start();
                     // The host's console lifetime takes Ctrl+C and SIGTERM as a stop of the host; the stop
                     // ends the desktop lifetime, so this call returns and the host is stopped below.
-                    innerHost.Services.GetRequiredService<IHostApplicationLifetime>().ApplicationStopping.Register(() =>
+                    host.Services.GetRequiredService<IHostApplicationLifetime>().ApplicationStopping.Register(() =>
                         Dispatcher.UIThread.Post(() => ((IClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!).Shutdown()));
 
-                    // Runs after innerHost.Start(), so the hosted workers are already started when
+                    // Runs after host.Start(), so the hosted workers are already started when
                     // the runner initializes.
-                    IndependentRunnerService independentRunnerService = innerHost.Services.GetRequiredService<IndependentRunnerService>();
+                    IndependentRunnerService independentRunnerService = host.Services.GetRequiredService<IndependentRunnerService>();
                     independentRunnerService.Initialize();
                     SingletonProcessMasterWorker.ShowWindowForCommandLines(args);
                 })
