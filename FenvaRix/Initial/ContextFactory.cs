@@ -24,7 +24,7 @@ internal static class ContextFactory
         pathProvider.ClearTempPath();
 
         // Every non-Windows system, macOS included, is reported as "linux".
-        var context = new CalleLioContext()
+        return new CalleLioContext()
         {
             AppCode = appCode,
             ProduceName = appCode,
@@ -45,7 +45,5 @@ internal static class ContextFactory
                 UdiToken = "YOUR_UDI_TOKEN"
             }
         };
-
-        return context;
     }
 }
