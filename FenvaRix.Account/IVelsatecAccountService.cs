@@ -92,7 +92,7 @@ public interface IVelsatecAccountService
     
     /// <summary>
     /// 二维码登录使用的Token
-    /// <para>此方法返回RefreshQrCode的Token属性的值</para>
+    /// <para>二维码登录成功时取自二维码状态中的Token，获取新二维码时清空</para>
     /// </summary>
     string QrCodeLoginToken { get; }
     
