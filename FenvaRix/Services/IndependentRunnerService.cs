@@ -339,10 +339,10 @@ internal class IndependentRunnerService : IDisposable
 
         switch (args?.Source)
         {
-            case "StartFromQrCode":
+            case UICommandsSource.StartFromQrCode:
                 _eventCollection.ReportEvent(FridayEventIds.StartQrcode);
                 break;
-            case "StartFromClickButton":
+            case UICommandsSource.StartFromClickButton:
                 _eventCollection.ReportEvent(FridayEventIds.StartClick);
                 break;
         }
@@ -396,10 +396,10 @@ internal class IndependentRunnerService : IDisposable
 
         switch (args?.Source)
         {
-            case "StopFromTimeout":
+            case UICommandsSource.StopFromTimeout:
                 _eventCollection.ReportEvent(FridayEventIds.EndAuto);
                 break;
-            case "StopFromClickButton":
+            case UICommandsSource.StopFromClickButton:
                 _eventCollection.ReportEvent(FridayEventIds.EndManual);
                 break;
         }
@@ -479,7 +479,7 @@ internal class IndependentRunnerService : IDisposable
                 var args = new StopClassRecordCommandArgs
                 {
                     IsLauncherWindowMinimized = true,
-                    Source = "StopFromTimeout"
+                    Source = UICommandsSource.StopFromTimeout
                 };
                 UICommands.StopClassRecord?.Execute(args);
             }

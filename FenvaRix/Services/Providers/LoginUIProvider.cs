@@ -263,7 +263,7 @@ internal class LoginUIProvider : IDisposable
           UICommands.StartClassRecord?.Execute(new StartClassRecordCommandArgs
           {
             AccountInfo = accountInfo,
-            Source = "StartFromQrCode"
+            Source = UICommandsSource.StartFromQrCode
           });
         });
       }
