@@ -44,7 +44,7 @@ internal class DF16LightAiStrategy : LightAiStrategyBase
     {
         if (!Initialized || StrategyConfig == null || DeviceService == null || ServiceDiscoveryManager == null)
         {
-            return new GarvifenClassroomHealthInfo { Health = false, Message = "策略未初始化", ErrorCode = 9 };
+            return new GarvifenClassroomHealthInfo { Health = false, Message = "策略未初始化", ErrorCode = ErrorCodes.AiStrategyNotInitialize };
         }
 
         var cameraServiceItems = StrategyConfig.Webcams;
@@ -52,7 +52,7 @@ internal class DF16LightAiStrategy : LightAiStrategyBase
         // empty list that fails the student check below.
         if (cameraServiceItems == null)
         {
-            return new GarvifenClassroomHealthInfo { Health = false, ErrorCode = 189, Message = "开课时没有外接摄像机" };
+            return new GarvifenClassroomHealthInfo { Health = false, ErrorCode = ErrorCodes.RecordingRemoteScCameraDeviceOffline, Message = "开课时没有外接摄像机" };
         }
 
         // May be null; the null-conditional checks below then count every camera as offline.
@@ -63,13 +63,13 @@ internal class DF16LightAiStrategy : LightAiStrategyBase
         // student camera.
         if (!studentCameras.Any())
         {
-            return new GarvifenClassroomHealthInfo { Health = false, ErrorCode = 189, Message = "外部学生机摄像头掉线" };
+            return new GarvifenClassroomHealthInfo { Health = false, ErrorCode = ErrorCodes.RecordingRemoteScCameraDeviceOffline, Message = "外部学生机摄像头掉线" };
         }
 
         // 同设备脱机，则提示设备已脱机，进入待机
         if (!studentCameras.All(current => df16Cameras?.Any(camera => camera.IsSameService(current)) is true))
         {
-            return new GarvifenClassroomHealthInfo { Health = false, ErrorCode = 189, Message = "外部学生机摄像头掉线" };
+            return new GarvifenClassroomHealthInfo { Health = false, ErrorCode = ErrorCodes.RecordingRemoteScCameraDeviceOffline, Message = "外部学生机摄像头掉线" };
         }
 
         // Teacher cameras are checked only after all student cameras pass and report code 190 on
@@ -77,15 +77,15 @@ internal class DF16LightAiStrategy : LightAiStrategyBase
         var teacherCameras = cameraServiceItems.Where(x => x.IsTeacherCameraService()).ToList();
         if (!teacherCameras.Any())
         {
-            return new GarvifenClassroomHealthInfo { Health = false, ErrorCode = 190, Message = "外部教师机摄像头掉线" };
+            return new GarvifenClassroomHealthInfo { Health = false, ErrorCode = ErrorCodes.RecordingRemoteTcCameraDeviceOffline, Message = "外部教师机摄像头掉线" };
         }
 
         // 同设备脱机，则提示设备已脱机，进入待机
         if (!teacherCameras.All(current => df16Cameras?.Any(camera => camera.IsSameService(current)) is true))
         {
-            return new GarvifenClassroomHealthInfo { Health = false, ErrorCode = 190, Message = "外部教师机摄像头掉线" };
+            return new GarvifenClassroomHealthInfo { Health = false, ErrorCode = ErrorCodes.RecordingRemoteTcCameraDeviceOffline, Message = "外部教师机摄像头掉线" };
         }
 
-        return new GarvifenClassroomHealthInfo { Health = true, ErrorCode = 0, Message = "外部设备健康性检测通过" };
+        return new GarvifenClassroomHealthInfo { Health = true, ErrorCode = ErrorCodes.Success, Message = "外部设备健康性检测通过" };
     }
 }

@@ -41,7 +41,7 @@ internal abstract class LightAiStrategyBase(IServiceProvider serviceProvider) : 
             {
                 Success = false,
                 Message = "策略未初始化",
-                ErrorCode = 9
+                ErrorCode = ErrorCodes.AiStrategyNotInitialize
             };
         }
 
@@ -56,7 +56,7 @@ internal abstract class LightAiStrategyBase(IServiceProvider serviceProvider) : 
             {
                 Success = false,
                 Message = "未能从设备发现服务找到可供使用的摄像头",
-                ErrorCode = 16
+                ErrorCode = ErrorCodes.CameraNotExist
             };
         }
 
@@ -74,7 +74,7 @@ internal abstract class LightAiStrategyBase(IServiceProvider serviceProvider) : 
             {
                 Success = false,
                 Message = "启动录制失败，创建课堂接口调用失败",
-                ErrorCode = 83
+                ErrorCode = ErrorCodes.RequestCreateClassFailed
             };
         }
 
@@ -95,7 +95,7 @@ internal abstract class LightAiStrategyBase(IServiceProvider serviceProvider) : 
             {
                 Success = false,
                 Message = "启动录制失败，获取到异常的启动参数",
-                ErrorCode = 84
+                ErrorCode = ErrorCodes.CreateClassResponseDataException
             };
         }
 
@@ -105,7 +105,7 @@ internal abstract class LightAiStrategyBase(IServiceProvider serviceProvider) : 
         return new FlowExecutionResult
         {
             Success = true,
-            ErrorCode = 0
+            ErrorCode = ErrorCodes.Success
         };
     }
 
@@ -121,7 +121,7 @@ internal abstract class LightAiStrategyBase(IServiceProvider serviceProvider) : 
             {
                 Success = false,
                 Message = "策略未初始化",
-                ErrorCode = 9
+                ErrorCode = ErrorCodes.AiStrategyNotInitialize
             };
         }
 
@@ -133,7 +133,7 @@ internal abstract class LightAiStrategyBase(IServiceProvider serviceProvider) : 
             {
                 Success = false,
                 Message = "启动策略失败，获取到异常的启动参数，课堂Id为空",
-                ErrorCode = 84
+                ErrorCode = ErrorCodes.CreateClassResponseDataException
             };
         }
 
@@ -148,7 +148,7 @@ internal abstract class LightAiStrategyBase(IServiceProvider serviceProvider) : 
                 {
                     Success = false,
                     Message = "启动录制失败，开启课堂接口调用失败",
-                    ErrorCode = 86
+                    ErrorCode = ErrorCodes.RequestStartClassFailed
                 };
             }
 
@@ -163,7 +163,7 @@ internal abstract class LightAiStrategyBase(IServiceProvider serviceProvider) : 
             return new FlowExecutionResult
             {
                 Success = true,
-                ErrorCode = 0
+                ErrorCode = ErrorCodes.Success
             };
         }
         catch (Exception e)
@@ -171,7 +171,7 @@ internal abstract class LightAiStrategyBase(IServiceProvider serviceProvider) : 
             return new FlowExecutionResult
             {
                 Success = false,
-                ErrorCode = 95,
+                ErrorCode = ErrorCodes.StartClassUnknownException,
                 Message = "启动录制失败，出现未知异常" + e.Message
             };
         }
@@ -195,7 +195,7 @@ internal abstract class LightAiStrategyBase(IServiceProvider serviceProvider) : 
                 {
                     Success = false,
                     Message = "策略未初始化",
-                    ErrorCode = 9
+                    ErrorCode = ErrorCodes.AiStrategyNotInitialize
                 };
             }
 
@@ -214,7 +214,7 @@ internal abstract class LightAiStrategyBase(IServiceProvider serviceProvider) : 
                 return new FlowExecutionResult<AiClassroomAlgorithmData>
                 {
                     Success = true,
-                    ErrorCode = 0,
+                    ErrorCode = ErrorCodes.Success,
                     Content = stopRet.Data
                 };
             }
@@ -222,7 +222,7 @@ internal abstract class LightAiStrategyBase(IServiceProvider serviceProvider) : 
             return new FlowExecutionResult<AiClassroomAlgorithmData>
             {
                 Success = false,
-                ErrorCode = 97,
+                ErrorCode = ErrorCodes.RequestStopClassFailed,
                 Message = "停止录制服务失败",
                 Content = stopRet.Data
             };
@@ -232,7 +232,7 @@ internal abstract class LightAiStrategyBase(IServiceProvider serviceProvider) : 
             return new FlowExecutionResult<AiClassroomAlgorithmData>
             {
                 Success = false,
-                ErrorCode = 111,
+                ErrorCode = ErrorCodes.StopClassUnknownException,
                 Message = "结束录制失败，出现未知异常" + e.Message
             };
         }

@@ -79,7 +79,7 @@ namespace CalleLio.Strategy.Standard
                     return new FlowExecutionResult<MicAudioStreamConfig>()
                     {
                         Success = success,
-                        ErrorCode = success ? 0 : 87,
+                        ErrorCode = success ? ErrorCodes.Success : ErrorCodes.GetIpAddressFailed,
                         Content = new MicAudioStreamConfig
                         {
                             StreamProtocol = "rtsp",
@@ -94,7 +94,7 @@ namespace CalleLio.Strategy.Standard
                     {
                         Success = false,
                         Message = "从媒体服务中创建ASR音频流失败",
-                        ErrorCode = 171
+                        ErrorCode = ErrorCodes.CreateStreamFailed
                     };
                 }
             }
@@ -104,7 +104,7 @@ namespace CalleLio.Strategy.Standard
                 {
                     Success = true,
                     Content = null,
-                    ErrorCode = 0,
+                    ErrorCode = ErrorCodes.Success,
                     Message = "未找到ASR音频设备，不处理"
                 };
             }
@@ -238,7 +238,7 @@ namespace CalleLio.Strategy.Standard
                 return new FlowExecutionResult<GarvifenCameraInfo>()
                 {
                     Success = true,
-                    ErrorCode = 0,
+                    ErrorCode = ErrorCodes.Success,
                     Message = "DF16策略检测到SC12S，跳过本地摄像头流创建"
                 };
             }
@@ -266,7 +266,7 @@ namespace CalleLio.Strategy.Standard
             // uninitialised with error code 9 instead of probing discovery.
             if (!Initialized || DeviceService == null || StrategyConfig == null || ServiceDiscoveryManager == null)
             {
-                return new GarvifenClassroomHealthInfo { Health = false, Message = "策略未初始化", ErrorCode = 9 };
+                return new GarvifenClassroomHealthInfo { Health = false, Message = "策略未初始化", ErrorCode = ErrorCodes.AiStrategyNotInitialize };
             }
             var cameraServiceItems = StrategyConfig.Webcams;
             // A null camera list is treated as having no external cameras at the start of class.
@@ -275,7 +275,7 @@ namespace CalleLio.Strategy.Standard
                 return new GarvifenClassroomHealthInfo
                 {
                     Health = false,
-                    ErrorCode = 190,
+                    ErrorCode = ErrorCodes.RecordingRemoteTcCameraDeviceOffline,
                     Message = "开课时没有外接摄像机",
                 };
             }
@@ -288,7 +288,7 @@ namespace CalleLio.Strategy.Standard
                 // failure branches, which set it to false explicitly.
                 return new GarvifenClassroomHealthInfo
                 {
-                    ErrorCode = 189,
+                    ErrorCode = ErrorCodes.RecordingRemoteScCameraDeviceOffline,
                     Message = "外部学生机摄像头掉线",
                 };
             }
@@ -300,7 +300,7 @@ namespace CalleLio.Strategy.Standard
                 return new GarvifenClassroomHealthInfo
                 {
                     Health = false,
-                    ErrorCode = 190,
+                    ErrorCode = ErrorCodes.RecordingRemoteTcCameraDeviceOffline,
                     Message = "开课时没有外接教师机",
                 };
             }
@@ -308,14 +308,14 @@ namespace CalleLio.Strategy.Standard
             {
                 return new GarvifenClassroomHealthInfo
                 {
-                    ErrorCode = 190,
+                    ErrorCode = ErrorCodes.RecordingRemoteTcCameraDeviceOffline,
                     Message = "外部教师机摄像头掉线",
                 };
             }
             return new GarvifenClassroomHealthInfo
             {
                 Health = true,
-                ErrorCode = 0,
+                ErrorCode = ErrorCodes.Success,
                 Message = "外部设备健康性检测通过",
             };
         }

@@ -38,7 +38,7 @@ internal abstract class DFStandardAiStrategy : StandardAiStrategyBase
             {
                 Success = false,
                 Message = "未能从设备发现服务找到可供使用的摄像头",
-                ErrorCode = 16
+                ErrorCode = ErrorCodes.CameraNotExist
             };
         // 检查是否设备可用
         if (deviceInfo?.MicrophoneList?.Any() != true)
@@ -46,7 +46,7 @@ internal abstract class DFStandardAiStrategy : StandardAiStrategyBase
             {
                 Success = false,
                 Message = "未能从设备发现服务找到可供使用的麦克风",
-                ErrorCode = 21
+                ErrorCode = ErrorCodes.MicrophoneNotExist
             };
 
         // 获取音频流
@@ -121,7 +121,7 @@ internal abstract class DFStandardAiStrategy : StandardAiStrategyBase
         return new FlowExecutionResult<GarvifenClassroomConfigDto>
         {
             Success = true,
-            ErrorCode = 0,
+            ErrorCode = ErrorCodes.Success,
             Content = classroomInfo
         };
     }

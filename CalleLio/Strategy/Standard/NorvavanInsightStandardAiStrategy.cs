@@ -45,7 +45,7 @@ namespace CalleLio.Strategy.Standard
                 {
                     Success = false,
                     Message = "未能从设备发现服务找到可供使用的麦克风",
-                    ErrorCode = 21,
+                    ErrorCode = ErrorCodes.MicrophoneNotExist,
                 };
             }
             //ASR音频流处理
@@ -129,7 +129,7 @@ namespace CalleLio.Strategy.Standard
             return new FlowExecutionResult<GarvifenClassroomConfigDto>()
             {
                 Success = true,
-                ErrorCode = 0,
+                ErrorCode = ErrorCodes.Success,
                 Content = result,
             };
         }
@@ -179,7 +179,7 @@ namespace CalleLio.Strategy.Standard
                     return new FlowExecutionResult<MicAudioStreamConfig?>
                     {
                         Success = status,
-                        ErrorCode = status ? 0 : 87,
+                        ErrorCode = status ? ErrorCodes.Success : ErrorCodes.GetIpAddressFailed,
                         Content = new MicAudioStreamConfig()
                         {
                             StreamProtocol = "rtsp",
@@ -196,7 +196,7 @@ namespace CalleLio.Strategy.Standard
                     {
                         Success = false,
                         Message = "从媒体服务中创建ASR音频流失败",
-                        ErrorCode = 171,
+                        ErrorCode = ErrorCodes.CreateStreamFailed,
                     };
                 }
             }
@@ -208,7 +208,7 @@ namespace CalleLio.Strategy.Standard
                 {
                     Success = true,
                     Content = null,
-                    ErrorCode = 0,
+                    ErrorCode = ErrorCodes.Success,
                     Message = "未找到ASR音频设备，不处理"
                 };
             }
@@ -236,7 +236,7 @@ namespace CalleLio.Strategy.Standard
                 {
                     Success = false,
                     Message = "未找到可用的桌面流设备",
-                    ErrorCode = 163,
+                    ErrorCode = ErrorCodes.GetDesktopStreamConfigFailed,
                 };
             }
             //创建桌面直播流
@@ -255,7 +255,7 @@ namespace CalleLio.Strategy.Standard
                 return new FlowExecutionResult<DesktopStreamConfigDto?>()
                 {
                     Success = true,
-                    ErrorCode = 0,
+                    ErrorCode = ErrorCodes.Success,
                     Content = new DesktopStreamConfigDto()
                     {
                         StreamProtocol = "rtsp",
@@ -270,7 +270,7 @@ namespace CalleLio.Strategy.Standard
                 {
                     Success = false,
                     Message = "从媒体服务中创建桌面流失败",
-                    ErrorCode = 171,
+                    ErrorCode = ErrorCodes.CreateStreamFailed,
                 };
             }
         }
@@ -294,7 +294,7 @@ namespace CalleLio.Strategy.Standard
             // and may be called before the strategy is initialised.
             if (Initialized == false || MediaCaptureService == null)
             {
-                return new GarvifenClassroomHealthInfo() { Health = false, Message = "策略未初始化", ErrorCode = 9 };
+                return new GarvifenClassroomHealthInfo() { Health = false, Message = "策略未初始化", ErrorCode = ErrorCodes.AiStrategyNotInitialize };
             }
             //该组件应该枚举出整个系统存在的本来正在录制的设备进行检测（不能直接捕获全部不然会发生误报）
             //麦克风熔断检定
@@ -303,7 +303,7 @@ namespace CalleLio.Strategy.Standard
                 return new GarvifenClassroomHealthInfo()
                 {
                     Health = false,
-                    ErrorCode = 187,
+                    ErrorCode = ErrorCodes.RecordingMicrophoneDeviceOffline,
                     Message = "本地进行录制的麦克风掉线"
                 };
             }
@@ -317,7 +317,7 @@ namespace CalleLio.Strategy.Standard
                 return new GarvifenClassroomHealthInfo()
                 {
                     Health = false,
-                    ErrorCode = 186,
+                    ErrorCode = ErrorCodes.UnableGetDeviceList,
                     Message = "无法获取设备列表"
                 };
             }
@@ -329,7 +329,7 @@ namespace CalleLio.Strategy.Standard
                 return new GarvifenClassroomHealthInfo()
                 {
                     Health = false,
-                    ErrorCode = 188,
+                    ErrorCode = ErrorCodes.RecordingCameraDeviceOffline,
                     Message = $"本地进行录制的摄像头({item})掉线"
                 };
             }
@@ -340,12 +340,12 @@ namespace CalleLio.Strategy.Standard
                 return new GarvifenClassroomHealthInfo()
                 {
                     Health = false,
-                    ErrorCode = 187,
+                    ErrorCode = ErrorCodes.RecordingMicrophoneDeviceOffline,
                     Message = $"本地进行录制的麦克风({item})掉线"
                 };
             }
 
-            return new GarvifenClassroomHealthInfo() { Health = true, ErrorCode = 0, Message = "本地设备健康性检测通过" };
+            return new GarvifenClassroomHealthInfo() { Health = true, ErrorCode = ErrorCodes.Success, Message = "本地设备健康性检测通过" };
         }
 
         /// <summary>

@@ -59,7 +59,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
             {
                 Success = false,
                 Message = "策略未初始化",
-                ErrorCode = 9,
+                ErrorCode = ErrorCodes.AiStrategyNotInitialize,
             };
         }
 
@@ -87,7 +87,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
             {
                 Success = false,
                 Message = $"启动录制失败，创建课堂接口调用失败",
-                ErrorCode = 83
+                ErrorCode = ErrorCodes.RequestCreateClassFailed
             };
         }
 
@@ -110,7 +110,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
             return new FlowExecutionResult
             {
                 Message = $"启动录制失败，获取到异常的启动参数",
-                ErrorCode = 84
+                ErrorCode = ErrorCodes.CreateClassResponseDataException
             };
         }
 
@@ -131,7 +131,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
             {
                 Success = false,
                 Message = "策略未初始化",
-                ErrorCode = 9,
+                ErrorCode = ErrorCodes.AiStrategyNotInitialize,
             };
         }
 
@@ -143,7 +143,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
             {
                 Success = false,
                 Message = $"启动录制失败，获取到异常的启动参数，课堂Id为空",
-                ErrorCode = 84
+                ErrorCode = ErrorCodes.CreateClassResponseDataException
             };
         }
 
@@ -157,7 +157,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
                 {
                     Success = false,
                     Message = $"启动录制失败，开启课堂接口调用失败",
-                    ErrorCode = 86
+                    ErrorCode = ErrorCodes.RequestStartClassFailed
                 };
             }
 
@@ -180,7 +180,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
             return new FlowExecutionResult
             {
                 Success = false,
-                ErrorCode = 95,
+                ErrorCode = ErrorCodes.StartClassUnknownException,
                 Message = "启动录制失败，出现未知异常" + ex.Message
             };
         }
@@ -198,7 +198,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
                 {
                     Success = false,
                     Message = "策略未初始化",
-                    ErrorCode = 9,
+                    ErrorCode = ErrorCodes.AiStrategyNotInitialize,
                 };
             }
 
@@ -224,7 +224,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
             return new FlowExecutionResult<AiClassroomAlgorithmData>
             {
                 Success = false,
-                ErrorCode = 97,
+                ErrorCode = ErrorCodes.RequestStopClassFailed,
                 Message = "停止录制服务失败",
                 Content = stopClassroom.Data
             };
@@ -234,7 +234,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
             return new FlowExecutionResult<AiClassroomAlgorithmData>
             {
                 Success = false,
-                ErrorCode = 111,
+                ErrorCode = ErrorCodes.StopClassUnknownException,
                 Message = "结束录制失败，出现未知异常" + e.Message
             };
         }
@@ -286,7 +286,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
             return new FlowExecutionResult<GarvifenCameraInfo>
             {
                 Message = "从媒体服务中获取设备列表失败",
-                ErrorCode = 170,
+                ErrorCode = ErrorCodes.GetCaptureDeviceListFailed,
             };
         }
 
@@ -318,7 +318,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
                     return new FlowExecutionResult<GarvifenCameraInfo>
                     {
                         Success = false,
-                        ErrorCode = 87,
+                        ErrorCode = ErrorCodes.GetIpAddressFailed,
                         Message = "拼接rtsp地址失败"
                     };
                 }
@@ -364,7 +364,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
                     return new FlowExecutionResult<GarvifenCameraInfo>
                     {
                         Success = false,
-                        ErrorCode = 87,
+                        ErrorCode = ErrorCodes.GetIpAddressFailed,
                         Message = "拼接rtsp地址失败"
                     };
                 }
@@ -401,7 +401,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
             {
                 Success = false,
                 Message = "未能从媒体服务中创建任意可供使用的摄像头流",
-                ErrorCode = 171,
+                ErrorCode = ErrorCodes.CreateStreamFailed,
             };
         }
 
@@ -441,7 +441,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
             return new FlowExecutionResult<CreateCameraStreamParam>
             {
                 Message = "从媒体服务中获取匹配的摄像头信息失败，未找到匹配的摄像头。",
-                ErrorCode = 171,
+                ErrorCode = ErrorCodes.CreateStreamFailed,
             };
         }
 
@@ -458,7 +458,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
             return new FlowExecutionResult<CreateCameraStreamParam>
             {
                 Message = "从媒体服务中获取的摄像头不满足分辨率",
-                ErrorCode = 171,
+                ErrorCode = ErrorCodes.CreateStreamFailed,
             };
         }
 
@@ -628,7 +628,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
             {
                 Health = false,
                 Message = "策略未初始化",
-                ErrorCode = 9
+                ErrorCode = ErrorCodes.AiStrategyNotInitialize
             };
         }
 
@@ -639,7 +639,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
             return new GarvifenClassroomHealthInfo
             {
                 Health = false,
-                ErrorCode = 188,
+                ErrorCode = ErrorCodes.RecordingCameraDeviceOffline,
                 Message = "本地进行录制的摄像头掉线"
             };
         }
@@ -649,7 +649,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
             return new GarvifenClassroomHealthInfo
             {
                 Health = false,
-                ErrorCode = 187,
+                ErrorCode = ErrorCodes.RecordingMicrophoneDeviceOffline,
                 Message = "本地进行录制的麦克风掉线"
             };
         }
@@ -660,7 +660,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
             return new GarvifenClassroomHealthInfo
             {
                 Health = false,
-                ErrorCode = 186,
+                ErrorCode = ErrorCodes.UnableGetDeviceList,
                 Message = "无法获取设备列表"
             };
         }
@@ -674,7 +674,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
             return new GarvifenClassroomHealthInfo
             {
                 Health = false,
-                ErrorCode = 188,
+                ErrorCode = ErrorCodes.RecordingCameraDeviceOffline,
                 Message = $"本地进行录制的摄像头({item})掉线"
             };
         }
@@ -686,7 +686,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
             return new GarvifenClassroomHealthInfo
             {
                 Health = false,
-                ErrorCode = 187,
+                ErrorCode = ErrorCodes.RecordingMicrophoneDeviceOffline,
                 Message = $"本地进行录制的麦克风({item})掉线"
             };
         }
@@ -694,7 +694,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
         return new GarvifenClassroomHealthInfo
         {
             Health = true,
-            ErrorCode = 0,
+            ErrorCode = ErrorCodes.Success,
             Message = "本地设备健康性检测通过"
         };
     }
