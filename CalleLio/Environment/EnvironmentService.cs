@@ -183,7 +183,7 @@ internal class EnvironmentService : IEnvironmentService, IDisposable
         var insight = serviceInfo.NorvavanInsight;
         if (insight.IsGarvifenExist)
         {
-            return AiStrategyAnalyser.CheckFluxStrategyAvailabilityAsync(insight.Cameras, deviceList);
+            return AiStrategyAnalyser.CheckFluxStrategyAvailability(insight.Cameras, deviceList);
         }
 
         // State 2 with code 33 means a DF16 is bound but not found on the network; 32 means no box

@@ -181,10 +181,9 @@ namespace CalleLio.Strategy
 
         /// <summary>
         /// Only the microphone is required on this model; camera services are ignored, so the
-        /// result is either unready or fully ready. The method is synchronous despite its Async
-        /// name.
+        /// result is either unready or fully ready.
         /// </summary>
-        public static EnvironmentAvailabilityInfo CheckFluxStrategyAvailabilityAsync(
+        public static EnvironmentAvailabilityInfo CheckFluxStrategyAvailability(
             IList<ServiceEndPoint> cameraServiceInfos,IReadOnlyList<UniversalMediaDevice> mediaCaptureDeviceList)
         {
             if (mediaCaptureDeviceList.All(x => x.Type != UniversalMediaDeviceType.Microphone))

@@ -301,7 +301,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
         var recordingCameraStreamInfos = new List<GarvifenCameraStreamInfo>();
 
         //我们需要组合1080P和8K
-        var getFhdCameraResult = GetRecordingCameraStreamInfoAsync(captureDeviceList.CameraList, false);
+        var getFhdCameraResult = GetRecordingCameraStreamInfo(captureDeviceList.CameraList, false);
         if (getFhdCameraResult.Success)
         {
             var param = getFhdCameraResult.Content;
@@ -349,7 +349,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
         }
 
         //尝试添加8K流
-        var getFuhdCameraResult = GetRecordingCameraStreamInfoAsync(captureDeviceList.CameraList, true);
+        var getFuhdCameraResult = GetRecordingCameraStreamInfo(captureDeviceList.CameraList, true);
         if (getFuhdCameraResult.Success)
         {
             var param = getFuhdCameraResult.Content;
@@ -422,7 +422,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
     /// </summary>
     /// <param name="cameraInfos">摄像头列表</param>
     /// <param name="isFUhd">输入true查找8K，输入false查询1080P</param>
-    private FlowExecutionResult<CreateCameraStreamParam> GetRecordingCameraStreamInfoAsync(IList<MediaCaptureCameraInfo> cameraInfos, bool isFUhd)
+    private FlowExecutionResult<CreateCameraStreamParam> GetRecordingCameraStreamInfo(IList<MediaCaptureCameraInfo> cameraInfos, bool isFUhd)
     {
         // Sensor cameras are preferred; non-sensor cameras are searched only when no sensor camera
         // matches.
