@@ -95,16 +95,16 @@ internal class AiStrategySelector : IAiStrategySelector
 
         var timePromptConfiguration = _serviceProvider.GetRequiredService<IConfigurationService>().TimePrompt;
         var infos = configuration.EnvironmentInfo;
-        var dF16 = infos.DF16;
+        var df16 = infos.DF16;
 
         // 创建 DF16 课堂算法
-        if (dF16.IsGarvifenExist)
+        if (df16.IsGarvifenExist)
         {
             var aiStrategyConfig = new AiStrategyConfig(new AiStrategyServiceEndPoints
             {
-                Webcams = dF16.Cameras,
-                GarvifenServer = dF16.Garvifen,
-                MediaProxyServer = dF16.MediaProxy
+                Webcams = df16.Cameras,
+                GarvifenServer = df16.Garvifen,
+                MediaProxyServer = df16.MediaProxy
             }, configuration, timePromptConfiguration);
 
             // ActivatorUtilities takes the IServiceProvider constructor argument from the

@@ -167,12 +167,12 @@ namespace CalleLio.Strategy.Standard
             if (df16IpAddress == null) return false;
             foreach (var adapter in adapters)
             {
-                var ipdAddress = deviceService.GetIPv4Address(adapter).Where(ipdAddress => IsInSameSubnet(df16IpAddress, ipdAddress.Key, ipdAddress.Value));
-                if (ipdAddress != null && ipdAddress.Any())
+                var matchingAddresses = deviceService.GetIPv4Address(adapter).Where(address => IsInSameSubnet(df16IpAddress, address.Key, address.Value));
+                if (matchingAddresses != null && matchingAddresses.Any())
                 {
                     // Only the first matching address of the first matching adapter is used, in
                     // the order the adapters are listed.
-                    ip = ipdAddress.First().Key.ToString();
+                    ip = matchingAddresses.First().Key.ToString();
                     return true;
                 }
             }

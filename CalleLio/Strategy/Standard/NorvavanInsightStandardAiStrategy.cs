@@ -242,7 +242,7 @@ namespace CalleLio.Strategy.Standard
             //创建桌面直播流
             CreateScreenStreamParam createStreamParam = new()
             {
-                Id = screenInfos![0].Id,
+                Id = screenInfos[0].Id,
                 Width = 1920,
                 Height = 1080,
             };

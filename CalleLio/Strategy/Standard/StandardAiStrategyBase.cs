@@ -305,7 +305,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
         if (getFhdCameraResult.Success)
         {
             var param = getFhdCameraResult.Content;
-            var createFhdStreamInfo = await mediaCaptureService!.CreateStreamAsync(param!, microphoneParam);
+            var createFhdStreamInfo = await mediaCaptureService.CreateStreamAsync(param!, microphoneParam);
             if (createFhdStreamInfo != null)
             {
                 var streamAddress = JointRtspUrl(deviceService, createFhdStreamInfo);
@@ -353,7 +353,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
         if (getFuhdCameraResult.Success)
         {
             var param = getFuhdCameraResult.Content;
-            var createFuhdStreamInfo = await mediaCaptureService!.CreateStreamAsync(param!, microphoneParam);
+            var createFuhdStreamInfo = await mediaCaptureService.CreateStreamAsync(param!, microphoneParam);
             if (createFuhdStreamInfo != null)
             {
                 var streamAddress = JointRtspUrl(deviceService, createFuhdStreamInfo);
@@ -426,16 +426,15 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
     {
         // Sensor cameras are preferred; non-sensor cameras are searched only when no sensor camera
         // matches.
-        var result = SupportDevices.GetMatchCameraInfo(cameraInfos
+        var mediaCaptureCameraInfo = SupportDevices.GetMatchCameraInfo(cameraInfos
                 .Where(x => x.IsSensor)
                 .ToList(),
             isFUhd);
-        result ??= SupportDevices.GetMatchCameraInfo(cameraInfos
+        mediaCaptureCameraInfo ??= SupportDevices.GetMatchCameraInfo(cameraInfos
                 .Where(x => !x.IsSensor)
                 .ToList(),
             isFUhd);
 
-        var mediaCaptureCameraInfo = result;
         if (mediaCaptureCameraInfo == null)
         {
             return new FlowExecutionResult<CreateCameraStreamParam>
@@ -616,8 +615,7 @@ internal abstract class StandardAiStrategyBase : AiStrategyBase, IRecoverableStr
             return checkHealthResult;
         }
 
-        checkHealthResult = await CheckRemoteDeviceHealthAsync();
-        return checkHealthResult;
+        return await CheckRemoteDeviceHealthAsync();
     }
 
     protected virtual async Task<GarvifenClassroomHealthInfo> CheckLocalMediaCaptureDeviceHealthAsync()
