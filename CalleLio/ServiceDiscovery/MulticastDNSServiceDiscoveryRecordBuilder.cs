@@ -26,24 +26,24 @@ internal static class MulticastDNSServiceDiscoveryRecordBuilder
             return false;
         }
 
-        var pTrRecords = answers.OfType<PTRRecord>().ToArray();
-        if (!pTrRecords.Any())
+        var ptrRecords = answers.OfType<PTRRecord>().ToArray();
+        if (!ptrRecords.Any())
         {
             message = "缺少PTR信息";
             return false;
         }
 
-        foreach (var pTrRecord in pTrRecords)
+        foreach (var ptrRecord in ptrRecords)
         {
-            var serviceDomainName = pTrRecord.DomainName.ToString();
+            var serviceDomainName = ptrRecord.DomainName.ToString();
             foreach (var serviceType in supportServiceTypes)
             {
                 // fix: `_edgeBox-df16._tcp.local` 前缀问题
-                if (pTrRecord.Name.ToString().Equals(serviceType + "local", StringComparison.OrdinalIgnoreCase))
+                if (ptrRecord.Name.ToString().Equals(serviceType + "local", StringComparison.OrdinalIgnoreCase))
                 {
                     // One PTR with no matching SRV fails the whole message and drops any items
                     // already built from earlier PTRs.
-                    if (answers.FirstOrDefault(x => x is SRVRecord ptrRecord && ptrRecord.Name == serviceDomainName) is
+                    if (answers.FirstOrDefault(x => x is SRVRecord srv && srv.Name == serviceDomainName) is
                         not SRVRecord srvRecord)
                     {
                         message = "缺少SRV信息";
@@ -51,7 +51,7 @@ internal static class MulticastDNSServiceDiscoveryRecordBuilder
                     }
 
                     // The A record is looked up by the SRV target host, not by the service name.
-                    if (answers.FirstOrDefault(x => x is ARecord ptrRecord && ptrRecord.Name == srvRecord.Target) is not
+                    if (answers.FirstOrDefault(x => x is ARecord a && a.Name == srvRecord.Target) is not
                         ARecord aRecord)
                     {
                         message = "缺少IPv4信息";
@@ -59,7 +59,7 @@ internal static class MulticastDNSServiceDiscoveryRecordBuilder
                     }
 
                     var txtRecord =
-                        answers.FirstOrDefault(x => x is TXTRecord ptrRecord && ptrRecord.Name == serviceDomainName) as
+                        answers.FirstOrDefault(x => x is TXTRecord txt && txt.Name == serviceDomainName) as
                             TXTRecord;
                     // "sn=" is matched case-sensitively and only the part after the first '=' is
                     // kept. Without a TXT record or an sn entry, the SRV canonical name serves as

@@ -73,8 +73,8 @@ internal class ServiceDiscoveryManager : IServiceDiscoveryManager
         var data = new List<ServiceEndPoint>();
         foreach (var serviceDiscoveryAgency in _serviceDiscoveryAgencies)
         {
-            var allDiscoveredServiceTypes = serviceDiscoveryAgency.GetAllDiscoveredServiceEndPoints();
-            data.AddRange(allDiscoveredServiceTypes);
+            var discoveredServiceEndPoints = serviceDiscoveryAgency.GetAllDiscoveredServiceEndPoints();
+            data.AddRange(discoveredServiceEndPoints);
         }
 
         // Sorted by ascending Priority across all sources. List.Sort is not stable, so endpoints
@@ -96,7 +96,7 @@ internal class ServiceDiscoveryManager : IServiceDiscoveryManager
     /// <summary>
     /// 计时器执行
     /// </summary>
-    private void TimerOnElapsed(object? o, ElapsedEventArgs elapsedEventArgs)
+    private void TimerOnElapsed(object? sender, ElapsedEventArgs elapsedEventArgs)
     {
         // Locked with Dispose, so a tick neither sees the list change nor refreshes a disposed agency.
         lock (_serviceDiscoveryAgencies)
@@ -115,8 +115,8 @@ internal class ServiceDiscoveryManager : IServiceDiscoveryManager
     {
         // Whichever agency raised the event, the full list is rebuilt from every source, because
         // the event carries only one agency's endpoints.
-        var allDiscoveredServiceTypes = GetAllDiscoveredServiceEndPoints("OnEndPointsChanged");
-        ServiceEndPointsChanged?.Invoke(this, new ServiceEndPointsChangedEventArgs(allDiscoveredServiceTypes));
+        var allDiscoveredServiceEndPoints = GetAllDiscoveredServiceEndPoints("OnEndPointsChanged");
+        ServiceEndPointsChanged?.Invoke(this, new ServiceEndPointsChangedEventArgs(allDiscoveredServiceEndPoints));
     }
 
     /// <summary>
