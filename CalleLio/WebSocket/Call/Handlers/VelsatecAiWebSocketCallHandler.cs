@@ -51,8 +51,8 @@ internal abstract class VelsatecAiWebSocketCallHandler : IVelsatecAiWebSocketCal
         {
             // Throws on malformed JSON, which the catch below turns into UnknownException. A
             // missing "params" or "actionParams" object yields null rather than throwing.
-            var resultData = JsonSerializer.Deserialize<VelsatecAiWebSocketCallRequestData<T>>(callParam.Data);
-            var actionParams = resultData?.Params?.ActionParams;
+            var requestData = JsonSerializer.Deserialize<VelsatecAiWebSocketCallRequestData<T>>(callParam.Data);
+            var actionParams = requestData?.Params?.ActionParams;
             if (actionParams == null)
             {
                 return Task.FromResult(CreateResultData(callParam, VelsatecAiWebSocketErrorCodes.CallActionParameterError));

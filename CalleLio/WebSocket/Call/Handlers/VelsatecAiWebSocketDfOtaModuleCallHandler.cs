@@ -22,13 +22,13 @@ internal class VelsatecAiWebSocketDfOtaModuleCallHandler : VelsatecAiWebSocketCa
     public override string ModuleName => "DF_OTA";
 
     /// <summary>
-    /// Holds the OTA agent; the field name does not match the service type.
+    /// The OTA agent that every action of this module calls.
     /// </summary>
-    private readonly IIotOtaAgentService _ccsAgentService;
+    private readonly IIotOtaAgentService _otaAgentService;
 
     public VelsatecAiWebSocketDfOtaModuleCallHandler(IIotOtaAgentService agentService)
     {
-        _ccsAgentService = agentService;
+        _otaAgentService = agentService;
     }
 
     public override async Task<VelsatecAiWebSocketCallResponseData> HandleAsync(VelsatecAiWebSocketCallParam callParam)
@@ -64,7 +64,7 @@ internal class VelsatecAiWebSocketDfOtaModuleCallHandler : VelsatecAiWebSocketCa
             {
                 // Version reading gets 60 seconds; the wait stops after that but the agent call is
                 // not cancelled.
-                var result = await _ccsAgentService.GetCurrentVersionsAsync()
+                var result = await _otaAgentService.GetCurrentVersionsAsync()
                     .WaitAsync(TimeSpan.FromSeconds(60));
                 return CreateResultData(callParam, result);
             }
@@ -96,7 +96,7 @@ internal class VelsatecAiWebSocketDfOtaModuleCallHandler : VelsatecAiWebSocketCa
             try
             {
                 // Update check gets 120 seconds, longer than the version query.
-                var result = await _ccsAgentService.CheckUpdateAsync()
+                var result = await _otaAgentService.CheckUpdateAsync()
                     .WaitAsync(TimeSpan.FromSeconds(120));
                 return CreateResultData(callParam, result);
             }
@@ -138,7 +138,7 @@ internal class VelsatecAiWebSocketDfOtaModuleCallHandler : VelsatecAiWebSocketCa
 
                 // Starting an update waits up to MaxTimeOut; a timeout here only ends the wait and
                 // does not stop an update already under way.
-                var result = await _ccsAgentService.StartUpdateAsync(actionParams.ResourceTag)
+                var result = await _otaAgentService.StartUpdateAsync(actionParams.ResourceTag)
                     .WaitAsync(DateTimeHelper.MaxTimeOut);
                 return CreateResultData(callParam, result);
             }
@@ -178,7 +178,7 @@ internal class VelsatecAiWebSocketDfOtaModuleCallHandler : VelsatecAiWebSocketCa
                 }
 
                 // Status is polled by the client; each call waits up to MaxTimeOut.
-                var result = await _ccsAgentService.CheckUpdateStatusAsync(actionParams.ResourceTag)
+                var result = await _otaAgentService.CheckUpdateStatusAsync(actionParams.ResourceTag)
                     .WaitAsync(DateTimeHelper.MaxTimeOut);
                 return CreateResultData(callParam, result);
             }
@@ -213,7 +213,7 @@ internal class VelsatecAiWebSocketDfOtaModuleCallHandler : VelsatecAiWebSocketCa
             {
                 // Reboot waits only HttpTimeOut. If the device goes down before answering, the
                 // client may get a timeout or request exception even though the reboot happened.
-                var result = await _ccsAgentService.RebootAsync()
+                var result = await _otaAgentService.RebootAsync()
                     .WaitAsync(DateTimeHelper.HttpTimeOut);
                 return CreateResultData(callParam, result);
             }

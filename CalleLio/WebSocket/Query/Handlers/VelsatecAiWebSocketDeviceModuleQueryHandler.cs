@@ -215,26 +215,26 @@ internal class VelsatecAiWebSocketDeviceModuleQueryHandler : VelsatecAiWebSocket
         }
 
         // 本地媒体代理服务转发
-        ForwardingWebcamStreamResult? sdkStreamResult = null;
+        ForwardingWebcamStreamResult? df15StreamResult = null;
         if (df15Cameras != null && df15MediaProxyItem != null)
         {
-            sdkStreamResult = await _mediaProxyService.ForwardingWebcamStreams(df15MediaProxyItem, df15Cameras);
-            if (sdkStreamResult.Success)
+            df15StreamResult = await _mediaProxyService.ForwardingWebcamStreams(df15MediaProxyItem, df15Cameras);
+            if (df15StreamResult.Success)
             {
                 EsReporter.ReportFlowInfoAsync(nameof(WebSocket),
                     $"[{ModuleName}] 使用DF15设备上的流媒体转发服务创建转发流成功",
-                    sdkStreamResult);
+                    df15StreamResult);
             }
             else
             {
                 EsReporter.ReportExceptionAsync([nameof(WebSocket), ModuleName],
-                    "使用DF15设备上的流媒体转发服务创建转发流失败", sdkStreamResult);
+                    "使用DF15设备上的流媒体转发服务创建转发流失败", df15StreamResult);
             }
         }
 
         // If DF15 failed or was not tried, a DF16 result is returned as is even when it failed,
         // carrying its own error code.
-        if (sdkStreamResult?.Success != true)
+        if (df15StreamResult?.Success != true)
         {
             if (df16StreamResult != null)
             {
@@ -254,10 +254,10 @@ internal class VelsatecAiWebSocketDeviceModuleQueryHandler : VelsatecAiWebSocket
         // its list is non-null. If DF15's own list is null nothing is merged.
         if (df16StreamResult?.StreamMediaDeviceInfos != null)
         {
-            sdkStreamResult.StreamMediaDeviceInfos?.AddRange(df16StreamResult.StreamMediaDeviceInfos);
+            df15StreamResult.StreamMediaDeviceInfos?.AddRange(df16StreamResult.StreamMediaDeviceInfos);
         }
 
-        return sdkStreamResult;
+        return df15StreamResult;
     }
 
     /// <summary>

@@ -43,14 +43,14 @@ internal class VelsatecAiWebSocketModulesModuleQueryHandler(IDeviceService devic
 		// 检查计算服务可用性
 		var availabilitySet = await _environmentService.GetAvailableServicesAsync();
 
-		var v11AvailabilitySet = availabilitySet.DF15;
-		var v12AvailabilitySet = availabilitySet.DF16;
+		var df15AvailabilitySet = availabilitySet.DF15;
+		var df16AvailabilitySet = availabilitySet.DF16;
 
 		// Computing counts as available if either service set has the analysis service.
-		var isComputingAvailable = v11AvailabilitySet.IsGarvifenExist || v12AvailabilitySet.IsGarvifenExist;
+		var isComputingAvailable = df15AvailabilitySet.IsGarvifenExist || df16AvailabilitySet.IsGarvifenExist;
 
 		// 检查设备可用性，先检查有学生摄像头的存在，再检查本机是否有UHD摄像头
-		var isDeviceAvailable = (v12AvailabilitySet.IsGarvifenExist ? v12AvailabilitySet.Cameras?.Any(x => x.IsStudentCameraService()) : v11AvailabilitySet.Cameras?.Any(x => x.IsStudentCameraService())) ?? false;
+		var isDeviceAvailable = (df16AvailabilitySet.IsGarvifenExist ? df16AvailabilitySet.Cameras?.Any(x => x.IsStudentCameraService()) : df15AvailabilitySet.Cameras?.Any(x => x.IsStudentCameraService())) ?? false;
 
 		if (!isDeviceAvailable)
 		{
