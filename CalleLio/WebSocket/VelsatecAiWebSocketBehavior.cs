@@ -189,7 +189,7 @@ internal class VelsatecAiWebSocketBehavior : WebSocketBehavior
         {
             Id = requestData.Id,
             Method = requestData.Method,
-            Result = new VelsatecAiWebSocketResultBaseData { ErrorCode = 0, Message = "Success" }
+            Result = new VelsatecAiWebSocketResultBaseData { ErrorCode = VelsatecAiWebSocketErrorCodes.Success.Key, Message = VelsatecAiWebSocketErrorCodes.Success.Value }
         };
         var json = JsonSerializer.Serialize(responseData, JsonOptions.Default);
         EsReporter.ReportFlowInfoAsync("WebSocket", $"[{LogTag}] 发送消息 {responseData.Id} 的响应 {(_isWsDebugLogEnabled ? json : string.Empty)}", json);
