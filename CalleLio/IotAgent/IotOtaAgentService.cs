@@ -44,15 +44,15 @@ internal class IotOtaAgentService : IIotOtaAgentService
 
     /// <inheritdoc />
     public Task<FlowExecutionResult<CCSResponse<object>>> GetCurrentVersionsAsync() => 
-        CssRequestAsync(_ccsAgentService.GetCurrentVersionsAsync);
+        CcsRequestAsync(_ccsAgentService.GetCurrentVersionsAsync);
 
     /// <inheritdoc />
     public Task<FlowExecutionResult<CCSResponse<object>>> CheckUpdateAsync() =>
-        CssRequestAsync(_ccsAgentService.CheckUpdateAsync);
+        CcsRequestAsync(_ccsAgentService.CheckUpdateAsync);
 
     /// <inheritdoc />
     public Task<FlowExecutionResult<CCSResponse<object>>> StartUpdateAsync(string resourceTag) =>
-        CssRequestAsync(async agent =>
+        CcsRequestAsync(async agent =>
         {
             var response = await _ccsAgentService.StartUpdateAsync(agent, resourceTag);
             if (response.Success)
@@ -79,11 +79,11 @@ internal class IotOtaAgentService : IIotOtaAgentService
 
     /// <inheritdoc />
     public Task<FlowExecutionResult<CCSResponse<object>>> CheckUpdateStatusAsync(string resourceTag) =>
-        CssRequestAsync(agent => _ccsAgentService.CheckUpdateStatusAsync(agent, resourceTag));
+        CcsRequestAsync(agent => _ccsAgentService.CheckUpdateStatusAsync(agent, resourceTag));
 
     /// <inheritdoc />
     public Task<FlowExecutionResult<CCSResponse<object>>> RebootAsync() =>
-        CssRequestAsync(_ccsAgentService.RebootAsync);
+        CcsRequestAsync(_ccsAgentService.RebootAsync);
     
     /// <inheritdoc />
     public event EventHandler<IotOtaAgentUpdateProgressEventArgs>? UpdateOtaProgress;
@@ -154,7 +154,7 @@ internal class IotOtaAgentService : IIotOtaAgentService
     /// Resolves the agent afresh per call, so a changed agent endpoint is picked up without
     /// restarting.
     /// </summary>
-    private async Task<FlowExecutionResult<CCSResponse<object>>> CssRequestAsync(Func<CCSAgentInfo, Task<FlowExecutionResult<CCSResponse<object>>>> funcAsync)
+    private async Task<FlowExecutionResult<CCSResponse<object>>> CcsRequestAsync(Func<CCSAgentInfo, Task<FlowExecutionResult<CCSResponse<object>>>> funcAsync)
     {
         var availableServices = await _environmentService.GetAvailableServicesAsync();
         var agent = availableServices.GetCCSAgent();
