@@ -89,7 +89,7 @@ internal class AiStrategySelector : IAiStrategySelector
     /// </remarks>
     private IAiStrategy? Create7GenAppStrategy(AiStrategyBuildConfiguration configuration)
     {
-        // The checks run in order DF16, DF15, NorvavanInsight, and the first environment with an
+        // The checks run in order DF16, DF15, NorvavanInsight, and the first environment with a
         // Garvifen service wins. If more than one exists, DF16 is chosen.
         EsReporter.ReportFlowInfoAsync("Strategy", "构建AI策略的配置信息为：", configuration);
 
@@ -160,7 +160,7 @@ internal class AiStrategySelector : IAiStrategySelector
         // 暂未兼容除了Garvifen之外的课堂管理算法
         EsReporter.ReportExceptionAsync(["Strategy", "CreateStrategy", "Environment"], "获取设备信息失败，无法创建程序策略.");
 
-        // This is reached only when none of the three environments reports an Garvifen service.
+        // This is reached only when none of the three environments reports a Garvifen service.
         return null;
     }
 }
