@@ -273,14 +273,14 @@ internal abstract class LightAiStrategyBase(IServiceProvider serviceProvider) : 
             }
         };
 
-        var cameraConfig = new GarvifenClassroomConfigDto
+        var classroomConfig = new GarvifenClassroomConfigDto
         {
             MachineConfigDto = machineConfigDto
         };
         // Guards against a DTO whose constructor leaves the camera list null before cameras are
         // appended.
-        cameraConfig.CameraInfos ??= [];
-        cameraConfig.CameraInfos.AddRange(aiStrategyConfig.GetExternalCameraInfo());
-        return cameraConfig;
+        classroomConfig.CameraInfos ??= [];
+        classroomConfig.CameraInfos.AddRange(aiStrategyConfig.GetExternalCameraInfo());
+        return classroomConfig;
     }
 }
