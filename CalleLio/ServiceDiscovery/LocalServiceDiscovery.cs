@@ -82,7 +82,7 @@ internal class LocalServiceDiscovery : IServiceDiscoveryAgency, IDisposable
         {
             Type = "_norvavanInsight._tcp.",
             Name = System.Environment.MachineName,
-            Priority = 0,
+            Priority = (int)ServiceEndPointPriority.Local,
             HostInfo = new ServiceEndPointHostInfo
             {
                 Port = _norvavanInsightUri.Port,
