@@ -61,9 +61,9 @@ internal static class MulticastDNSServiceDiscoveryRecordBuilder
                     var txtRecord =
                         answers.FirstOrDefault(x => x is TXTRecord txt && txt.Name == serviceDomainName) as
                             TXTRecord;
-                    // "sn=" is matched case-sensitively and only the part after the first '=' is
-                    // kept. Without a TXT record or an sn entry, the SRV canonical name serves as
-                    // the id suffix.
+                    // "sn=" is matched case-sensitively and only the text between the first and
+                    // a second '=' is kept. Without a TXT record or an sn entry, the SRV canonical
+                    // name serves as the id suffix.
                     var sn = txtRecord?.Strings.FirstOrDefault(x => x.StartsWith("sn="))?.Split('=')[1] ??
                              srvRecord.CanonicalName;
                     items.Add(new MulticastDNSServiceDiscoveryRecordItem
