@@ -137,7 +137,7 @@ internal class AiClassroomService : IAiClassroomService, IDisposable
             return new FlowExecutionResult<AiClassroomStartInfo>
             {
                 Success = false,
-                ErrorCode = 82,
+                ErrorCode = ErrorCodes.CreateStrategyFailed,
                 Message = "创建策略失败，无法开始课堂"
             };
         }
@@ -199,7 +199,7 @@ internal class AiClassroomService : IAiClassroomService, IDisposable
         {
             Success = true,
             Message = "开始课堂成功",
-            ErrorCode = 0,
+            ErrorCode = ErrorCodes.Success,
             Content = classroomInfo
         };
     }
@@ -239,7 +239,7 @@ internal class AiClassroomService : IAiClassroomService, IDisposable
             return new FlowExecutionResult<AiClassroomEndInfo>
             {
                 Success = false,
-                ErrorCode = 96,
+                ErrorCode = ErrorCodes.RecordingClientNotExist,
                 Message = "未找到运行中的策略，结束失败"
             };
         }
@@ -280,7 +280,7 @@ internal class AiClassroomService : IAiClassroomService, IDisposable
             return new FlowExecutionResult<AiClassroomEndInfo>
             {
                 Success = false,
-                ErrorCode = 111,
+                ErrorCode = ErrorCodes.StopClassUnknownException,
                 Message = "结束课堂失败，发生未知异常"
             };
         }

@@ -191,7 +191,7 @@ internal class EnvironmentService : IEnvironmentService, IDisposable
         return new EnvironmentAvailabilityInfo
         {
             EnvironmentalState = EnvironmentAvailabilityType.Unavailable,
-            ErrorCode = isUsePowerService ? 33 : 32,
+            ErrorCode = isUsePowerService ? ErrorCodes.PowerServiceNotExist : ErrorCodes.PowerBoxNotExist,
             Message = "未找到边缘盒子或者算法服务"
         };
     }
@@ -217,7 +217,7 @@ internal class EnvironmentService : IEnvironmentService, IDisposable
         return new EnvironmentAvailabilityInfo
         {
             EnvironmentalState = EnvironmentAvailabilityType.Unavailable,
-            ErrorCode = 32,
+            ErrorCode = ErrorCodes.PowerBoxNotExist,
             Message = "未找到匹配的DF16算力模块"
         };
     }

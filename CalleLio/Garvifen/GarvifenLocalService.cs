@@ -152,7 +152,7 @@ internal class GarvifenLocalService : HttpServiceWithTwoWayAuthentication, IGarv
             return new GarvifenClassroomHealthInfo
             {
                 Health = isHealth,
-                ErrorCode = isHealth ? 0 : 177,
+                ErrorCode = isHealth ? ErrorCodes.Success : ErrorCodes.CheckStrategyException,
                 Message = response?.Message ?? "检测后台课堂健康状态返回异常",
             };
         }
@@ -163,7 +163,7 @@ internal class GarvifenLocalService : HttpServiceWithTwoWayAuthentication, IGarv
             return new GarvifenClassroomHealthInfo
             {
                 Health = false,
-                ErrorCode = 176,
+                ErrorCode = ErrorCodes.CheckStrategyHealthTimeout,
                 Message = "检测后台课堂健康状态超时",
             };
         }
