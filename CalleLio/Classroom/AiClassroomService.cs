@@ -10,7 +10,6 @@ using CalleLio.Strategy.Models;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using AiClassroomTimeoutEventArgs = CalleLio.Classroom.Models.AiClassroomTimeoutEventArgs;
 
 namespace CalleLio.Classroom;
 
