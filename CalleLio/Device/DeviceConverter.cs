@@ -63,7 +63,7 @@ internal static class DeviceConverter
         bool isInnerCameraService = webcamItem.IsStudentCameraService();
 
         // HasStream follows the stream list, so it is false when neither rtsp property was set.
-        GarvifenCameraInfo garvifenCameraInfo = new()
+        return new GarvifenCameraInfo
         {
             Id = webcamItem.GetSn(),
             Name = webcamItem.Name,
@@ -73,8 +73,6 @@ internal static class DeviceConverter
                 ? "FRONT"
                 : "BACK"
         };
-
-        return garvifenCameraInfo;
     }
 
     /// <summary>
@@ -86,7 +84,7 @@ internal static class DeviceConverter
 
         // A camera without a serial number gets a new random Id on every conversion, so such Ids
         // do not stay the same across calls.
-        var streamMediaDeviceInfo = new StreamMediaDeviceInfo
+        return new StreamMediaDeviceInfo
         {
             Id = garvifenCameraInfo.Id ?? $"Random-{Guid.NewGuid():N}",
             Name = garvifenCameraInfo.Name,
@@ -99,8 +97,6 @@ internal static class DeviceConverter
                 StreamProtocol = y.StreamProtocol,
             }).ToList(),
         };
-
-        return streamMediaDeviceInfo;
     }
 
     /// <summary>
@@ -140,8 +136,7 @@ internal static class DeviceConverter
     public static IReadOnlyList<StreamMediaDeviceInfo> WebcamItemsToWebcamDeviceInfos(
         this IList<ServiceEndPoint> webcamItems)
     {
-        var deviceInfos = webcamItems.Select(WebcamItemToStreamMediaDeviceInfo);
-        return deviceInfos.ToList();
+        return webcamItems.Select(WebcamItemToStreamMediaDeviceInfo).ToList();
     }
 
 
@@ -156,10 +151,7 @@ internal static class DeviceConverter
         // A null input list yields null rather than an empty list, so callers must handle both.
         if (mediaCaptureMicrophoneInfos == null) return null;
 
-        var garvifenCameraInfos =
-            mediaCaptureMicrophoneInfos.Select(ToGarvifenMicrophoneInfo).ToList();
-
-        return garvifenCameraInfos;
+        return mediaCaptureMicrophoneInfos.Select(ToGarvifenMicrophoneInfo).ToList();
     }
 
 
