@@ -113,8 +113,8 @@ internal static class DeviceConverter
         // to the last closing one, e.g. "Mic (USB (MC15))" gives "(USB (MC15))". A name without
         // parentheses is kept whole.
         var regex = new Regex(@".*?(\(.*\))");
-        var m = regex.Match(name);
-        if (m.Success) name = m.Groups[1].Value;
+        var match = regex.Match(name);
+        if (match.Success) name = match.Groups[1].Value;
 
         // Name keeps the full original text; only DeviceName carries the extracted parenthesised
         // part.
