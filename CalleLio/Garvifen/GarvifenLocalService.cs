@@ -197,7 +197,7 @@ internal class GarvifenLocalService : HttpServiceWithTwoWayAuthentication, IGarv
     /// </summary>
     public async Task<bool> ReportBusinessPointAsync(string recordUid, long startTime, string eventId, object eventData)
     {
-        var data = new ReportBusinessPointRequest(recordUid, false)
+        var request = new ReportBusinessPointRequest(recordUid, false)
         {
             EventStartTime = startTime,
             EventType = eventId,
@@ -205,15 +205,14 @@ internal class GarvifenLocalService : HttpServiceWithTwoWayAuthentication, IGarv
         };
         // On failure the error is folded into the message text rather than passed as a separate
         // argument.
-        var task = WebService.SendAsync(data);
-        var response = await task;
+        var response = await WebService.SendAsync(request);
         if (response.Success)
         {
-            EsReporter.ReportFlowInfoAsync("BehaviourData", "向服务器推送埋点信息成功。", data);
+            EsReporter.ReportFlowInfoAsync("BehaviourData", "向服务器推送埋点信息成功。", request);
         }
         else
         {
-            EsReporter.ReportFlowInfoAsync("BehaviourData", "向服务器推送埋点信息失败。", data);
+            EsReporter.ReportFlowInfoAsync("BehaviourData", "向服务器推送埋点信息失败。", request);
             EsReporter.ReportExceptionAsync(new[] { "WebService", "GarvifenService", "BehaviourData", }, $"向服务器推送埋点信息上报埋点失败.({response.GetErrorInfo()}) {response.Error}");
         }
 
