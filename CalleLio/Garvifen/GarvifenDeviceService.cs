@@ -37,15 +37,15 @@ class GarvifenDeviceService : HttpServiceBase, IGarvifenDeviceService
     /// </summary>
     internal static WebServiceConfiguration Build(IServiceProvider serviceProvider, IConfigurationService configurationService)
     {
-        string Garvifen_DEVICE_TEST_HOST = "https://device-report.example";
+        string host = "https://device-report.example";
         var debugConfig = configurationService.Debug;
         if (debugConfig is not null && debugConfig.UseTestEnvironment && debugConfig.IsUseCustomGarvifenDeviceTestHost &&
             !string.IsNullOrWhiteSpace(debugConfig.CustomGarvifenDeviceTestHost))
         {
-            Garvifen_DEVICE_TEST_HOST = debugConfig.CustomGarvifenDeviceTestHost;
+            host = debugConfig.CustomGarvifenDeviceTestHost;
         }
 
-        return WebServiceConfigurationBuilder.Build(serviceProvider, Garvifen_DEVICE_TEST_HOST);
+        return WebServiceConfigurationBuilder.Build(serviceProvider, host);
     }
 
     /// <summary>
@@ -225,12 +225,12 @@ class GarvifenDeviceService : HttpServiceBase, IGarvifenDeviceService
 
             // Null PcDeviceId values are kept in the list. The comparisons below skip them through
             // the null-conditional check.
-            var list = dfResponse.Data?.Select(x => x.PcDeviceId).ToList();
-            if (list is not null && list.Count > 0)
+            var pcDeviceIds = dfResponse.Data?.Select(x => x.PcDeviceId).ToList();
+            if (pcDeviceIds is not null && pcDeviceIds.Count > 0)
             {
                 // The stored associated site id is checked first. When the cloud confirms it,
                 // nothing is rewritten even if the current site id differs.
-                if (list.Any(x => x?.Equals(associatedIotDeviceId, StringComparison.OrdinalIgnoreCase) == true))
+                if (pcDeviceIds.Any(x => x?.Equals(associatedIotDeviceId, StringComparison.OrdinalIgnoreCase) == true))
                 {
                     EsReporter.ReportCriticalFlowInfoAsync("Device",
                         $"[BindingVerification] 设备{bindingInfo.Df16Msn}绑定信息有效，绑定场地为{associatedIotDeviceId}", null);
@@ -239,7 +239,7 @@ class GarvifenDeviceService : HttpServiceBase, IGarvifenDeviceService
 
                 // The cloud records the box against the current site id instead. The local cache
                 // is rewritten so later checks match on the first test.
-                if (list.Any(x => x?.Equals(iotDeviceId, StringComparison.OrdinalIgnoreCase) == true))
+                if (pcDeviceIds.Any(x => x?.Equals(iotDeviceId, StringComparison.OrdinalIgnoreCase) == true))
                 {
                     EsReporter.ReportCriticalFlowInfoAsync("Device",
                         $"[BindingVerification] 设备{bindingInfo.Df16Msn}绑定信息有效，绑定场地为{iotDeviceId}", null);
