@@ -79,10 +79,10 @@ class BehaviourIpcService : IBehaviourIpcService
     {
         if (OperatingSystem.IsWindows())
         {
-            var subjectiveData = await TryGetBehaviourAnalysisData();
-            if (subjectiveData is not null)
+            var proactiveData = await TryGetBehaviourAnalysisData();
+            if (proactiveData is not null)
             {
-                _classroomService.EnqueueBehaviourAnalysisData(subjectiveData);
+                _classroomService.EnqueueBehaviourAnalysisData(proactiveData);
             }
         }
     }
