@@ -116,9 +116,9 @@ class BehaviourIpcService : IBehaviourIpcService
         foreach (var task in taskList)
         {
             if (task.Status == TaskStatus.RanToCompletion && 
-                task is Task<JsonIpcDirectRoutedClientProxy> useTask)
+                task is Task<JsonIpcDirectRoutedClientProxy> connectTask)
             {
-                var client = useTask.Result;
+                var client = connectTask.Result;
                 try
                 {
                     var analysisData = await client
