@@ -82,7 +82,7 @@ public interface IAiClassroomService
     DisasterRecoverySaveInfo? GetRecoverySaveInfo();
 
     /// <summary>
-    /// 当前进程的策略是否为恢复策略
+    /// 检查给出的容灾保存信息是否有效
     /// </summary>
     /// <param name="saveInfo"></param>
     /// <returns></returns>
