@@ -324,27 +324,27 @@ class GarvifenDeviceService : HttpServiceBase, IGarvifenDeviceService
             return [];
         }
 
-        var list = new List<GarvifenSoftwareInfo>();
+        var softwareInfos = new List<GarvifenSoftwareInfo>();
         foreach (var versionInfo in versionInfos)
         {
             switch (versionInfo.Name)
             {
                 case "FenvaRix":
-                    list.Add(new GarvifenSoftwareInfo
+                    softwareInfos.Add(new GarvifenSoftwareInfo
                     {
                         SoftwareType = "0",
                         SoftwareVersion = versionInfo.Version
                     });
                     break;
                 case "ResidentSideBar":
-                    list.Add(new GarvifenSoftwareInfo
+                    softwareInfos.Add(new GarvifenSoftwareInfo
                     {
                         SoftwareType = "1",
                         SoftwareVersion = versionInfo.Version
                     });
                     break;
                 case "VelsatecService":
-                    list.Add(new GarvifenSoftwareInfo
+                    softwareInfos.Add(new GarvifenSoftwareInfo
                     {
                         SoftwareType = "2",
                         SoftwareVersion = versionInfo.Version
@@ -353,7 +353,7 @@ class GarvifenDeviceService : HttpServiceBase, IGarvifenDeviceService
             }
         }
 
-        return list;
+        return softwareInfos;
     }
 
     /// <summary>
