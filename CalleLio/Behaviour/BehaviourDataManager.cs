@@ -79,23 +79,23 @@ class BehaviourDataManager : IDisposable
     /// Null input and calls after Dispose are ignored. The first accepted item starts the drain
     /// timer.
     /// </summary>
-    public void EnqueueBehaviourAnalysisData(ClassroomBehaviourAnalysisData? processInfo)
+    public void EnqueueBehaviourAnalysisData(ClassroomBehaviourAnalysisData? analysisData)
     {
-        if (IsDisposed || processInfo is null)
+        if (IsDisposed || analysisData is null)
         {
             return;
         }
 
         lock (_lock)
         {
-            if (_receivedAnyData && processInfo.IsProactivelyAcquiredData)
+            if (_receivedAnyData && analysisData.IsProactivelyAcquiredData)
             {
                 Log.Message($"[BehaviourData] 已经接收到希沃白板的行为数据，将忽略主动问询的数据");
                 return;
             }
 
-            Log.Message($"[BehaviourData] EnqueueBehaviourAnalysisData: {JsonSerializer.Serialize(processInfo)}");
-            _concurrentQueue.Enqueue(processInfo);
+            Log.Message($"[BehaviourData] EnqueueBehaviourAnalysisData: {JsonSerializer.Serialize(analysisData)}");
+            _concurrentQueue.Enqueue(analysisData);
             _receivedAnyData = true;
             // Starting only when the timer is idle keeps a steady stream of events from pushing
             // the 5-second drain back.
@@ -119,9 +119,9 @@ class BehaviourDataManager : IDisposable
             _timer.Stop();
         }
 
-        while (_concurrentQueue.IsEmpty == false && _concurrentQueue.TryDequeue(out var processInfo))
+        while (_concurrentQueue.IsEmpty == false && _concurrentQueue.TryDequeue(out var analysisData))
         {
-            await UpdateBehaviourInfo(processInfo);
+            await UpdateBehaviourInfo(analysisData);
         }
 
         // Reports the last open page, with its duration measured up to now.
@@ -139,9 +139,9 @@ class BehaviourDataManager : IDisposable
     {
         try
         {
-            while (!_exiting && _concurrentQueue.IsEmpty == false && _concurrentQueue.TryDequeue(out var processInfo))
+            while (!_exiting && _concurrentQueue.IsEmpty == false && _concurrentQueue.TryDequeue(out var analysisData))
             {
-                await UpdateBehaviourInfo(processInfo);
+                await UpdateBehaviourInfo(analysisData);
             }
 
             // Re-arms the one-shot timer, so draining continues every interval until the exit,
