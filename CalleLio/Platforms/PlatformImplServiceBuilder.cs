@@ -19,11 +19,11 @@ public static class PlatformImplServiceBuilder
     /// </summary>
     public static IServiceCollection AddVelsatecAiPlatformDependentService(this IServiceCollection serviceCollection)
     {
- 		serviceCollection.AddSingleton<IPlatformImplVersionService, PlatformImplVersionService>(); 
- 		serviceCollection.AddSingleton<IPlatformImplIotInfoService, PlatformImplIotInfoService>(); 
- 		serviceCollection.AddSingleton<IPlatformImplMediaCaptureService, PlatformImplMediaCaptureService>(); 
- 		serviceCollection.AddSingleton<IPlatformImplWebSocketRecordService, PlatformImplWebSocketRecordService>(); 
- 		serviceCollection.AddSingleton<IPlatformImplIwbRecordingButtonService, PlatformImplIwbRecordingButtonService>();
+        serviceCollection.AddSingleton<IPlatformImplVersionService, PlatformImplVersionService>();
+        serviceCollection.AddSingleton<IPlatformImplIotInfoService, PlatformImplIotInfoService>();
+        serviceCollection.AddSingleton<IPlatformImplMediaCaptureService, PlatformImplMediaCaptureService>();
+        serviceCollection.AddSingleton<IPlatformImplWebSocketRecordService, PlatformImplWebSocketRecordService>();
+        serviceCollection.AddSingleton<IPlatformImplIwbRecordingButtonService, PlatformImplIwbRecordingButtonService>();
         serviceCollection.AddSingleton<IPlatformImplMicrophonePeakService, PlatformImplMicrophonePeakService>();
         return serviceCollection;
     }

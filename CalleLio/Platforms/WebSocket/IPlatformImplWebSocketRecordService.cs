@@ -1,2 +1,6 @@
-namespace CalleLio.Platforms.WebSocket;public interface IPlatformImplWebSocketRecordService
-{void Record(int port,bool isSecure);}
+namespace CalleLio.Platforms.WebSocket;
+
+public interface IPlatformImplWebSocketRecordService
+{
+    void Record(int port, bool isSecure);
+}
